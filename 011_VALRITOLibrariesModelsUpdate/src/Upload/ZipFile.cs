@@ -1,0 +1,9 @@
+namespace VALRITO.Libraries.Models.Update.Upload
+{
+  /// <summary>
+  /// Adds nothing to UploadFile; the type alone marks the upload as a zip.
+  /// </summary>
+  public class ZipFile : UploadFile
+  {
+  }
+}

@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using VALRITO.Libraries.Models.Generic.AutoFields.Schemas;
+using VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces;
+
+namespace VALRITO.Libraries.Models.Generic.AutoFields
+{
+    public class AutoFieldsContainer
+    {
+        public IValues values { get; set; }
+
+        public List<ISchema> schema { get; set; }
+
+        /// <summary>
+        /// schema is not created here, so it must be assigned before AddSchema is called.
+        /// </summary>
+        public void AddSchema(ISchema schema)
+        {
+            this.schema.Add(schema);
+        }   
+    }
+}

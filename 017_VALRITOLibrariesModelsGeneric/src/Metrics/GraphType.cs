@@ -1,0 +1,12 @@
+namespace VALRITO.Libraries.Models.Generic.Metrics
+{
+	/// <summary>
+	/// Chart kinds reported by IGraphResponse.
+	/// </summary>
+	public enum GraphType
+    {
+        Line,
+        Bar,
+        Pie
+    }
+}

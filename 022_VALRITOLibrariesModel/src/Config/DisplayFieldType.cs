@@ -1,0 +1,15 @@
+namespace VALRITO.Libraries.Model.Config
+{
+    public enum DisplayFieldType
+    {
+        /// <summary>
+        /// Numbers match FilterType for shared kinds, e.g. SearchField = 3.
+        /// </summary>
+        EventDetail = 1,
+        Repository = 2,
+        SearchField = 3,
+        EventComment = 4,
+        ResourceDetail = 10,
+        ResourceDynamicValue = 11
+    }
+}

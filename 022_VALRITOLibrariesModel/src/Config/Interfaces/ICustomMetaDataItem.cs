@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace VALRITO.Libraries.Model.Config.Interfaces
+{
+    public interface ICustomMetaDataItem : IStandardItem
+    {
+        List<CustomMetaData> CustomMetaDatas { get; set; }
+        /// <summary>
+        /// Reports which repository bit this item belongs to.
+        /// </summary>
+        CustomMetaDataRepositoryTypes GetCustomMetaDataRepositoryType();
+    }
+}

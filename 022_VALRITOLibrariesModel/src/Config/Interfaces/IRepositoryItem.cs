@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace VALRITO.Libraries.Model.Config.Interfaces
+{
+    public interface IRepositoryItem : ICustomMetaDataItem
+    {
+        string ArtifactRenaming { get; set; }
+        List<CustomField> CustomFields { get; set; }
+
+        /// <summary>
+        /// Returns the item's RepositoryTypes bit.
+        /// </summary>
+        RepositoryTypes GetItemType();
+    }
+}

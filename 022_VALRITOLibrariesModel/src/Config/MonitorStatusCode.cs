@@ -1,0 +1,21 @@
+using System;
+
+namespace VALRITO.Libraries.Model.Config
+{
+    [Serializable()]
+    public enum MonitorStatusCode
+    {
+        /// <summary>
+        /// Sequential from 0, not flags, unlike PartStatusCode.
+        /// </summary>
+        OK,
+
+        WARNING,
+
+        ERROR,
+
+        UNAVAILABLE,
+
+        CONNECTION_ERROR
+    }
+}

@@ -1,0 +1,3 @@
+using System.Reflection;
+
+[assembly: AssemblyFileVersion("6.1.1.0")]

@@ -1,0 +1,6 @@
+namespace VALRITO.Models.Generic.AutoFields.Attributes.Interfaces
+{
+  public class IAttribute
+  {
+  }
+}

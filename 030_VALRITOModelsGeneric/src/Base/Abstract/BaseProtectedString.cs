@@ -1,0 +1,17 @@
+using VALRITO.Models.Interfaces;
+using VALRITO.Models.Interfaces.Data;
+using VALRITO.Models.Loggers.Default;
+using System;
+
+namespace VALRITO.Models.Generic.Base.Abstract
+{
+    /// <summary>
+    /// Holds the raw string for derived protected-string types; the field is left for subclasses to
+    /// manage.
+    /// </summary>
+    [Serializable]
+    public abstract class BaseProtectedString
+    {
+        protected string _value;
+    }
+}

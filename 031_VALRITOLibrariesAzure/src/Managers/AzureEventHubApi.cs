@@ -1,0 +1,9 @@
+namespace VALRITO.Libraries.Azure.Managers
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class AzureEventHubApi
+    {
+    }
+}
