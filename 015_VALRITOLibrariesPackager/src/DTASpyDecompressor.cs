@@ -9,7 +9,7 @@ using DtaSpy;
 
 namespace VALRITO.Libraries.Packager
 {
-    public sealed class DTASpyDecompressor
+    public sealed class DTASpyDecompressor : IDecompress
     {
         public string DecompressMessage(byte[] bytes)
         {
