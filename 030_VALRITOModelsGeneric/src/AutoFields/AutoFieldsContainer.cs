@@ -9,7 +9,7 @@ namespace VALRITO.Models.Generic.AutoFields
     /// </summary>
     public class AutoFieldsContainer
     {
-        public Schemas.Interfaces.IValues values { get; set; }
+        public VALRITO.Libraries.Models.Generic.AutoFields.Schemas.Interfaces.IValues values { get; set; }
         public List<ISchema> schema { get; set; }
 
         public void AddSchema(ISchema schema)

@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using System.Text;
 
 using Newtonsoft.Json;
+using VALRITO.Libraries.Models.Generic.Base.Data;
 using VALRITO.Models.Generic.Base.Data;
 
 namespace VALRITO.Models.Generic.Converters

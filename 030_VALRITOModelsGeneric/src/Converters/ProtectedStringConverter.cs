@@ -5,6 +5,7 @@ using System.Security.Principal;
 using System.Security.Cryptography;
 
 using Newtonsoft.Json;
+using ProtectedString = VALRITO.Libraries.Models.Generic.Base.Data.ProtectedString;
 using VALRITO.Models.Generic.Base.Data;
 
 namespace VALRITO.Models.Generic.Converters

@@ -18,6 +18,11 @@ namespace VALRITO.Models.Generic.Converters
 
     AsString = 8,
 
-    Replace = 16
+    Replace = 16,
+
+    /// <summary>
+    /// Writes the DPAPI {"Protected"} object, as Encrypt does.
+    /// </summary>
+    ProtectOn = 32
   }
 }

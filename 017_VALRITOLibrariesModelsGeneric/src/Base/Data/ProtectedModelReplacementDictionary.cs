@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Models.Generic.Converters;
+using VALRITO.Models.Generic.Converters;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 

@@ -1,5 +1,5 @@
 using System.ComponentModel.DataAnnotations;
-using VALRITO.Libraries.Models.Generic.Metrics.Colors;
+using VALRITO.Models.Generic.Metrics.Colors;
 using Newtonsoft.Json;
 
 namespace VALRITO.Libraries.Models.Generic.Metrics.Interfaces

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using VALRITO.Libraries.Models.Generic.Metrics.Colors;
+using VALRITO.Models.Generic.Metrics.Colors;
 
 namespace VALRITO.Libraries.Models.Generic.Metrics.Interfaces
 {

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Models.Generic.Base.Time;
+using VALRITO.Models.Generic.Base.Time;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 

@@ -3,6 +3,7 @@ using System;
 namespace VALRITO.Libraries.Models.Generic.Mustache.Fields
 {
     /// <summary>
+    /// Field kinds for templates; separate from the form FieldType.
     /// Member order sets the numeric values, and Object must stay first as the fallback.
     /// </summary>
     public enum FieldType
@@ -17,6 +18,7 @@ namespace VALRITO.Libraries.Models.Generic.Mustache.Fields
         Boolean,
         Guid,
         Decimal,
-        Double
+        Double,
+        Bool
     }
 }

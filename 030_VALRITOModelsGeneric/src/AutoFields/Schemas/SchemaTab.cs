@@ -1,4 +1,4 @@
-using VALRITO.Models.Generic.AutoFields.Containers.Interfaces;
+using VALRITO.Libraries.Models.Generic.AutoFields.Containers.Interfaces;
 using VALRITO.Models.Generic.AutoFields.Schemas.Interfaces;
 using VALRITO.Models.Generic.AutoFields.Types;
 using Newtonsoft.Json;

@@ -1,6 +1,3 @@
-using VALRITO.Models.Interfaces;
-using VALRITO.Models.Interfaces.Data;
-using VALRITO.Models.Loggers.Default;
 using System;
 
 namespace VALRITO.Models.Generic.Base.Abstract

@@ -1,7 +1,4 @@
 using VALRITO.Models.Generic.Converters;
-using VALRITO.Models.Interfaces;
-using VALRITO.Models.Interfaces.Data;
-using VALRITO.Models.Loggers.Default;
 using Newtonsoft.Json;
 using System;
 using System.Runtime.Serialization;

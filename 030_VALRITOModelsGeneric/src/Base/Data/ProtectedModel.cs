@@ -1,5 +1,6 @@
 using VALRITO.Models.Generic.Converters;
 using Newtonsoft.Json;
+using VALRITO.Libraries.Models.Generic.Base.Data;
 using System;
 using System.Collections.Generic;
 using System.IO;

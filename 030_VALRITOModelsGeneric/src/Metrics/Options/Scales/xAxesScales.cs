@@ -1,3 +1,4 @@
+using VALRITO.Libraries.Models.Generic.Metrics.Options.Scales;
 using VALRITO.Models.Generic.Metrics.Options.Scales.xAxesScale;
 using System.Collections.Generic;
 namespace VALRITO.Models.Generic.Metrics.Options.Scales

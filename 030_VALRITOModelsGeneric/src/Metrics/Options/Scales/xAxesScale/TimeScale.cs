@@ -1,4 +1,4 @@
-using VALRITO.Models.Generic.Metrics.Options.DisplayFormat;
+using VALRITO.Libraries.Models.Generic.Metrics.Options.DisplayFormat;
 namespace VALRITO.Models.Generic.Metrics.Options.Scales.xAxesScale
 {
     public class TimeScale
