@@ -8,7 +8,7 @@ namespace VALRITO.Libraries.Models.Update
     /// <summary>
     /// Set AccountName
     /// </summary>
-    public Generic.Base.Windows.DomainUser Name { get; set; }
+    public VALRITO.Models.Generic.Base.Windows.DomainUser Name { get; set; }
     public Base.Password Password { get; set; }
 
     /// <summary>
