@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using System.Data.SqlTypes;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using VALRITO.Libraries.Packager;
+using Xunit;
+
+namespace Backend.Tests.Core
+{
+    public class PackagerTests
+    {
+        [Theory]
+        [InlineData(10)]
+        [InlineData(200000)] // spans several stored blocks
+        public void MessageBody_RoundTrips(int length)
+        {
+            var body = new string('x', length - 6) + "<a/>é";
+            var packed = new DTASpyCompressor().CompressMessage(Encoding.UTF8.GetBytes(body));
+
+            IDecompress decompressor = new DTASpyDecompressor();
+            Assert.Equal(body, decompressor.DecompressMessage(packed));
+            Assert.Equal(string.Empty, decompressor.DecompressMessage(null));
+            Assert.Null(decompressor.DecompressMessageStream(new byte[0]));
+        }
+
+        [Fact]
+        public void Context_RoundTripsThroughGzip()
+        {
+            var context = new Dictionary<string, object> { { "http://schemas#ReceivedFileName", "in.xml" }, { "ns#Size", 42 } };
+            var packed = new DTASpyCompressor().CompressContext(context);
+
+            var read = new DTASpyDecompressor().DecompressContext(new SqlBinary(packed), true);
+
+            Assert.Equal(context.OrderBy(p => p.Key), read.OrderBy(p => p.Key));
+        }
+
+        [Fact]
+        public void Context_ReadsHeaderedJsonAndEmptyInput()
+        {
+            var json = new MemoryStream();
+            json.Write(new byte[] { 0xFF, 0xFF, 0xFF, 0x00 }, 0, 4);
+            using (var gzip = new GZipStream(json, CompressionMode.Compress, true))
+                gzip.Write(Encoding.UTF8.GetBytes("{\"ns#Name\":\"value\"}"), 0, 19);
+
+            var decompressor = new DTASpyDecompressor();
+            Assert.Equal("value", decompressor.DecompressContext(new SqlBinary(json.ToArray()), true)["ns#Name"]);
+            Assert.Empty(decompressor.DecompressContext(SqlBinary.Null, true));
+            Assert.Empty(decompressor.DecompressContext(SqlBinary.Null, false));
+        }
+    }
+}
