@@ -11,6 +11,7 @@ namespace Gallerel.LDAP.Libraries
     using Response;
 
     using DirectoryEntry = System.DirectoryServices.DirectoryEntry;
+    using SearchResult = System.DirectoryServices.SearchResult;
 
     /// <summary>
     /// Base class for LDAP Helpers.  

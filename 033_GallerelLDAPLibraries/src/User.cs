@@ -6,6 +6,8 @@ using System.DirectoryServices;
 using System.Diagnostics;
 using System.Linq;
 using System.Xml.Linq;
+using DirectoryEntry = System.DirectoryServices.DirectoryEntry;
+using SearchResult = Gallerel.LDAP.Libraries.Response.SearchResult;
 
 namespace Gallerel.LDAP.Libraries
 {
@@ -232,7 +234,7 @@ namespace Gallerel.LDAP.Libraries
             }
         }
 
-        public bool IsActive(SearchResult sr)
+        public bool IsActive(System.DirectoryServices.SearchResult sr)
         {
             if (sr == null || !sr.Properties.Contains("userAccountControl"))
                 return false;

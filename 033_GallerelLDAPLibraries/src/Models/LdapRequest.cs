@@ -1,6 +1,5 @@
 namespace Gallerel.LDAP.Libraries.Models
 {
-    using Gallerel.LDAP.Libraries.Response;
     using System;
     using System.Collections.Generic;
 
