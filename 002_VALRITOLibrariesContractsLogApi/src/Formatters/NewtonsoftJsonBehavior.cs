@@ -1,0 +1,131 @@
+using System;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+using System.ServiceModel.Web;
+using System.Text;
+using System.Xml;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace VALRITO.Libraries.Contracts.Formatters
+{
+    /// <summary>
+    /// WebHttp behaviour that reads request bodies and writes replies with Newtonsoft.Json. GET
+    /// operations keep the query-string formatter of the base behaviour. Use it together with
+    /// NewtonsoftJsonContentTypeMapper, which hands every body over as raw bytes.
+    /// </summary>
+    public class NewtonsoftJsonBehavior : WebHttpBehavior
+    {
+        protected override IDispatchMessageFormatter GetRequestDispatchFormatter(OperationDescription operation, ServiceEndpoint endpoint)
+        {
+            var webInvoke = operation.Behaviors.Find<WebInvokeAttribute>();
+            if (webInvoke == null || webInvoke.Method == "GET" || operation.Messages[0].Body.Parts.Count == 0)
+            {
+                return base.GetRequestDispatchFormatter(operation, endpoint);
+            }
+
+            var wrapped = webInvoke.BodyStyle == WebMessageBodyStyle.Wrapped || webInvoke.BodyStyle == WebMessageBodyStyle.WrappedRequest
+                || operation.Messages[0].Body.Parts.Count > 1;
+            return new NewtonsoftJsonDispatchFormatter(operation, wrapped);
+        }
+
+        protected override IDispatchMessageFormatter GetReplyDispatchFormatter(OperationDescription operation, ServiceEndpoint endpoint)
+        {
+            if (operation.Messages.Count == 1 || operation.Messages[1].Body.ReturnValue.Type == typeof(void))
+            {
+                return base.GetReplyDispatchFormatter(operation, endpoint);
+            }
+
+            return new NewtonsoftJsonDispatchFormatter(operation, false);
+        }
+    }
+
+    /// <summary>
+    /// A JSON body is one bare parameter, or an object naming each parameter when wrapped; a
+    /// wrapped parameter left out takes its declared default. A null result gives an empty body
+    /// (used with 304 Not Modified).
+    /// </summary>
+    internal class NewtonsoftJsonDispatchFormatter : IDispatchMessageFormatter
+    {
+        private readonly OperationDescription _operation;
+        private readonly bool _wrapped;
+
+        public NewtonsoftJsonDispatchFormatter(OperationDescription operation, bool wrapped)
+        {
+            _operation = operation;
+            _wrapped = wrapped;
+        }
+
+        public void DeserializeRequest(Message message, object[] parameters)
+        {
+            var methodParameters = _operation.SyncMethod?.GetParameters();
+            var parts = _operation.Messages[0].Body.Parts;
+            foreach (MessagePartDescription part in parts)
+            {
+                var info = methodParameters?[part.Index];
+                parameters[part.Index] = info != null && info.HasDefaultValue ? info.DefaultValue
+                    : part.Type.IsValueType ? Activator.CreateInstance(part.Type) : null;
+            }
+
+            if (message.IsEmpty)
+            {
+                return;
+            }
+
+            string json;
+            using (XmlDictionaryReader reader = message.GetReaderAtBodyContents())
+            {
+                reader.ReadStartElement("Binary");
+                json = Encoding.UTF8.GetString(reader.ReadContentAsBase64());
+            }
+
+            if (!_wrapped)
+            {
+                parameters[parts[0].Index] = JsonConvert.DeserializeObject(json, parts[0].Type);
+                return;
+            }
+
+            var body = JObject.Parse(json);
+            foreach (MessagePartDescription part in parts)
+            {
+                var token = body.GetValue(part.Name, StringComparison.OrdinalIgnoreCase);
+                if (token != null)
+                {
+                    parameters[part.Index] = token.ToObject(part.Type);
+                }
+            }
+        }
+
+        public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
+        {
+            var response = WebOperationContext.Current?.OutgoingResponse;
+            if (response != null && string.IsNullOrEmpty(response.ContentType))
+            {
+                response.ContentType = "application/json";
+            }
+
+            var body = result == null ? new byte[0] : Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(result));
+            var reply = Message.CreateMessage(messageVersion, _operation.Messages[1].Action, new RawBodyWriter(body));
+            reply.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Raw));
+            return reply;
+        }
+
+        private class RawBodyWriter : BodyWriter
+        {
+            private readonly byte[] _body;
+
+            public RawBodyWriter(byte[] body) : base(true)
+            {
+                _body = body;
+            }
+
+            protected override void OnWriteBodyContents(XmlDictionaryWriter writer)
+            {
+                writer.WriteStartElement("Binary");
+                writer.WriteBase64(_body, 0, _body.Length);
+                writer.WriteEndElement();
+            }
+        }
+    }
+}
