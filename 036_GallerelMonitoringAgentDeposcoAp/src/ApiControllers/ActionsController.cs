@@ -15,7 +15,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Action = VALRITO.Models.Generic.Mustache.Actions.Action;
+using Action = VALRITO.Libraries.Models.Generic.Mustache.Actions.Action;
 
 namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 {

@@ -10,7 +10,7 @@ using Gallerel.Agent.Core.Models;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Action = VALRITO.Models.Generic.Mustache.Actions.Action;
+using Action = VALRITO.Libraries.Models.Generic.Mustache.Actions.Action;
 
 namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 {

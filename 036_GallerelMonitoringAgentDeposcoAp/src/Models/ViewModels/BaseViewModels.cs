@@ -1,5 +1,5 @@
 using VALRITO.Libraries.Common.Generic;
-using VALRITO.Models.Generic.Mustache.ViewModels;
+using VALRITO.Libraries.Models.Generic.Mustache.ViewModels;
 using Gallerel.MonitoringAgent.Deposco.App.Models.Settings;
 
 namespace Gallerel.MonitoringAgent.Deposco.App.Models.ViewModels

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using Flurl;
+using Gallerel.Agent.Core.Services;
+using Gallerel.MonitoringAgent.Deposco.App.Helpers;
+using Gallerel.MonitoringAgent.Deposco.App.Helpers.Actions;
+using Gallerel.MonitoringAgent.Deposco.App.Helpers.Authentication;
+using Gallerel.MonitoringAgent.Deposco.App.Models.Deposco;
+using Gallerel.MonitoringAgent.Deposco.App.Models.DeposcoApiResponses;
+using Gallerel.MonitoringAgent.Deposco.App.Models.Settings;
+using log4net;
+using Newtonsoft.Json;
+
+namespace Gallerel.MonitoringAgent.Deposco.App
+{
+    /// <summary>
+    /// Reads new sales orders from the Deposco REST API of one configuration. A failed call is
+    /// logged and returned as a response with no orders and its Exception set.
+    /// </summary>
+    public class DeposcoApiService
+    {
+        private static readonly ILog _logger = LogManager.GetLogger("Gallerel Monitoring Agent - (Deposco Api Service)");
+
+        private readonly DeposcoConfiguration _configuration;
+        private readonly ISettingsService<SettingsModel> _settingsService;
+        private readonly IHttpClientFactory _httpClientFactory;
+
+        public DeposcoApiService(DeposcoConfiguration configuration, ISettingsService<SettingsModel> settingsService, IHttpClientFactory httpClientFactory)
+        {
+            _configuration = configuration;
+            _settingsService = settingsService;
+            _httpClientFactory = httpClientFactory;
+        }
+
+        /// <summary>
+        /// All new sales orders of the trading partner; a null partner gives those of every partner.
+        /// </summary>
+        public Task<PartnerSalesOrdersResponse> GetAllNewSalesOrders(string tradingPartner)
+        {
+            return GetNewSalesOrders(tradingPartner, DeposcoApiHelper.NewSalesOrdersUrl(_configuration).SetQueryParam("tradingPartner", tradingPartner));
+        }
+
+        /// <summary>
+        /// At most maxNumberOfOrders new sales orders of the trading partner that are older than its
+        /// new-orders warning time span (its own, else the configuration's).
+        /// </summary>
+        public Task<PartnerSalesOrdersResponse> GetNewSalesOrdersOlderThanWarningTimeSpan(string tradingPartner, int maxNumberOfOrders)
+        {
+            var threshold = ActionsHelper.GetTimeSpanThreshold(_settingsService, _configuration.Name, tradingPartner, CategoryTypes.NEWSALESORDERS.CategoryId, out _);
+            var url = DeposcoApiHelper.NewSalesOrdersUrl(_configuration).SetQueryParams(new
+            {
+                tradingPartner,
+                createdBefore = (DateTimeOffset.UtcNow - threshold.WarningTimeSpan).ToString("o"),
+                pageSize = maxNumberOfOrders
+            });
+
+            return GetNewSalesOrders(tradingPartner, url);
+        }
+
+        /// <summary>
+        /// New sales orders of every trading partner planned to ship before the given time.
+        /// </summary>
+        public Task<PartnerSalesOrdersResponse> GetNewSalesOrdersToShipBy(DateTimeOffset shipBy)
+        {
+            return GetNewSalesOrders(null, DeposcoApiHelper.NewSalesOrdersUrl(_configuration).SetQueryParam("plannedShipBefore", shipBy.ToString("o")));
+        }
+
+        private async Task<PartnerSalesOrdersResponse> GetNewSalesOrders(string tradingPartner, Url url)
+        {
+            var response = new PartnerSalesOrdersResponse { PartnerName = tradingPartner };
+            try
+            {
+                using var request = new HttpRequestMessage(HttpMethod.Get, url.ToString());
+                request.Headers.Authorization = new AuthenticationHeaderValue("Basic",
+                    new DeposcoAuthentication(_configuration.UserName, _configuration.Password).CreateAuthorizationHeader());
+                request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+
+                using var httpResponse = await _httpClientFactory.CreateClient().SendAsync(request);
+                var body = await httpResponse.Content.ReadAsStringAsync();
+                if (!httpResponse.IsSuccessStatusCode)
+                {
+                    throw new HttpRequestException($"Deposco answered {(int)httpResponse.StatusCode} {httpResponse.ReasonPhrase} to {request.RequestUri}. {body}");
+                }
+
+                var orders = JsonConvert.DeserializeObject<PartnerSalesOrdersResponse>(body, new JsonSerializerSettings { DateParseHandling = DateParseHandling.DateTimeOffset });
+                response.Order = orders?.Order ?? new List<Order>();
+            }
+            catch (Exception exception)
+            {
+                _logger.Error($"Could not get new sales orders from the Deposco configuration '{_configuration.Name}'. Exception: {exception}");
+                response.Exception = exception;
+                response.ExceptionMessage = exception.Message;
+            }
+
+            return response;
+        }
+    }
+}
