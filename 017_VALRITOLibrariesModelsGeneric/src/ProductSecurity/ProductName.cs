@@ -15,7 +15,9 @@ namespace VALRITO.Libraries.Models.Generic.ProductSecurity
         /// Shares 2 with the obsolete name, so parsing 2 returns either one.
         /// </summary>
         LDAPAdapter = 2,
-        Gallerel = 3
+        Gallerel = 3,
+        RailCloseCall,
+        RoadCloseCall
     }
 
     public enum SerialKeyType
@@ -23,6 +25,7 @@ namespace VALRITO.Libraries.Models.Generic.ProductSecurity
         Trial,
         Full,
         Rental,
-        Developer
+        Developer,
+        Demo
     }
 }

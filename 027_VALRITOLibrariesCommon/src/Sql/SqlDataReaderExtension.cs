@@ -21,5 +21,21 @@ namespace VALRITO.Libraries.Common.Sql
             // column still throws on GetString.
             return sqlDataReader.IsDBNull(i) ? null : sqlDataReader.GetString(i);
         }
+
+        /// <summary>
+        /// The bigint at the column index, or <c>null</c> for <c>DBNull</c>.
+        /// </summary>
+        public static long? GetNullableInt64(this SqlDataReader sqlDataReader, int i)
+        {
+            return sqlDataReader.IsDBNull(i) ? (long?)null : sqlDataReader.GetInt64(i);
+        }
+
+        /// <summary>
+        /// The date and time at the column index, or <c>null</c> for <c>DBNull</c>.
+        /// </summary>
+        public static System.DateTime? GetNullableDateTime(this SqlDataReader sqlDataReader, int i)
+        {
+            return sqlDataReader.IsDBNull(i) ? (System.DateTime?)null : sqlDataReader.GetDateTime(i);
+        }
     }
 }

@@ -1,7 +1,7 @@
 using Dapper;
 using VALRITO.Libraries.Common.Sql.DAL.Base;
 using VALRITO.Libraries.Models.Generic.Base.SQL.AvailabilityGroups;
-using VALRITO.Libraries.Models.Generic.Diagnostics;
+using VALRITO.Models.Generic.Diagnostics;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;
