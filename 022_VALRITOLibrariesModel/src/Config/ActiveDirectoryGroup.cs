@@ -9,7 +9,7 @@ using VALRITO.Libraries.Model.Config.Types;
 namespace VALRITO.Libraries.Model.Config
 {
     [Serializable]
-    [System.Data.Services.Common.DataServiceKey("ActiveDirectoryGroupId")]
+    [global::System.Data.Services.Common.DataServiceKey("ActiveDirectoryGroupId")]
     public class ActiveDirectoryGroup : ConfigActiveDeletedItem 
     {
         public ActiveDirectoryGroup()
@@ -117,7 +117,7 @@ namespace VALRITO.Libraries.Model.Config
     /// Treats groups as equal when DomainGroupName matches ignoring case, so "DOM\Grp" equals
     /// "dom\GRP".
     /// </summary>
-    public class ActiveDirectoryGroup_DomainGroupNameComparer : System.Collections.Generic.IEqualityComparer<ActiveDirectoryGroup>
+    public class ActiveDirectoryGroup_DomainGroupNameComparer : global::System.Collections.Generic.IEqualityComparer<ActiveDirectoryGroup>
     {
         public bool Equals(ActiveDirectoryGroup x, ActiveDirectoryGroup y)
         {
@@ -140,7 +140,7 @@ namespace VALRITO.Libraries.Model.Config
     /// <summary>
     /// Compares Name and Description case-sensitively and role sets by name, ignoring order.
     /// </summary>
-    public class ActiveDirectoryGroup_DataComparer : System.Collections.Generic.IEqualityComparer<ActiveDirectoryGroup>
+    public class ActiveDirectoryGroup_DataComparer : global::System.Collections.Generic.IEqualityComparer<ActiveDirectoryGroup>
     {
         public bool Equals(ActiveDirectoryGroup x, ActiveDirectoryGroup y)
         {

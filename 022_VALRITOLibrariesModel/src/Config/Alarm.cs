@@ -9,7 +9,7 @@ using VALRITO.Libraries.Model.Config.Comparers;
 namespace VALRITO.Libraries.Model.Config
 {
     [Serializable]
-    [System.Data.Services.Common.DataServiceKey("AlarmId")]
+    [global::System.Data.Services.Common.DataServiceKey("AlarmId")]
     public class Alarm : ConfigDeletedItem
     {
         public Alarm()
@@ -84,12 +84,12 @@ namespace VALRITO.Libraries.Model.Config
         public AlarmGroup()
         {
             this.Alarm = new Alarm();
-            this.MonitorViews = new System.Collections.Generic.List<MonitorView>();
-            this.Resources = new System.Collections.Generic.List<Resource>();
+            this.MonitorViews = new global::System.Collections.Generic.List<MonitorView>();
+            this.Resources = new global::System.Collections.Generic.List<Resource>();
         }
         public Alarm Alarm { get; set; }
-        public System.Collections.Generic.List<MonitorView> MonitorViews { get; set; }
-        public System.Collections.Generic.List<Resource> Resources { get; set; }
+        public global::System.Collections.Generic.List<MonitorView> MonitorViews { get; set; }
+        public global::System.Collections.Generic.List<Resource> Resources { get; set; }
     }
 
     [Serializable]

@@ -7,7 +7,7 @@ using VALRITO.Libraries.Model.Config.Types;
 namespace VALRITO.Libraries.Model.Config
 {
 
-    [System.Data.Services.Common.DataServiceKey("ApplicationId")]
+    [global::System.Data.Services.Common.DataServiceKey("ApplicationId")]
     public class Application : MonitorItem
     {
         public int? ApplicationId { get; set; }
@@ -24,7 +24,7 @@ namespace VALRITO.Libraries.Model.Config
     /// Applications match when they share a monitor agent and have the same name ignoring case. A
     /// null MonitorAgent throws.
     /// </summary>
-    public class ApplicationNameMonitorAgentComparer : System.Collections.Generic.IEqualityComparer<Application>
+    public class ApplicationNameMonitorAgentComparer : global::System.Collections.Generic.IEqualityComparer<Application>
     {
         public bool Equals(Application x, Application y)
         {
@@ -51,7 +51,7 @@ namespace VALRITO.Libraries.Model.Config
     /// <summary>
     /// Compares Name and Description case-sensitively and nothing else.
     /// </summary>
-    public class ApplicationDataComparer : System.Collections.Generic.IEqualityComparer<Application>
+    public class ApplicationDataComparer : global::System.Collections.Generic.IEqualityComparer<Application>
     {
         public bool Equals(Application x, Application y)
         {

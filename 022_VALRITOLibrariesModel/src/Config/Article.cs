@@ -8,7 +8,7 @@ using VALRITO.Libraries.Model.Config.Types;
 namespace VALRITO.Libraries.Model.Config
 {
     [Serializable]
-    [System.Data.Services.Common.DataServiceKey("ArticleId")]
+    [global::System.Data.Services.Common.DataServiceKey("ArticleId")]
     public class Article: ConfigActiveDeletedItem, ICustomMetaDataItem
     {
         public int? ArticleId { get; set; }

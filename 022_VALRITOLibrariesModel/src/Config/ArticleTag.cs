@@ -6,7 +6,7 @@ using VALRITO.Libraries.Model.Config.Types;
 namespace VALRITO.Libraries.Model.Config
 {
     [Serializable]
-    [System.Data.Services.Common.DataServiceKey("ArticleTagId")]
+    [global::System.Data.Services.Common.DataServiceKey("ArticleTagId")]
     public class ArticleTag : ConfigActiveDeletedItem
     {
         public int? ArticleTagId { get; set; }

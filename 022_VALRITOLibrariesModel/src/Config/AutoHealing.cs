@@ -5,7 +5,7 @@ using VALRITO.Libraries.Model.Config.Types;
 namespace VALRITO.Libraries.Model.Config
 {
     [Serializable]
-    [System.Data.Services.Common.DataServiceKey("AutoHealingId")]
+    [global::System.Data.Services.Common.DataServiceKey("AutoHealingId")]
     public class AutoHealing: StandardItem {
         
         public int? AutoHealingId { get; set; }

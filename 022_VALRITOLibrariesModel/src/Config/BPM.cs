@@ -8,7 +8,7 @@ namespace VALRITO.Libraries.Model.Config
 {
 
     [Serializable]
-    [System.Data.Services.Common.DataServiceKey("BPMId")]
+    [global::System.Data.Services.Common.DataServiceKey("BPMId")]
     public class BPM : RepositoryItem
     {
         /// <summary>
@@ -35,7 +35,7 @@ namespace VALRITO.Libraries.Model.Config
     /// <summary>
     /// BPMs are equal when BPMId matches; two unsaved items with null ids count as equal.
     /// </summary>
-    public class BPMComparer : System.Collections.Generic.IEqualityComparer<BPM>
+    public class BPMComparer : global::System.Collections.Generic.IEqualityComparer<BPM>
     {
         public bool Equals(BPM x, BPM y)
         {

@@ -5,7 +5,7 @@ using VALRITO.Libraries.Model.Config.Types;
 
 namespace VALRITO.Libraries.Model.Config
 {
-    [System.Data.Services.Common.DataServiceKey("BizTalkLogAgentId")]
+    [global::System.Data.Services.Common.DataServiceKey("BizTalkLogAgentId")]
     public class BizTalkLogAgent: ConfigActiveDeletedItem {
 
         public int? BizTalkLogAgentId { get; set; }

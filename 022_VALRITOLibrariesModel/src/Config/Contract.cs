@@ -1,7 +1,5 @@
-using VALRITO.Libraries.Common.Extensions.ValidationResult;
 using VALRITO.Libraries.Common.Validation;
 using VALRITO.Libraries.Model.Config.Interfaces;
-using VALRITO.Libraries.Model.Serialization.EntityReferenceHandling;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,5 +1,4 @@
 using VALRITO.Libraries.Model.Config.Types;
-using VALRITO.Libraries.Model.Serialization.EntityReferenceHandling;
 using VALRITO.Libraries.Model.Config.Interfaces;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using VALRITO.Libraries.Model.Serialization.EntityReferenceHandling;
 using Newtonsoft.Json;
 using VALRITO.Libraries.Model.Validation;
 using VALRITO.Libraries.Model.Config.Interfaces;

@@ -1,4 +1,3 @@
-using VALRITO.Libraries.Model.Serialization.EntityReferenceHandling;
 using VALRITO.Libraries.Model.Config.Interfaces;
 using System;
 using System.Collections.Generic;

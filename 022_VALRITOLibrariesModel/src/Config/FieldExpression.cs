@@ -1,4 +1,3 @@
-using VALRITO.Libraries.Model.Serialization.EntityReferenceHandling;
 using System;
 using System.Collections.Generic;
 using System.Data.Services.Common;

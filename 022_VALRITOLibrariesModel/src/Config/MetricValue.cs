@@ -124,12 +124,12 @@ namespace VALRITO.Libraries.Model.Config
         }
 
         /// <summary>
-        /// A metric with data type None passes every conversion, so its bytes may be read as any
+        /// A metric with data type Undefined passes every conversion, so its bytes may be read as any
         /// type.
         /// </summary>
         private void ThrowExceptionOnInvalidConversion(MetricDataTypes from, MetricDataTypes to)
         {
-            if (from != MetricDataTypes.None && from != to)
+            if (from != MetricDataTypes.Undefined && from != to)
             {
                 throw new NotSupportedException(String.Format("Metric Data Type are note equal {0} <> {1}", from, to));
             }

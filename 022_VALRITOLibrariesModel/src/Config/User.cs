@@ -7,7 +7,6 @@ using System.Text;
 using VALRITO.Libraries.Model.Config.Interfaces;
 using VALRITO.Libraries.Model.Config.Comparers;
 using VALRITO.Libraries.Model.Config.Types;
-using VALRITO.Libraries.Model.Config.Authorization;
 
 namespace VALRITO.Libraries.Model.Config
 {

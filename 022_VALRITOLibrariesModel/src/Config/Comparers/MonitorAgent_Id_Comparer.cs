@@ -5,7 +5,7 @@ namespace VALRITO.Libraries.Model.Config.Comparers
     /// <summary>
     /// Compares MonitorAgent objects by their IDs.
     /// </summary>
-    public class MonitorAgent_Id_Comparer : Standard_Id_Comparer
+    public class MonitorAgent_Id_Comparer : Standard_Id_Comparer<MonitorAgent>
     {
         /// <summary>
         /// Constructor delegates to base to share common functionality for class hierarchy.

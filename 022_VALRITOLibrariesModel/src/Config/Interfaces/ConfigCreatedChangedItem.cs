@@ -1,5 +1,4 @@
 using System;
-using VALRITO.Libraries.Model.Api.v3.Systems;
 using VALRITO.Libraries.Model.Config.Types;
 
 namespace VALRITO.Libraries.Model.Config.Interfaces

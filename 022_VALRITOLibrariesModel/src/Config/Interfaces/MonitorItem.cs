@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using VALRITO.Libraries.Model.Api.v3.Monitoring.Repositories;
 
 namespace VALRITO.Libraries.Model.Config.Interfaces
 {

@@ -1,8 +1,6 @@
 using VALRITO.Libraries.Model.Config.Interfaces;
 using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Model.Config.ConfigurationItems;
 using VALRITO.Libraries.Model.Config.Types;
-using VALRITO.Libraries.Model.DTO.Interfaces;
 using VALRITO.Libraries.Model.Log.Types;
 using System;
 using System.ComponentModel.DataAnnotations;

@@ -1,6 +1,7 @@
 using VALRITO.Libraries.Model.Config;
 using System;
 using System.Collections.Generic;
+using SearchCount = VALRITO.Libraries.Model.Log.MonitorSearch.SearchCount;
 
 namespace VALRITO.Libraries.Model.Log.Search
 {
