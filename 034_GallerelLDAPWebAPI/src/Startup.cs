@@ -7,6 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.OpenApi.Models;
 using Gallerel.LDAP.WebAPI.Formatters;
+using Gallerel.LDAP.WebAPI.Middleware;
 using Gallerel.LDAP.WebAPI.Models.AppSettings;
 using Gallerel.LDAP.WebAPI.Models.Examples;
 using Swashbuckle.AspNetCore.Filters;
@@ -58,6 +59,8 @@ namespace Gallerel.LDAP.WebAPI
                 app.UseDeveloperExceptionPage();
             }
 
+            app.UseMiddleware<AddCustomHeadersMiddleware>();
+
             app.UseHttpsRedirection();
 
             app.UseRouting();
@@ -67,6 +70,7 @@ namespace Gallerel.LDAP.WebAPI
             app.UseEndpoints(endpoints =>
             {
                 endpoints.MapControllers();
+                endpoints.MapDefaultControllerRoute();
             });
 
             app.UseSwagger();

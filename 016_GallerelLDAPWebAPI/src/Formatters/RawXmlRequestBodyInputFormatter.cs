@@ -11,6 +11,14 @@ namespace Gallerel.LDAP.WebAPI.Formatters
 	/// <seealso cref="Microsoft.AspNetCore.Mvc.Formatters.InputFormatter" />
 	public class RawXmlRequestBodyInputFormatter : InputFormatter
 	{
+		public RawXmlRequestBodyInputFormatter()
+		{
+			// The JSON requests of api/Execute reach their action as text too.
+			SupportedMediaTypes.Add("application/xml");
+			SupportedMediaTypes.Add("text/xml");
+			SupportedMediaTypes.Add("application/json");
+		}
+
 		public override async Task<InputFormatterResult> ReadRequestBodyAsync(InputFormatterContext context)
 		{
 			using var streamReader = new StreamReader(context.HttpContext.Request.Body);
@@ -18,6 +26,6 @@ namespace Gallerel.LDAP.WebAPI.Formatters
 			return await InputFormatterResult.SuccessAsync(content);
 		}
 
-		public override bool CanRead(InputFormatterContext context) => context.HttpContext.Request.ContentType == "application/xml";
+		public override bool CanRead(InputFormatterContext context) => context.ModelType == typeof(string) && base.CanRead(context);
 	}
 }

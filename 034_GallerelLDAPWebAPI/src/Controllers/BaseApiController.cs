@@ -5,7 +5,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 using Gallerel.LDAP.Libraries;
-using Gallerel.LDAP.Libraries.Common.ActiveDirectory;
+using Gallerel.LDAP.Libraries.Common;
 using Gallerel.LDAP.WebAPI.Models.AppSettings;
 using Gallerel.LDAP.WebAPI.Models.Settings;
 using System;
@@ -28,7 +28,7 @@ namespace Gallerel.LDAP.WebAPI.Controllers
             _webHostEnvironment = webHostEnvironment;
 
             _productKey = productKey.Value;
-            _path = webHostEnvironment.ContentRootPath + @"\settings.json";
+            _path = Path.Combine(webHostEnvironment.ContentRootPath, "settings.json");
         }
 
         [NonAction]
@@ -64,7 +64,8 @@ namespace Gallerel.LDAP.WebAPI.Controllers
                 settingsModel.Connections = new System.Collections.Generic.List<LdapConnection>();
             }
 
-            if (needsSaving)
+            // Passwords are protected with Windows DPAPI, which other platforms lack; there they stay as written.
+            if (needsSaving && OperatingSystem.IsWindows())
             {
                 WriteToSettingsFileJson<LdapSettings>(settingsModel);
 
@@ -85,7 +86,7 @@ namespace Gallerel.LDAP.WebAPI.Controllers
                 using (writer)
                 {
                     var serializer = new JsonSerializer();
-                    serializer.Converters.Add(new ProtectedStringConverter(ProtectedStringConverterSettings.SettingFileConvention));
+                    serializer.Converters.Add(new ProtectedStringConverter(ProtectedStringConverterSettings.ProtectOn));
 
                     serializer.Serialize(writer, settingsModel);
                 }

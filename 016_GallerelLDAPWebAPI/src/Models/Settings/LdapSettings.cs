@@ -1,4 +1,4 @@
-using VALRITO.Models.Generic.Base.Data;
+using VALRITO.Libraries.Models.Generic.Base.Data;
 using System.Collections.Generic;
 using System.DirectoryServices;
 
