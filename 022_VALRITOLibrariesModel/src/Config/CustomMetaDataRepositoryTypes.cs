@@ -22,6 +22,25 @@ namespace VALRITO.Libraries.Model.Config
         /// <summary>
         /// 1023 is all ten bits above combined.
         /// </summary>
-        All = 1023
+        All = 1023,
+
+        /// <summary>
+        /// Singular names for the single repository type of one item.
+        /// </summary>
+        Integration = Integrations,
+        Service = Services,
+        MessageType = MessageTypes,
+        EndPoint = EndPoints,
+        System = Systems,
+        Contract = Contracts,
+        Resource = Resources,
+        Article = Articles,
+
+        /// <summary>
+        /// Not part of All.
+        /// </summary>
+        Country = 1024,
+        ContractPrice = 2048,
+        LookUp = 4096
     }
 }

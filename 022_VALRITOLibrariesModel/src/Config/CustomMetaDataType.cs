@@ -17,5 +17,12 @@ namespace VALRITO.Libraries.Model.Config
         /// Values are explicit; new types must take unused numbers.
         /// </summary>
         MermaidDiagram = 11,
+        RepositoryItem = 12,
+        Static = 13,
+        Dynamic = 14,
+        MultiSelectHeader = 15,
+        DefaultTable = 16,
+        DefaultTableValue = 17,
+        CustomCurrency = 18,
     }
 }

@@ -8,5 +8,7 @@ namespace VALRITO.Libraries.Model.Config
         Default = 0,
         Advanced = 1,
         DisplayFieldConfiguration = 2,
+        OnDisplayFieldConfiguration = DisplayFieldConfiguration,
+        ShowCustomizedColumsOnDisplayFieldConfiguration = DisplayFieldConfiguration,
     }
 }

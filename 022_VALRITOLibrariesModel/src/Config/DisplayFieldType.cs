@@ -10,6 +10,13 @@ namespace VALRITO.Libraries.Model.Config
         SearchField = 3,
         EventComment = 4,
         ResourceDetail = 10,
-        ResourceDynamicValue = 11
+        ResourceDynamicValue = 11,
+
+        /// <summary>
+        /// Other names the data layer uses for event details and event comments.
+        /// </summary>
+        Event = EventDetail,
+        Comment = EventComment,
+        EventComments = EventComment
     }
 }

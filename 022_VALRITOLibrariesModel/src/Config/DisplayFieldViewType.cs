@@ -12,6 +12,7 @@ namespace VALRITO.Libraries.Model.Config
         LogView = 1,
         MonitorView = 2,
         AvailableFields = 4,
-        All = 7
+        All = 7,
+        Unknown = None
     }
 }

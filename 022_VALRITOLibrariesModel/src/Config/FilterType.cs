@@ -12,5 +12,10 @@ namespace VALRITO.Libraries.Model.Config
         SearchField = 3,
         EventComment = 4,
         ResourceDetail = 10,
+
+        /// <summary>
+        /// The basic event fields, i.e. the event details.
+        /// </summary>
+        Basic = EventDetail,
     }
 }

@@ -20,6 +20,25 @@ namespace VALRITO.Libraries.Model.Config
         /// <summary>
         /// BitwiseInteger holds flag-style integer values.
         /// </summary>
-        BitwiseInteger = 8
+        BitwiseInteger = 8,
+
+        /// <summary>
+        /// The SQL type names the searches use for the types above.
+        /// </summary>
+        NVarChar = Text,
+        Int = Integer,
+        Int32 = Integer,
+        BigInt = LongInteger,
+        Decimal = RealNumberWith2Decimals,
+        UniqueIdentifierOrGuid = GUID,
+        Float = Double,
+        DateTimeOffset = DateTimeWithOffset,
+        SecurityMask = BitwiseInteger,
+
+        /// <summary>
+        /// Compared by the monitor search; no field reports these yet.
+        /// </summary>
+        Bit = 9,
+        WideWWNSmallWideID = 10
     }
 }

@@ -19,6 +19,14 @@ namespace VALRITO.Libraries.Model.Config
         /// Fixed kinds are separate bits that can combine with an interval.
         /// </summary>
         Fixed_TimeOfDay = 16,
-        Fixed_DayOfMonth = 32
+        Fixed_DayOfMonth = 32,
+
+        /// <summary>
+        /// Buckets counted per log point; Hours and Days are the Hourly and Daily bits.
+        /// </summary>
+        Seconds = 64,
+        Minutes = 128,
+        Hours = Hourly,
+        Days = Daily
     }
 }

@@ -7,5 +7,11 @@ namespace VALRITO.Libraries.Model.Config
         /// </summary>
         Unrestricted = 0,
         Restricted = 1,
+
+        /// <summary>
+        /// Filter groups a log view offers as search fields, and those it always applies.
+        /// </summary>
+        SearchField = Unrestricted,
+        Restriction = Restricted,
     }
 }

@@ -13,6 +13,7 @@ namespace VALRITO.Libraries.Model.Log
         /// Zero means no direction bits, so HasFlag(Default) is always true.
         /// </summary>
         Default = 0,
+        Unknown = Default,
 
         Incoming = 1,
         Outgoing = 2,

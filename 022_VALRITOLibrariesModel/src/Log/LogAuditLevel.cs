@@ -14,6 +14,24 @@ namespace VALRITO.Libraries.Model.Log
         Warning = 2,
         Error = 3,
         Critical = 4,
-        DeleteInformation = 99
+        DeleteInformation = 99,
+
+        /// <summary>
+        /// Other names callers use for the levels above.
+        /// </summary>
+        Verbose = Debug,
+        Info = Information,
+        Informational = Information,
+        INFORMATION = Information,
+        Normal = Information,
+        Audit = Information,
+        Warn = Warning,
+        WARNING = Warning,
+        ErrorSystem = Error,
+        ElevatedError = Error,
+        Failures = Error,
+        Fatal = Critical,
+        High = Critical,
+        ElevatedCritical = Critical
     }
 }

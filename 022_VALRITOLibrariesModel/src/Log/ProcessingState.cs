@@ -10,6 +10,14 @@ namespace VALRITO.Libraries.Model.Log
         Processed = 1,
         CompletedWithWarnings = 2,
         Failed = 3,
-        Counted = 4
+        Counted = 4,
+
+        /// <summary>
+        /// Other names the services use: a new event is unprocessed, a partly processed one
+        /// completed with warnings.
+        /// </summary>
+        Created = Unprocessed,
+        PartialProcessed = CompletedWithWarnings,
+        FailedToProcess = Failed
     }
 }

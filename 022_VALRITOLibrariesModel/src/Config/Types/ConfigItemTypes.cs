@@ -86,6 +86,13 @@ namespace VALRITO.Libraries.Model.Config.Types
         MonitorAgentConfigurationBackup = 35,
         [ImplementsIsDeleted]
         MonitorAgent = 36,
+        /// <summary>
+        /// The name the query builder and the monitoring service use for monitor agents and their
+        /// configuration backups.
+        /// </summary>
+        [ImplementsIsDeleted]
+        Source = MonitorAgent,
+        SourceConfigurationBackup = MonitorAgentConfigurationBackup,
         [ImplementsIsDeleted]
         Stylesheet = 37,
         SystemParameter = 38,

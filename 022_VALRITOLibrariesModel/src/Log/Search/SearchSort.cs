@@ -7,6 +7,7 @@ namespace VALRITO.Libraries.Model.Log.Search
     public enum SearchSort
     {
         ASC,
-        DESC
+        DESC,
+        Descending = DESC
     }
 }
