@@ -1,7 +1,10 @@
 using System;
+using System.IO;
+using System.Net;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
+using System.Runtime.Serialization.Json;
 using System.ServiceModel.Web;
 using System.Text;
 using System.Xml;
@@ -74,10 +77,21 @@ namespace VALRITO.Libraries.Contracts.Formatters
             }
 
             string json;
-            using (XmlDictionaryReader reader = message.GetReaderAtBodyContents())
+            // Mono hands a raw body over as a message that carries it in a Stream property.
+            if (message.GetType().GetProperty("Stream")?.GetValue(message) is Stream stream)
             {
-                reader.ReadStartElement("Binary");
-                json = Encoding.UTF8.GetString(reader.ReadContentAsBase64());
+                using (var streamReader = new StreamReader(stream, Encoding.UTF8))
+                {
+                    json = streamReader.ReadToEnd();
+                }
+            }
+            else
+            {
+                using (XmlDictionaryReader reader = message.GetReaderAtBodyContents())
+                {
+                    reader.ReadStartElement("Binary");
+                    json = Encoding.UTF8.GetString(reader.ReadContentAsBase64());
+                }
             }
 
             if (!_wrapped)
@@ -99,32 +113,46 @@ namespace VALRITO.Libraries.Contracts.Formatters
 
         public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
         {
+            // The status, headers and content type the operation set on WebOperationContext go
+            // with the reply.
             var response = WebOperationContext.Current?.OutgoingResponse;
-            if (response != null && string.IsNullOrEmpty(response.ContentType))
+            var httpResponse = new HttpResponseMessageProperty();
+            if (response != null)
             {
-                response.ContentType = "application/json";
+                httpResponse.StatusCode = response.StatusCode;
+                httpResponse.StatusDescription = response.StatusDescription;
+                httpResponse.Headers.Add(response.Headers);
+            }
+            if (string.IsNullOrEmpty(httpResponse.Headers[HttpResponseHeader.ContentType]))
+            {
+                httpResponse.Headers[HttpResponseHeader.ContentType] = response?.ContentType ?? "application/json";
             }
 
-            var body = result == null ? new byte[0] : Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(result));
-            var reply = Message.CreateMessage(messageVersion, _operation.Messages[1].Action, new RawBodyWriter(body));
-            reply.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Raw));
+            Message reply;
+            if (result == null)
+            {
+                reply = Message.CreateMessage(messageVersion, _operation.Messages[1].Action, new EmptyBodyWriter());
+            }
+            else
+            {
+                var json = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(result));
+                reply = Message.CreateMessage(messageVersion, _operation.Messages[1].Action,
+                    JsonReaderWriterFactory.CreateJsonReader(json, XmlDictionaryReaderQuotas.Max));
+            }
+
+            reply.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
+            reply.Properties[HttpResponseMessageProperty.Name] = httpResponse;
             return reply;
         }
 
-        private class RawBodyWriter : BodyWriter
+        private class EmptyBodyWriter : BodyWriter
         {
-            private readonly byte[] _body;
-
-            public RawBodyWriter(byte[] body) : base(true)
+            public EmptyBodyWriter() : base(true)
             {
-                _body = body;
             }
 
             protected override void OnWriteBodyContents(XmlDictionaryWriter writer)
             {
-                writer.WriteStartElement("Binary");
-                writer.WriteBase64(_body, 0, _body.Length);
-                writer.WriteEndElement();
             }
         }
     }
