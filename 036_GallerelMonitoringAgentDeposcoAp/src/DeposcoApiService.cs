@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using Flurl;
 using Gallerel.Agent.Core.Services;
 using Gallerel.MonitoringAgent.Deposco.App.Helpers;
 using Gallerel.MonitoringAgent.Deposco.App.Helpers.Actions;
@@ -40,7 +39,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App
         /// </summary>
         public Task<PartnerSalesOrdersResponse> GetAllNewSalesOrders(string tradingPartner)
         {
-            return GetNewSalesOrders(tradingPartner, DeposcoApiHelper.NewSalesOrdersUrl(_configuration).SetQueryParam("tradingPartner", tradingPartner));
+            return GetNewSalesOrders(tradingPartner, DeposcoApiHelper.NewSalesOrdersUrl(_configuration, ("tradingPartner", tradingPartner)));
         }
 
         /// <summary>
@@ -50,12 +49,8 @@ namespace Gallerel.MonitoringAgent.Deposco.App
         public Task<PartnerSalesOrdersResponse> GetNewSalesOrdersOlderThanWarningTimeSpan(string tradingPartner, int maxNumberOfOrders)
         {
             var threshold = ActionsHelper.GetTimeSpanThreshold(_settingsService, _configuration.Name, tradingPartner, CategoryTypes.NEWSALESORDERS.CategoryId, out _);
-            var url = DeposcoApiHelper.NewSalesOrdersUrl(_configuration).SetQueryParams(new
-            {
-                tradingPartner,
-                createdBefore = (DateTimeOffset.UtcNow - threshold.WarningTimeSpan).ToString("o"),
-                pageSize = maxNumberOfOrders
-            });
+            var url = DeposcoApiHelper.NewSalesOrdersUrl(_configuration, ("tradingPartner", tradingPartner),
+                ("createdBefore", (DateTimeOffset.UtcNow - threshold.WarningTimeSpan).ToString("o")), ("pageSize", maxNumberOfOrders));
 
             return GetNewSalesOrders(tradingPartner, url);
         }
@@ -65,15 +60,15 @@ namespace Gallerel.MonitoringAgent.Deposco.App
         /// </summary>
         public Task<PartnerSalesOrdersResponse> GetNewSalesOrdersToShipBy(DateTimeOffset shipBy)
         {
-            return GetNewSalesOrders(null, DeposcoApiHelper.NewSalesOrdersUrl(_configuration).SetQueryParam("plannedShipBefore", shipBy.ToString("o")));
+            return GetNewSalesOrders(null, DeposcoApiHelper.NewSalesOrdersUrl(_configuration, ("plannedShipBefore", shipBy.ToString("o"))));
         }
 
-        private async Task<PartnerSalesOrdersResponse> GetNewSalesOrders(string tradingPartner, Url url)
+        private async Task<PartnerSalesOrdersResponse> GetNewSalesOrders(string tradingPartner, string url)
         {
             var response = new PartnerSalesOrdersResponse { PartnerName = tradingPartner };
             try
             {
-                using var request = new HttpRequestMessage(HttpMethod.Get, url.ToString());
+                using var request = new HttpRequestMessage(HttpMethod.Get, url);
                 request.Headers.Authorization = new AuthenticationHeaderValue("Basic",
                     new DeposcoAuthentication(_configuration.UserName, _configuration.Password).CreateAuthorizationHeader());
                 request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));

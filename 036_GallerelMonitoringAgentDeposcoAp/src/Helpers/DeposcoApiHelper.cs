@@ -1,4 +1,5 @@
-using Flurl;
+using System;
+using System.Linq;
 using Gallerel.MonitoringAgent.Deposco.App.Models.Settings;
 
 namespace Gallerel.MonitoringAgent.Deposco.App.Helpers
@@ -12,14 +13,17 @@ namespace Gallerel.MonitoringAgent.Deposco.App.Helpers
         public const string NewStatus = "New";
 
         /// <summary>
-        /// The tenant's new sales orders, e.g.
-        /// https://host/integration/TENANT/api/v1/orders?type=Sales%20Order&amp;status=New
+        /// The tenant's new sales orders, with those of the further query parameters that have a
+        /// value, e.g. https://host/integration/TENANT/api/v1/orders?type=Sales%20Order&amp;status=New&amp;tradingPartner=ACME
         /// </summary>
-        public static Url NewSalesOrdersUrl(DeposcoConfiguration configuration)
+        public static string NewSalesOrdersUrl(DeposcoConfiguration configuration, params (string Name, object Value)[] query)
         {
-            return configuration.APIBaseUri
-                .AppendPathSegments("integration", configuration.TenantCode, "api", "v1", "orders")
-                .SetQueryParams(new { type = SalesOrderType, status = NewStatus });
+            var parameters = new (string Name, object Value)[] { ("type", SalesOrderType), ("status", NewStatus) }
+                .Concat(query)
+                .Where(parameter => parameter.Value != null)
+                .Select(parameter => $"{parameter.Name}={Uri.EscapeDataString(parameter.Value.ToString())}");
+
+            return $"{configuration.APIBaseUri.TrimEnd('/')}/integration/{Uri.EscapeDataString(configuration.TenantCode)}/api/v1/orders?{string.Join("&", parameters)}";
         }
     }
 }
