@@ -6,8 +6,8 @@ using VALRITO.Libraries.Common.Generic;
 using VALRITO.Libraries.Contracts.DataContracts;
 using VALRITO.Libraries.Contracts.ServiceContracts;
 using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
-using VALRITO.Libraries.Models.Generic.Base.Data;
-using VALRITO.Libraries.Models.Generic.Converters;
+using VALRITO.Models.Generic.Base.Data;
+using VALRITO.Models.Generic.Converters;
 using VALRITO.Libraries.Service.Contracts;
 using Newtonsoft.Json;
 
@@ -59,10 +59,10 @@ namespace VALRITO.Libraries.Service
         }
 
         /// <summary>
-        /// Defaults to InternalEncrypted, so protected values stay encrypted in the output unless
+        /// Defaults to Encrypt, so protected values stay encrypted in the output unless
         /// the caller picks another mode.
         /// </summary>
-        public static string SettingsToJson<T>(T settingsModel, Formatting? formatting = null, ProtectedStringConverterSettings settings = ProtectedStringConverterSettings.InternalEncrypted)
+        public static string SettingsToJson<T>(T settingsModel, Formatting? formatting = null, ProtectedStringConverterSettings settings = ProtectedStringConverterSettings.Encrypt)
         {
             using (MemoryStream stream = new MemoryStream())
             {
@@ -78,15 +78,15 @@ namespace VALRITO.Libraries.Service
             }
         }
 
-        public static T JsonToSettings<T>(string json, ProtectedStringConverterSettings settings = ProtectedStringConverterSettings.InternalEncrypted)
+        public static T JsonToSettings<T>(string json, ProtectedStringConverterSettings settings = ProtectedStringConverterSettings.Encrypt)
         {
             using (StreamReader stream = new StreamReader(json.GenerateStreamFromString()))
             {
                 // Only externally encrypted input gets a replacement dictionary built from the raw
                 // json; every other mode passes null.
-                if (settings == ProtectedStringConverterSettings.ExternalEncrypted)
+                if (settings == ProtectedStringConverterSettings.Replace)
                 {
-                    return ReadSettings<T>(stream, settings, new ProtectedModelReplacementDictionary(json));
+                    return ReadSettings<T>(stream, settings, new ProtectedModelReplacementDictionary(json.GenerateStreamFromString()));
                 }
 
                 return ReadSettings<T>(stream, settings, null);

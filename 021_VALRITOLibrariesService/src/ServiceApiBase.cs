@@ -11,7 +11,6 @@ using System.Reflection;
 using System.ServiceModel.Web;
 using System.Text;
 using System.Net;
-using VALRITO.Libraries.Common.Diagnostics;
 using VALRITO.Libraries.Common.Generic;
 using VALRITO.Libraries.Models.Generic.Diagnostics;
 using VALRITO.Libraries.Service.Contracts;
@@ -26,10 +25,10 @@ using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
 using System.Security.Principal;
 using VALRITO.Libraries.Models.Generic;
 using VALRITO.Libraries.Service.WorkItems;
-using VALRITO.Libraries.Models.Generic.File;
+using VALRITO.Models.Generic.File;
 using Flurl;
-using VALRITO.Libraries.Models.Generic.Base.Data;
-using VALRITO.Libraries.Models.Generic.Converters;
+using VALRITO.Models.Generic.Base.Data;
+using VALRITO.Models.Generic.Converters;
 
 namespace VALRITO.Libraries.Service
 {
@@ -108,7 +107,7 @@ namespace VALRITO.Libraries.Service
                 {
                     information = new Information()
                     {
-                        Type = ArtifactType.Service,
+                        Type = ArtifactType.WindowsService,
                         Version = _version,
                         Properties = new Dictionary<string, string>()
                     };
@@ -311,7 +310,7 @@ namespace VALRITO.Libraries.Service
                     ContentType = "application/octet-stream",
                     Size = file.Length,
                     Content = file,
-                    Format = FileFormat.Binary
+                    Format = FileFormat.ZIP
                 };
 
                 var collection = CreateCollection_SingleOk(service);
@@ -438,7 +437,7 @@ namespace VALRITO.Libraries.Service
         public static void WriteSettings<T>(StreamWriter streamWriter, T settingsModel, Formatting? formatting = null)
         {
             // The public overload always encrypts protected values on write.
-            WriteSettings<T>(streamWriter, settingsModel, formatting, ProtectedStringConverterSettings.EncryptValuesOnSerialization);
+            WriteSettings<T>(streamWriter, settingsModel, formatting, ProtectedStringConverterSettings.Encrypt);
         }
 
         /// <summary>
@@ -477,7 +476,7 @@ namespace VALRITO.Libraries.Service
 
         /// <summary>
         /// Reads the file named by the SettingsFile app setting. Protected values are left as
-        /// stored (NoInteractions).
+        /// stored (Default).
         /// </summary>
         public static T ReadFromSettingsFileJson<T>()
         {
@@ -494,7 +493,7 @@ namespace VALRITO.Libraries.Service
         /// <param name="streamReader"></param>
         public static T ReadSettings<T>(StreamReader streamReader)
         {
-            return ReadSettings<T>(streamReader, ProtectedStringConverterSettings.NoInteractions);
+            return ReadSettings<T>(streamReader, ProtectedStringConverterSettings.Default);
         }
 
         /// <summary>
@@ -511,7 +510,7 @@ namespace VALRITO.Libraries.Service
                 var serializer = new JsonSerializer();
 
                 // Only this mode uses the replacement dictionary; every other mode ignores it.
-                if (settings == ProtectedStringConverterSettings.OnlyDecryptValuesOnDeSerializationDoNotEncryptBeforeWriting)
+                if (settings == ProtectedStringConverterSettings.Replace)
                 {
                     serializer.Converters.Add(new ProtectedStringConverter(replacementDictionary));
                 }

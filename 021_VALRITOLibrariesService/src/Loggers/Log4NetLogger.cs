@@ -1,4 +1,5 @@
 using VALRITO.Libraries.Models.Generic.Diagnostics;
+using LogMessage = VALRITO.Models.Generic.Diagnostics.LogMessage;
 using log4net;
 using log4net.Config;
 using log4net.Core;
@@ -68,7 +69,7 @@ namespace VALRITO.Libraries.Service.Loggers
         /// <param name="exception">The exception.</param>
         public void LogInformation(string message, Exception exception = null)
         {
-            Log(message, LogLevel.Information, exception);
+            Log(message, LogLevel.INFO, exception);
         }
 
         /// <summary>
@@ -78,7 +79,7 @@ namespace VALRITO.Libraries.Service.Loggers
         /// <param name="exception">The exception.</param>
         public void LogError(string message, Exception exception = null)
         {
-            Log(message, LogLevel.Error, exception);
+            Log(message, LogLevel.ERROR, exception);
         }
 
         /// <summary>
@@ -90,7 +91,7 @@ namespace VALRITO.Libraries.Service.Loggers
         {
             if (_settings.EnableDebugOutput)
             {
-                Log(message, LogLevel.Debug, exception);
+                Log(message, LogLevel.DEBUG, exception);
             }
         }
 
@@ -101,7 +102,7 @@ namespace VALRITO.Libraries.Service.Loggers
         /// <param name="exception">The exception.</param>
         public void LogWarning(string message, Exception exception = null)
         {
-            Log(message, LogLevel.Warning, exception);
+            Log(message, LogLevel.WARNING, exception);
         }
 
         /// <summary>
@@ -111,7 +112,7 @@ namespace VALRITO.Libraries.Service.Loggers
         /// <param name="exception">The exception.</param>
         public void LogFatal(string message, Exception exception = null)
         {
-            Log(message, LogLevel.Fatal, exception);
+            Log(message, LogLevel.FATAL, exception);
         }
 
         /// <summary>
@@ -120,23 +121,23 @@ namespace VALRITO.Libraries.Service.Loggers
         /// <param name="message">The message.</param>
         /// <param name="level">The log level. If LogLevel is debug and debug output is disabled, the message is not logged.</param>
         /// <param name="exception">The exception.</param>
-        public void Log(string message, LogLevel level = LogLevel.Debug, Exception exception = null)
+        public void Log(string message, LogLevel level = LogLevel.DEBUG, Exception exception = null)
         {
             switch (level)
             {
-                case LogLevel.Debug:
+                case LogLevel.DEBUG:
                     // Debug messages are dropped unless debug output is enabled; the other levels
                     // are always written.
                     if (_settings.EnableDebugOutput)
                         _log.Debug(message, exception);
                     break;
-                case LogLevel.Error:
+                case LogLevel.ERROR:
                     _log.Error(message, exception);
                     break;
-                case LogLevel.Fatal:
+                case LogLevel.FATAL:
                     _log.Fatal(message, exception);
                     break;
-                case LogLevel.Warning:
+                case LogLevel.WARNING:
                     _log.Warn(message, exception);
                     break;
                 // Information and any unlisted level are written at Info.

@@ -38,6 +38,15 @@ namespace  VALRITO.Libraries.Service.WorkItems.Base
         /// <summary>
         /// Indicates that the work item has been suspended. Suspended workers can be resumed.
         /// </summary>
-        Suspended = 0x40
+        Suspended = 0x40,
+
+        /// <summary>
+        /// Other names callers use for the states above.
+        /// </summary>
+        StopPending = StopRequested,
+        Stopping = StopRequested,
+        StoppingRequested = StopRequested,
+        Stop = Stopped,
+        Paused = Suspended
     }
 }
