@@ -5,7 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using LazyCache;
 using VALRITO.Libraries.Common.Assemblies;
+using VALRITO.Libraries.Common.Cache;
 using VALRITO.Libraries.Common.EDI;
 using VALRITO.Libraries.Common.Generic;
 using VALRITO.Libraries.Common.ProductSecurity;
@@ -65,6 +67,20 @@ namespace Backend.Tests.Core.Common
             Assert.Equal("1 day, 2 hours, 4.5 seconds", TimeSpans.ToReadableString(TimeSpans.Floor(span, 1), 1, TimeSpans.DisplayFormat.Complete));
             Assert.Equal("-0.35s", TimeSpan.FromMilliseconds(-350).ToReadableString());
             Assert.Equal("3m", TimeSpan.FromMinutes(3).ToReadableString());
+        }
+
+        [Fact]
+        public void Caches_OfOneName_AreSharedAndListTheirKeys()
+        {
+            var name = Guid.NewGuid().ToString();
+            IAppCache first = new CachingService(CacheManager.Instance.GetCache(name));
+            IAppCache second = new CachingService(CacheManager.Instance.GetCache(name));
+
+            first.Add("Roles_1", 1);
+
+            Assert.Equal(1, second.Get<int>("Roles_1"));
+            Assert.Equal(new[] { "Roles_1" }, ((NamedCacheProvider)second.CacheProvider).Keys);
+            Assert.Empty(CacheManager.Instance.GetCache(name + "2").Keys);
         }
 
         [Fact]
