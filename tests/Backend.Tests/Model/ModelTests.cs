@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.Linq;
+using VALRITO.Libraries.Model.Config;
+using VALRITO.Libraries.Model.Config.Comparers;
+using VALRITO.Libraries.Model.Queries;
+using Xunit;
+
+namespace Backend.Tests.Model
+{
+    public class TimeIntervalTests
+    {
+        [Theory]
+        [InlineData(TimeUnit.Weeks, 2, "2024-02-14")]
+        [InlineData(TimeUnit.Months, 1, "2024-02-29")] // calendar month from Jan 31
+        [InlineData(TimeUnit.Years, 1, "2025-01-31")]
+        public void Add_FollowsTheUnit(TimeUnit unit, int quantity, string expected)
+        {
+            var interval = new TimeInterval { Quantity = quantity, Unit = unit };
+            Assert.Equal(DateTime.Parse(expected), interval.Add(new DateTime(2024, 1, 31)));
+        }
+
+        [Fact]
+        public void ToTimeSpan_AndUnknownUnit()
+        {
+            Assert.InRange(new TimeInterval { Quantity = 3, Unit = TimeUnit.Hours }.ToTimeSpan().TotalSeconds, 3 * 3600 - 1, 3 * 3600 + 1);
+            Assert.Throws<ArgumentException>(() => new TimeInterval { Quantity = 1, Unit = (TimeUnit)99 }.Add(DateTime.Now));
+        }
+    }
+
+    public class ComparerTests
+    {
+        [Fact]
+        public void IdComparer_ExceptKeepsTheItemType()
+        {
+            var oldRoles = new List<Role> { new Role { RoleId = 1 }, new Role { RoleId = 2 } };
+            List<Role> removed = oldRoles.Except(new List<Role> { new Role { RoleId = 2 } }, new Role_Id_Comparer()).ToList();
+            Assert.Equal(1, removed.Single().RoleId);
+        }
+
+        [Fact]
+        public void TransportContract_EndPointsMatchOnTheirUniqueKey()
+        {
+            TransportContract Contract(string name, Direction direction) => new TransportContract
+            {
+                Name = "TC",
+                MessageTypes = new List<MessageType>(),
+                EndPoints = new List<EndPoint> { new EndPoint { Name = name, URI = "file://in", DirectionId = direction } }
+            };
+
+            var comparer = new TransportContract_Data_Comparer();
+            Assert.True(comparer.Equals(Contract("Port", Direction.Receive), Contract("PORT", Direction.Receive)));
+            Assert.False(comparer.Equals(Contract("Port", Direction.Receive), Contract("Port", Direction.Send)));
+        }
+
+        [Fact]
+        public void Repository_CustomFieldValuesCompareAsSets()
+        {
+            Integration Item(params string[] values) => new Integration
+            {
+                Name = "I",
+                CustomFields = new List<CustomField> { new CustomField { CustomFieldId = 7, CustomValues = values.Select(v => new CustomValue { Value = v }).ToList() } },
+                CustomMetaDatas = new List<CustomMetaData>()
+            };
+
+            var comparer = new Repository_Data_Comparer(false);
+            Assert.True(comparer.Equals(Item("a", "b"), Item("b", "a")));
+            Assert.False(comparer.Equals(Item("a", "b"), Item("a", "c")));
+        }
+    }
+
+    public class QueryTests
+    {
+        [Fact]
+        public void OrderedPagedResult_PagesFromOne()
+        {
+            var limit = new OrderedPagedResult(false, "Name") { NumberOfItems = 20, Page = 3 };
+            Assert.True(limit.UsePages);
+            Assert.Equal("BETWEEN 41 AND 60", limit.SqlBetween);
+            Assert.Equal("Name DESC", limit.OrderBy);
+
+            Assert.False(new OrderedPagedResult(true, " ").UsePages);
+            Assert.Null(new OrderedPagedResult(true, " ").OrderBy);
+        }
+
+        [Fact]
+        public void CustomValue_FileRequiredOnlyWhenChanged()
+        {
+            bool Valid(CustomValue cv) => Validator.TryValidateObject(cv, new ValidationContext(cv), new List<ValidationResult>(), true);
+
+            Assert.True(Valid(new CustomValue { Value = "v" }));
+            Assert.False(Valid(new CustomValue { Value = "v", FileChanged = true }));
+            Assert.True(Valid(new CustomValue { Value = "v", FileChanged = true, FileBase64 = "AA==" }));
+        }
+    }
+}
