@@ -3,7 +3,7 @@ using VALRITO.Libraries.Common.Generic;
 using VALRITO.Libraries.Common.Sql;
 using VALRITO.Libraries.Models.Generic.Artifacts;
 using VALRITO.Libraries.Models.Generic.Base.SQL.AvailabilityGroups;
-using VALRITO.Libraries.Models.Generic.Base.Windows;
+using VALRITO.Models.Generic.Base.Windows;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

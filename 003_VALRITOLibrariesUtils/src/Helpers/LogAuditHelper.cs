@@ -41,7 +41,7 @@ namespace VALRITO.Libraries.Utils.Helpers
         /// <param name="source"></param>
         /// <param name="function"></param>
         /// <param name="requestSource"></param>
-        public LogAuditHelper(string source, string function ,string requestSource)
+        public LogAuditHelper(string source, string function ,string requestSource = null)
         {
             Source = source;
             Function = function;
