@@ -13,7 +13,7 @@ namespace VALRITO.Libraries.Model.Log
     {
         public Guid EventId { get; set; }
         public DateTimeOffset LogDateTime { get; set; }
-        public long? AgentSourceId { get; set; }
+        public long AgentSourceId { get; set; }
         public int? EventNumber { get; set; }
         public string LogText { get; set; }
         public long? LogStatusId { get; set; }
@@ -46,7 +46,7 @@ namespace VALRITO.Libraries.Model.Log
         public string EndpointUri { get; set; }
         public string EndpointName { get; set; }
         public int? EndpointDirection { get; set; }
-        public int? EndpointTypeId { get; set; }
+        public int EndpointTypeId { get; set; }
         public EventDirection? EventDirection { get; set; }
         public Guid? MessageGuid { get; set; }
         public int? MessageTypeId { get; set; }
