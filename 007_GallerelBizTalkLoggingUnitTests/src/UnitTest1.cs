@@ -9,9 +9,10 @@ namespace Gallerel.BizTalk.Logging.UnitTests
         public void TestMethod1()
         {
             BusinessLogger businessLogger = new BusinessLogger();
-            // This folder is hard-coded; the test depends on it existing or being creatable on the
-            // machine.
+            // This folder is hard-coded; the test creates the folder Write puts the file in (under
+            // Mono with MONO_IOMAP=all that is the relative folder C:/Temp/BizTalk/Gallerel/Logging).
             businessLogger.OutputPath = @"C:\Temp\BizTalk\Gallerel\Logging\";
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.Combine(businessLogger.OutputPath, "LogEvent.json")));
             businessLogger.LogAgentValueId = 42;
             businessLogger.EndPointUri = @"C:\Temp\JaneSample.txt";
             businessLogger.LogStatus = 1;
