@@ -45,6 +45,22 @@ namespace VALRITO.Libraries.Models.Update.Base
       return host;
     }
 
+    /// <summary>
+    /// True for a server\instance value.
+    /// </summary>
+    public bool HasInstance()
+    {
+      return ( _value.IndexOf(INSTANCE_SPLIT) != -1 );
+    }
+
+    /// <summary>
+    /// The value without a ",port" part, e.g. host\instance for host\instance,1433.
+    /// </summary>
+    public string ToStringWithoutPortConfig()
+    {
+      return ( _value.Split(',')[0] );
+    }
+
     public string GetInstance()
     {
       string instanceName = string.Empty;
