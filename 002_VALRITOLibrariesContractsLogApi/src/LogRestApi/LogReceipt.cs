@@ -9,7 +9,7 @@ namespace VALRITO.Libraries.Contracts.LogRestApi
     {
         public Guid EventId { get; set; }
         public LogReceiptStatus Status { get; set; }
-        public int EventNumber { get; set; }
+        public long EventNumber { get; set; }
         public string ErrorMessage { get; set; }
     }
 
