@@ -39,7 +39,7 @@ namespace VALRITO.Libraries.CoreServices
             // not leave two hosts open.
             if (_webServiceHost != null)
             {
-                Log("Closing the Web Service Host that is now also expected to close", LogLevel.Important);
+                Log("Closing the Web Service Host that is now also expected to close", LogLevel.INFO);
                 _webServiceHost.Close();
             }
 
