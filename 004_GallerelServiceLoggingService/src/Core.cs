@@ -8,7 +8,6 @@ using Gallerel.Service.LoggingService.WorkItems;
 using System.Collections.Concurrent;
 using System.Configuration;
 using System.Diagnostics;
-using VALRITO.Libraries.Api.Lib.LogRestApi;
 using VALRITO.Libraries.Common.Cache;
 using VALRITO.Libraries.Common.Generic;
 using VALRITO.Libraries.Common.Products.Core;

@@ -1,7 +1,6 @@
 using VALRITO.Libraries.Api;
 using VALRITO.Libraries.Api.Extensions;
 using VALRITO.Libraries.Common.Cache;
-using VALRITO.Libraries.Common.Configuration;
 using VALRITO.Libraries.Common.Generic;
 using VALRITO.Libraries.Contracts.ServiceContracts;
 using VALRITO.Libraries.Core;
@@ -35,7 +34,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using VALRITO.Libraries.Contracts.LogApi;
-using VALRITO.Libraries.Model.Api.v1_0.Requests;
 
 namespace Gallerel.Service.LoggingService
 {
@@ -89,6 +87,18 @@ namespace Gallerel.Service.LoggingService
             }
 
             return Response_Ok_WithEtag(response);
+        }
+
+        /// <inheritdoc />
+        public override ApiCollection Configuration()
+        {
+            return Response_NotImplemented();
+        }
+
+        /// <inheritdoc />
+        public override ApiCollection SaveConfiguration(string configuration)
+        {
+            return Response_NotImplemented();
         }
 
         public ApiCollection SearchFieldExpressionTest(ExpressionTest expressionTest)
@@ -590,10 +600,10 @@ namespace Gallerel.Service.LoggingService
                 var eventManager = new EventManager(_settings.ConnectionString, _currentUser);
                 var logDatabasesManager = new LogDatabasesManager(_settings.ConnectionString, _currentUser);
 
-                // These are System.Runtime.Caching entries for search fields per message type, in
-                // the active and archive databases. They are dropped before any re-index starts,
-                // so the work that follows reads current mappings.
-                var logDatabasesCache = new Cache();
+                // These are the event processing work items' cache entries for search fields per
+                // message type, in the active and archive databases. They are dropped before any
+                // re-index starts, so the work that follows reads current mappings.
+                var logDatabasesCache = new CachingService(CacheManager.Instance.GetCache(nameof(EventProcessingHelper)));
 
                 logDatabasesCache.Remove(((ExtendedServiceSettings) _settings).CacheKey_SearchFieldsInMessageTypes_ActiveDatabase);
                 logDatabasesCache.Remove(((ExtendedServiceSettings) _settings).CacheKey_SearchFieldsInMessageTypes_ArchiveDatabase);
@@ -683,7 +693,7 @@ namespace Gallerel.Service.LoggingService
                 var eventManager = new EventManager(_settings.ConnectionString, _currentUser);
                 var logDatabasesManager = new LogDatabasesManager(_settings.ConnectionString, _currentUser);
 
-                var logDatabasesCache = new Cache();
+                var logDatabasesCache = new CachingService(CacheManager.Instance.GetCache(nameof(EventProcessingHelper)));
 
                 logDatabasesCache.Remove(((ExtendedServiceSettings) _settings).CacheKey_SearchFieldsInMessageTypes_ActiveDatabase);
                 logDatabasesCache.Remove(((ExtendedServiceSettings) _settings).CacheKey_SearchFieldsInMessageTypes_ArchiveDatabase);
@@ -762,7 +772,7 @@ namespace Gallerel.Service.LoggingService
                 var count = 0;
 
                 foreach (var logDatabase in logDatabases)
-                    count += eventManager.ReindexMessageType(messageType.MessageTypeId.Value, logDatabase, correlationId: correlationId);
+                    count += eventManager.ReindexMessageType(messageType.MessageTypeId.Value, logDatabase, null, null, correlationId: correlationId);
 
                 ewh.Set();
 

@@ -6,7 +6,6 @@ using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.DAL;
 using System.Xml.XPath;
 using VALRITO.Libraries.Service;
-using VALRITO.Libraries.Model.Config.Xml;
 using VALRITO.Libraries.Utils;
 
 using Gallerel.Service.LoggingService;

@@ -76,7 +76,7 @@ namespace Gallerel.Service.LoggingService.WorkItems
                 // by StartDate. An exception for one database ends the whole loop, and the
                 // remaining databases are left uncleaned.
                 foreach (var logDatabase in
-                    logDatabasesManager.SelectAllNoneActive(getInactive: false).OrderByDescending(lt => lt.StartDate).ToList())
+                    logDatabasesManager.SelectAllNoneActive(false).OrderByDescending(lt => lt.StartDate).ToList())
                 {
 
                     if (includeIntegrationArea)

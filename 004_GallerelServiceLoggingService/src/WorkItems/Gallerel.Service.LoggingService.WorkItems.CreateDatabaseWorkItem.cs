@@ -14,6 +14,7 @@ using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Model.Config.SystemParameters;
 using VALRITO.Libraries.Model.Log;
 using VALRITO.Libraries.Models.Generic.Base.SQL;
+using ServerInstance = VALRITO.Libraries.Models.Update.Base.ServerInstance;
 using VALRITO.Libraries.Models.Generic.Base.SQL.AvailabilityGroups;
 using VALRITO.Libraries.Service.Contracts;
 using VALRITO.Libraries.Utils;
@@ -248,7 +249,7 @@ namespace Gallerel.Service.LoggingService.WorkItems
                             // A failure is only promoted to CriticalErrorException while no Log
                             // Database exists at all. Once there is at least one, logging can
                             // continue on it.
-                            if (logDatabasesManager.CountAll() == 0)
+                            if (logDatabasesManager.CountAll("") == 0)
                             {
                                 // Save for now as critical exception
                                 CriticalErrorException = ex;
@@ -612,7 +613,7 @@ namespace Gallerel.Service.LoggingService.WorkItems
                     _microsoftSqlServerManager.AvailabilityGroupAddDatabaseOnPrimary(_alwaysOnHighAvailabilityGroup, newDatabaseName);
 
                     // Check if we have any secondary replica with SeedingMode equal to Manual
-                    if (_alwaysOnHighAvailabilityGroup.GetSecondaryReplicas().Any(r => r.SeedingMode == SeedingMode.Manual))
+                    if (_alwaysOnHighAvailabilityGroup.GetSecondaryReplicas().Any(r => r.SeedingMode == SeedingMode.MANUAL))
                     {
                         // Wait a few seconds before trying to join on secondary replicas
                         Thread.Sleep(2500);
@@ -932,7 +933,7 @@ namespace Gallerel.Service.LoggingService.WorkItems
             if (string.IsNullOrEmpty(_sqlPackagePath) || !File.Exists(_sqlPackagePath))
             {
                 var tempSQLPackagePath = _sqlPackagePath;
-                _sqlPackagePath = IMDatabase.FindSqlPackage();
+                _sqlPackagePath = IMDatabase.FindSqlPackage(Environment.MachineName);
 
                 if (_sqlPackagePath != tempSQLPackagePath)
                 {

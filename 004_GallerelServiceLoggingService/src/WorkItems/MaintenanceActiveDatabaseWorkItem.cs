@@ -8,7 +8,7 @@ using VALRITO.Libraries.CoreServices;
 using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Model.Config.SystemParameters;
 using VALRITO.Libraries.Model.Log;
-using VALRITO.Libraries.Models.Generic.Base.Time;
+using VALRITO.Models.Generic.Base.Time;
 using VALRITO.Libraries.Service.Contracts;
 using VALRITO.Libraries.Service.WorkItems.Base;
 using VALRITO.Libraries.Utils.Helpers;

@@ -159,7 +159,7 @@ namespace Gallerel.Service.LoggingService.BizTalk.Helpers
                 }
 
                 // Record message type from context
-                messageTypeNameFromcontext = DataDictionary.GetStringValueFromDictionary(contextProperties, DefaultContexProperties.MessageTypeNameFromBizTalk);
+                messageTypeNameFromcontext = DataDictionary.GetStringValueFromDictionary(contextProperties, VALRITO.Libraries.Contracts.LogRestApi.DefaultContextProperties.MessageTypeNameFromBizTalk);
 
                 // The context type is only taken when it is non-blank and differs from the
                 // original type. Otherwise the caller's messageTypeName is returned unchanged.
