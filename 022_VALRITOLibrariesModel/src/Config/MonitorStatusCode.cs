@@ -16,6 +16,11 @@ namespace VALRITO.Libraries.Model.Config
 
         UNAVAILABLE,
 
-        CONNECTION_ERROR
+        CONNECTION_ERROR,
+
+        /// <summary>
+        /// No status could be worked out for a monitor view.
+        /// </summary>
+        ConfigurationNotValid
     }
 }
