@@ -54,7 +54,7 @@ namespace VALRITO.Libraries.Plugins.Core.CustomFieldPlugin.Models
 
     public class SearchFieldValue
     {
-        public long? SearchFieldValueId { get; set; }
+        public Guid? SearchFieldValueId { get; set; }
         public int? SearchFieldId { get; set; }
         public string Name { get; set; }
         public string Value { get; set; }
