@@ -3,6 +3,7 @@ namespace Gallerel.Service.MonitoringService
     using VALRITO.Libraries.Common;
     using VALRITO.Libraries.Common.Cache;
     using VALRITO.Libraries.Common.Generic;
+    using Assemblies = VALRITO.Libraries.Common.Assemblies;
     using VALRITO.Libraries.Core;
     using VALRITO.Libraries.Model.Log;
     using VALRITO.Libraries.Plugins.Core.Alarms;
@@ -93,14 +94,14 @@ namespace Gallerel.Service.MonitoringService
             if (exists == false)
                 throw new ArgumentException("Folder '" + _alarmPluginsFolderValue.Value + "' does not exist or is not accessible for the service. Make sure that the system parameter " + SystemParameterKeys.AlarmPluginsFolder + " points to a valid accessible folder for plugins.");
 
-            this.auditManager.Save("Monitoring Service", "", "Alarm plugin folder exists '" + _alarmPluginsFolderValue.Value + "'.", SequentialGuid.NewSequentialGuid());
+            this.auditManager.Save("Monitoring Service", "", "Alarm plugin folder exists '" + _alarmPluginsFolderValue.Value + "'.", SequentialGuid.NewSequentialGuid(), 0, LogAuditLevel.Information);
             this.Log("Alarm plugin folder found " + _alarmPluginsFolderValue.Value + ".");
 
             // This file is deleted from the plugins folder before loading, so it never takes part
             // in the sync. Without this step it would be loaded like any other "*.dll".
-            if (File.Exists(System.IO.Path.Combine(_alarmPluginsFolderValue.Value, "IM.Plugin.Alarm.Email.dll")))
+            if (File.Exists(global::System.IO.Path.Combine(_alarmPluginsFolderValue.Value, "IM.Plugin.Alarm.Email.dll")))
             {
-                File.Delete(System.IO.Path.Combine(_alarmPluginsFolderValue.Value, "IM.Plugin.Alarm.Email.dll"));
+                File.Delete(global::System.IO.Path.Combine(_alarmPluginsFolderValue.Value, "IM.Plugin.Alarm.Email.dll"));
             }
 
             // firstRun only adds the count of found plugins to the interactive log.
@@ -122,10 +123,10 @@ namespace Gallerel.Service.MonitoringService
         private bool UpdatePluginsFolderToGallerel5from4(bool foundFolder)
         {
             var folder = Path.GetDirectoryName(this._alarmPluginsFolderValue.Value);
-            if (Strings.Compare(System.IO.Path.GetFileName(folder), "IM Monitoring Service", true))
+            if (Strings.Compare(global::System.IO.Path.GetFileName(folder), "IM Monitoring Service", true))
             {
                 folder = Path.GetDirectoryName(folder);
-                var newDefaultFolder = System.IO.Path.Combine(folder, "Monitoring Service", "plugins");
+                var newDefaultFolder = global::System.IO.Path.Combine(folder, "Monitoring Service", "plugins");
 
                 foundFolder = Directory.Exists(newDefaultFolder);
 

@@ -1,4 +1,5 @@
 using System;
+using LazyCache;
 using System.Configuration;
 using System.Diagnostics;
 using System.ServiceModel;
@@ -6,14 +7,11 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Security;
 using VALRITO.Libraries.Api;
 using VALRITO.Libraries.Common;
-using VALRITO.Libraries.Common.Console;
 using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Common.Net;
 using VALRITO.Libraries.Common.ProductSecurity;
 using VALRITO.Libraries.Contracts.ServiceContracts;
 using VALRITO.Libraries.Core;
 using VALRITO.Libraries.CoreServices;
-using VALRITO.Libraries.CoreServices.Models;
 using VALRITO.Libraries.Model.Core;
 using VALRITO.Libraries.Models.Generic.Artifacts;
 using VALRITO.Libraries.Models.Generic.Artifacts.Extensions;
@@ -21,6 +19,8 @@ using VALRITO.Libraries.Service.Contracts;
 using VALRITO.Libraries.Service.WorkItems.Base;
 using Gallerel.Service.MonitoringService.Models;
 using Gallerel.Service.MonitoringService.WorkItems;
+
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Backend.Tests")]
 
 namespace Gallerel.Service.MonitoringService;
 
@@ -98,7 +98,7 @@ public class Core : CoreServiceWorkItemController
         // BEFORE - the order is important do not change
         var pluginCheckerWorkerItem = new PluginCheckerWorkerItem(_checkForPluginChangesInterval, _currentUser, ref _settings);
         workItemController.AddWorkItem(pluginCheckerWorkerItem);
-        pluginCheckerWorkerItem.Start();
+        pluginCheckerWorkerItem.Start(true);
         // Blocks until the first plugin check completes, because source sync, auto-healing and
         // notifications depend on the downloaded plugins.
         pluginCheckerWorkerItem.CompletedRun.WaitOne(); // Wait until Plugins are downloaded

@@ -82,7 +82,7 @@ namespace Gallerel.Service.MonitoringService
 
             auditManager.Save("Monitoring Service", "",
                 string.Concat("CustomField plugin folder exists '",
-                    _customFieldPluginsFolderValue.Value, "'."), SequentialGuid.NewSequentialGuid());
+                    _customFieldPluginsFolderValue.Value, "'."), SequentialGuid.NewSequentialGuid(), 0, LogAuditLevel.Information);
             Log("CustomField plugin folder found " + _customFieldPluginsFolderValue.Value + ".");
 
             // The first sync runs inside the constructor. Any exception other than

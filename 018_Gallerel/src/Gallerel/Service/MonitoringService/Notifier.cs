@@ -2,7 +2,6 @@ using VALRITO.Libraries.Common;
 using VALRITO.Libraries.Common.Cache;
 using VALRITO.Libraries.Common.ProductSecurity;
 using VALRITO.Libraries.Contracts;
-using VALRITO.Libraries.Contracts.Attributes;
 using VALRITO.Libraries.Core;
 using VALRITO.Libraries.Models.Generic.ProductSecurity;
 using VALRITO.Libraries.Model.Config;
@@ -61,7 +60,7 @@ namespace Gallerel.Service.MonitoringService
             Stopwatch sw = new Stopwatch();
             sw.Start();
 
-            _cache = new CachingService((System.Runtime.Caching.ObjectCache)CacheManager.Instance.GetCache(settings.ConnectionString));
+            _cache = new CachingService(CacheManager.Instance.GetCache(settings.ConnectionString));
 
             _auditManager = new AuditManager(settings.ConnectionString, currentUser);
             _resourceManager = new ResourceManager(settings.ConnectionString, currentUser);
@@ -310,7 +309,7 @@ namespace Gallerel.Service.MonitoringService
                         }
                         // Views with a scheduled alarm take part on every resource change even
                         // when the view status is unchanged.
-                        bool doScheduledAlarm = mv.Alarms.Any(a => a.AlarmTriggerType == AlarmTriggerTypes.Schedule);
+                        bool doScheduledAlarm = mv.Alarms.Any(a => a.AlarmTriggerType == AlarmTriggerTypes.ResourceState);
 
                         if (monitorViewStatus != oldMonitorViewStatus || doScheduledAlarm)
                         {
@@ -320,7 +319,7 @@ namespace Gallerel.Service.MonitoringService
                             // status change sends all of the view's alarms.
                             if (monitorViewStatus == oldMonitorViewStatus && doScheduledAlarm)
                             {
-                                alarmsToExecute = mv.Alarms.Where(a => a.AlarmTriggerType == AlarmTriggerTypes.Schedule).ToList();
+                                alarmsToExecute = mv.Alarms.Where(a => a.AlarmTriggerType == AlarmTriggerTypes.ResourceState).ToList();
                             }
                             AddAlarmGroups(r, mv, alarmsToExecute);
                         }
@@ -335,7 +334,7 @@ namespace Gallerel.Service.MonitoringService
         /// </summary>
         private bool IsBeingAutoHealed(Resource resource)
         {
-            if (resource.AutoHealings != null && resource.AutoHealings.Any(ah => ah.IsActive && !ah.IsDeleted && ah.PostponeAlerts && ah.StatusCode == resource.StatusCode && (ah.State == AutoHealingState.Idle || ah.State == AutoHealingState.Processing)))
+            if (resource.AutoHealings != null && resource.AutoHealings.Any(ah => ah.IsActive && !ah.IsDeleted && ah.PostponeAlerts && ah.StatusCode == resource.StatusCode && (ah.State == AutoHealingState.IDLE || ah.State == AutoHealingState.PENDING)))
             {
                 return true;
             }

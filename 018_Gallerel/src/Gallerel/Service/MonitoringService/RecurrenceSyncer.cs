@@ -52,15 +52,15 @@ public class RecurrenceSyncer
     /// </summary>
     private TimeInterval GetTimeInterval(AlarmRecurrence r)
     {
-        if (r.LastSentStatusCode == MonitorStatusCode.Ok)
+        if (r.LastSentStatusCode == MonitorStatusCode.OK)
             return r.OkTimeInterval;
-        if (r.LastSentStatusCode == MonitorStatusCode.Warning)
+        if (r.LastSentStatusCode == MonitorStatusCode.WARNING)
             return r.WarningTimeInterval;
-        if (r.LastSentStatusCode == MonitorStatusCode.Error)
+        if (r.LastSentStatusCode == MonitorStatusCode.ERROR)
             return r.ErrorTimeInterval;
-        if (r.LastSentStatusCode == MonitorStatusCode.ConnectionError)
+        if (r.LastSentStatusCode == MonitorStatusCode.CONNECTION_ERROR)
             return r.ConnectionErrorTimeInterval;
-        if (r.LastSentStatusCode == MonitorStatusCode.Unavailable)
+        if (r.LastSentStatusCode == MonitorStatusCode.UNAVAILABLE)
             return r.UnavailableTimeInterval;
         return null;
     }
@@ -97,7 +97,7 @@ public class RecurrenceSyncer
                         {
                             if (monitorView.Alarms.Any(a => a.AllowRecurrence))
                             {
-                                MonitorStatusCode monitorStatusNow = MonitorStatusCode.Ok;
+                                MonitorStatusCode monitorStatusNow = MonitorStatusCode.OK;
 
                                 // Get the correct status count to send correct alarm. Need to set status before getting resources
                                 List<Resource> resourcesAll =
@@ -214,7 +214,7 @@ public class RecurrenceSyncer
                 // failed send still restarts the interval.
                 _alarmManager.SetSentForAlarmInMonitorView(alarm.AlarmId.Value,
                                                            monitorView.MonitorViewId.Value,
-                                                           monitorView.StatusCode.HasValue ? monitorView.StatusCode.Value : MonitorStatusCode.Ok,
+                                                           monitorView.StatusCode.HasValue ? monitorView.StatusCode.Value : MonitorStatusCode.OK,
                                                            DateTime.UtcNow);
 
 

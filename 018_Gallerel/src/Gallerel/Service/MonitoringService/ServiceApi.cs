@@ -9,7 +9,6 @@ using VALRITO.Libraries.Models.Generic.Mustache.Actions;
 using VALRITO.Libraries.Plugins.Core.Alarms.Models;
 using VALRITO.Libraries.Service;
 using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Service.Enums;
 using VALRITO.Libraries.Service.Helpers;
 using VALRITO.Libraries.Service.WorkItems;
 using VALRITO.Libraries.Service.WorkItems.Base;
@@ -119,7 +118,7 @@ namespace Gallerel.Service.MonitoringService
 
 
                 // Get the Monitoring Agent
-                MonitorAgent monitorAgentFromDb = new MonitorAgentManager(_settings.ConnectionString, this._currentUser).GetById(monitorAgentId , includeRemoved: true);
+                MonitorAgent monitorAgentFromDb = new MonitorAgentManager(_settings.ConnectionString, this._currentUser).GetById(monitorAgentId , basicModel: true);
 
                 if (monitorAgentFromDb == null)
                 {

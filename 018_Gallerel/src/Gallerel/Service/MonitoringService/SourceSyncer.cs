@@ -3,8 +3,6 @@ namespace Gallerel.Service.MonitoringService
     using VALRITO.Libraries.Common.Cache;
     using VALRITO.Libraries.Core;
     using VALRITO.Libraries.Model.Config;
-    using VALRITO.Libraries.Model.Config.RequestBodies;
-    using VALRITO.Libraries.Model.Generic;
     using VALRITO.Libraries.Model.Log;
     using VALRITO.Libraries.Service.Contracts;
     using VALRITO.Libraries.Utils.Extensions;
@@ -17,7 +15,6 @@ namespace Gallerel.Service.MonitoringService
     using System.IO;
     using System.Linq;
     using System.Net;
-    using System.Runtime.Caching;
     using Gallerel.Service.MonitoringService.Helpers;
     using Gallerel.Service.MonitoringService.Models;
     using Gallerel.Service.MonitoringService.WorkItems;
@@ -80,7 +77,7 @@ namespace Gallerel.Service.MonitoringService
             var performanceWatch = new Stopwatch();
             performanceWatch.Start();
 
-            var cachingService = new CachingService((ObjectCache)CacheManager.Instance.GetCache(settings.ConnectionString));
+            var cachingService = new CachingService(CacheManager.Instance.GetCache(settings.ConnectionString));
             _cache = cachingService;
             _sourceId = sourceId;
             _auditManager = new AuditManager(settings.ConnectionString, currentUser);
@@ -118,7 +115,7 @@ namespace Gallerel.Service.MonitoringService
             ServerData requestJsonResult;
 
             // if the reachability type is SERVICEBUSRELAY
-            if (source.ConnectionType == ConnectionType.SERVICEBUSRELAY)
+            if (source.ConnectionType == ConnectionType.ServiceBusRelay)
             {
                 requestJsonResult = RequestMethodServiceBusRelay(source);
             }
@@ -720,10 +717,10 @@ namespace Gallerel.Service.MonitoringService
                     // Only rows whose status or text actually changes are queued, so repeated
                     // failures do not rewrite unchanged resources. BulkUpdate is called even when
                     // the list is empty.
-                    if (resource.StatusCode != MonitorStatusCode.NotAvailable || String.Compare(resource.LogText, logText) != 0)
+                    if (resource.StatusCode != MonitorStatusCode.CONNECTION_ERROR || String.Compare(resource.LogText, logText) != 0)
                     {
                         //flag the resource as not available due to source error state
-                        resource.StatusCode = MonitorStatusCode.NotAvailable;
+                        resource.StatusCode = MonitorStatusCode.CONNECTION_ERROR;
                         resource.LogText = logText;
                         resource.ErrorCode = MonitorConnectionErrorCode.MonitorAgentNotAvailable;
                         updateResources.Add(resource);
@@ -821,7 +818,7 @@ namespace Gallerel.Service.MonitoringService
                 httpStatus2 = ((HttpWebResponse)serverData.Exception.Response).StatusDescription;
             }
 
-            var sb = new System.Text.StringBuilder();
+            var sb = new global::System.Text.StringBuilder();
 
             sb.AppendLine($"Connection Error, Monitoring Agent: '{monitorAgent.Name}' is not available.");
             sb.AppendLine($"Exception: '{serverData.Exception.Message}'");
@@ -863,10 +860,10 @@ namespace Gallerel.Service.MonitoringService
                 {
                     // Same rule as the mapping-failure path: deleted resources and unchanged
                     // resources are left out of the update.
-                    if (resource.StatusCode != MonitorStatusCode.NotAvailable || String.Compare(resource.LogText, logText) != 0)
+                    if (resource.StatusCode != MonitorStatusCode.CONNECTION_ERROR || String.Compare(resource.LogText, logText) != 0)
                     {
                         //flag the resource as not available due to source error state
-                        resource.StatusCode = MonitorStatusCode.NotAvailable;
+                        resource.StatusCode = MonitorStatusCode.CONNECTION_ERROR;
                         resource.LogText = logText;
                         resource.ErrorCode = MonitorConnectionErrorCode.MonitorAgentNotAvailable;
                         updateResources.Add(resource);

@@ -15,7 +15,7 @@ namespace Gallerel.Service.MonitoringService.Contracts
         /// </summary>
         [OperationContract]
         [WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.WrappedRequest)]
-        ApiCollection ExecuteTest(Alarm alarm, MonitorStatusCode status = MonitorStatusCode.Error);
+        ApiCollection ExecuteTest(Alarm alarm, MonitorStatusCode status = MonitorStatusCode.ERROR);
 
         /// <summary>
         /// sourceId and timeout are read as named fields of a JSON body.

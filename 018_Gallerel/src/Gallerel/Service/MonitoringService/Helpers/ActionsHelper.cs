@@ -21,13 +21,12 @@ namespace Gallerel.Service.MonitoringService.Helpers
 
             actions.Add(executeTestAction);
 
-            var sourceIdField = new Field() { Name = "sourceId", FieldType = FieldType.Int, Description = "The id of the Monitoring Agent in this action" };
+            var sourceIdField = new Field() { Name = "monitorAgentId", FieldType = FieldType.Int, Description = "The id of the Monitoring Agent in this action" };
             // A timeout tells the caller how long to wait for the sync to complete; after that the
             // sync keeps running in the background.
             var timeoutField = new Field() { Name = "timeout", FieldType = FieldType.Int, Description = "The number of seconds to wait for the synchronization to complete or leave it to run in the background" };
-            // This action is declared as GET even though it triggers a sync, so clients send the
-            // agent id and timeout as query-style fields.
-            var syncSourceAction = new Action() { ActionId = new Guid("5842c091-93d7-4058-8da9-39e9af3b86cc"), Name = "SyncMonitorAgent", DisplayName = "Sync Monitoring Agent", Description = "Synchronize the monitoring state with the Monitoring Agent and reset the interval timer.", Method = "GET", Fields = new List<Field>() { sourceIdField, timeoutField } };
+            // The fields are sent as named fields of a JSON body, as the contract's wrapped POST reads them.
+            var syncSourceAction = new Action() { ActionId = new Guid("5842c091-93d7-4058-8da9-39e9af3b86cc"), Name = "SyncMonitorAgent", DisplayName = "Sync Monitoring Agent", Description = "Synchronize the monitoring state with the Monitoring Agent and reset the interval timer.", Method = "POST", Fields = new List<Field>() { sourceIdField, timeoutField } };
 
             actions.Add(syncSourceAction);
 

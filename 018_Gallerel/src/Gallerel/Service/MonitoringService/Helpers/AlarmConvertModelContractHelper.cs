@@ -1,8 +1,5 @@
-using VALRITO.Libraries.Common.Utils;
-using VALRITO.Libraries.CoreServices.Helpers;
 using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Model.Config.Interfaces;
-using VALRITO.Libraries.Model.Config.Models;
 using VALRITO.Libraries.Plugins.Core.Alarms;
 using VALRITO.Libraries.Plugins.Core.AlarmPlugin.Models;
 using VALRITO.Libraries.Plugins.Core.Alarms.Models;
@@ -347,7 +344,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
                     Name = customMetaData.Name,
                     Description = customMetaData.Description,
                     WebSite = customMetaData.WebSite,
-                    DataType = customMetaData.DataType,
+                    DataType = (LightCustomMetaDataType)customMetaData.DataType,
                     CustomValues = customMetaData.CustomValues != null ? customMetaData.CustomValues.Select(x => CreateLightCustomValue(x)).ToList() : new List<LightCustomValue>()
                 };
             }

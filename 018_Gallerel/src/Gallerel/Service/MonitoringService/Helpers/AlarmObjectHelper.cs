@@ -26,7 +26,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
             // hold just the sample data.
             List<MonitorView> views = new List<MonitorView>();
             List<Resource> resources = new List<Resource>();
-            Initialize(ref views, ref resources, MonitorStatusCode.Error);
+            Initialize(ref views, ref resources, MonitorStatusCode.ERROR);
 
             // The views and resources passed here are the sample set filled in by Initialize; only
             // the second view and the queue resources carry the Error status.
@@ -47,7 +47,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
             List<Resource> resources = new List<Resource>();
             // With Ok both queue resources keep the Ok status and empty log texts, so every sample
             // resource reports Ok.
-            Initialize(ref views, ref resources, MonitorStatusCode.Ok);
+            Initialize(ref views, ref resources, MonitorStatusCode.OK);
 
             return AlarmConvertModelContractHelper.CreateAlarmObject(views, resources, environment, customerName, version, settings);
         }
@@ -66,7 +66,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
             List<Resource> resources = new List<Resource>();
             // SourceError gives both queue resources the SourceError status, each with its own log
             // text.
-            Initialize(ref views, ref resources, MonitorStatusCode.SourceError);
+            Initialize(ref views, ref resources, MonitorStatusCode.CONNECTION_ERROR);
 
             return AlarmConvertModelContractHelper.CreateAlarmObject(views, resources, environment, customerName, version, settings);
         }
@@ -85,7 +85,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
             List<Resource> resources = new List<Resource>();
             // Unavailable sets only the first queue resource to Unavailable; the second stays Ok
             // with an empty log text.
-            Initialize(ref views, ref resources, MonitorStatusCode.Unavailable);
+            Initialize(ref views, ref resources, MonitorStatusCode.UNAVAILABLE);
 
             return AlarmConvertModelContractHelper.CreateAlarmObject(views, resources, environment, customerName, version, settings);
         }
@@ -104,7 +104,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
             List<Resource> resources = new List<Resource>();
             // Warning sets only the first queue resource to Warning; the second stays Ok with an
             // empty log text.
-            Initialize(ref views, ref resources, MonitorStatusCode.Warning);
+            Initialize(ref views, ref resources, MonitorStatusCode.WARNING);
 
             return AlarmConvertModelContractHelper.CreateAlarmObject(views, resources, environment, customerName, version, settings);
         }
@@ -124,7 +124,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
             MonitorView view = new MonitorView
             {
                 MessageViewId = 1,
-                StatusCode = MonitorStatusCode.Ok,
+                StatusCode = MonitorStatusCode.OK,
 
                 Name = "Test View",
                 Description = "Simple unit testing view always OK.",
@@ -229,7 +229,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
                     Name = "First Resource - Send Port",
 
                     // Custom Resource properties
-                    StatusCode = MonitorStatusCode.Ok,
+                    StatusCode = MonitorStatusCode.OK,
                     LogText = "All OK!",
 
                     // References to resources that it inherits from
@@ -249,7 +249,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
                     Name = "Second Resource - Receive Port",
 
                     // Custom Resource properties
-                    StatusCode = MonitorStatusCode.Ok,
+                    StatusCode = MonitorStatusCode.OK,
                     LogText = "All OK!",
 
                     // References to resources that it inherits from
@@ -307,34 +307,34 @@ namespace Gallerel.Service.MonitoringService.Helpers
             string warningText = string.Empty, errorText = string.Empty;
             // Status for the second queue resource; it stays Ok unless the Error or SourceError
             // branch changes it.
-            MonitorStatusCode status2Use = MonitorStatusCode.Ok;
+            MonitorStatusCode status2Use = MonitorStatusCode.OK;
 
             // Only Error and SourceError set the second queue resource's status and text; every
             // other status leaves it Ok with empty text.
-            if (statusCode == MonitorStatusCode.Error)
+            if (statusCode == MonitorStatusCode.ERROR)
             {
                 // The first queue resource carries the Error status with this text.
                 warningText = "Number of messages in the queue exceeds the error limit.";
                 errorText = "Number of messages in the queue exceeds the warning limit, but not the error limit.";
                 // The second queue resource shows Warning while the first shows Error, giving one
                 // resource of each.
-                status2Use = MonitorStatusCode.Warning;
+                status2Use = MonitorStatusCode.WARNING;
             }
-            else if (statusCode == MonitorStatusCode.Warning)
+            else if (statusCode == MonitorStatusCode.WARNING)
             {
                 warningText = "Number of messages in the queue exceeds the warning limit,but not the error limit.";
             }
-            else if (statusCode == MonitorStatusCode.Unavailable)
+            else if (statusCode == MonitorStatusCode.UNAVAILABLE)
             {
                 // Unavailable and Warning only set text for the first queue resource.
                 warningText = "Cannot access the Queue, unauthorized";
             }
-            else if (statusCode == MonitorStatusCode.SourceError)
+            else if (statusCode == MonitorStatusCode.CONNECTION_ERROR)
             {
                 warningText = "Monitoring Agent is not available";
                 errorText = "Error in configuration";
                 // Both queue resources end up with SourceError, each with a different message.
-                status2Use = MonitorStatusCode.SourceError;
+                status2Use = MonitorStatusCode.CONNECTION_ERROR;
             }
 
             #endregion

@@ -122,7 +122,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
                                             autoHealing.UsedAttempts++;
                                             autoHealing.LastAttempt = currentTime;
                                             autoHealing.ResultMessage = response.Body;
-                                            autoHealing.State = AutoHealingState.Started;
+                                            autoHealing.State = AutoHealingState.PENDING;
 
                                             // The CorrelationId cast throws if it is null, which
                                             // the catch turns into a logged failure for this
@@ -141,7 +141,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
                                         {
                                             // A null response means the action's method is not one
                                             // of POST, PUT, DELETE or GET.
-                                            autoHealing.State = AutoHealingState.Error;
+                                            autoHealing.State = AutoHealingState.ERROR;
                                             manager.Attempt(autoHealing, (Guid)this._logAuditHelper.CorrelationId);
 
                                             message = string.Format("Action '{0}' use a none implemented method '{2}', could not auto heal the Resource: '{1}' ResourceId: {3}, AutoHealingId: {4}",
@@ -154,7 +154,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
                                     }
                                     else
                                     {
-                                        autoHealing.State = AutoHealingState.Error;
+                                        autoHealing.State = AutoHealingState.ERROR;
                                         manager.Attempt(autoHealing, (Guid)this._logAuditHelper.CorrelationId);
 
                                         message = string.Format("Action '{0}' with action id '{2}' was not found as a valid action, could not auto heal the Resource: '{1}' ResourceId: {3}, AutoHealingId: {4}",
@@ -166,9 +166,9 @@ namespace Gallerel.Service.MonitoringService.Helpers
                                     }
                                 }
                             }
-                            else if (autoHealing.UsedAttempts == autoHealing.Attempts && autoHealing.State != AutoHealingState.Error)
+                            else if (autoHealing.UsedAttempts == autoHealing.Attempts && autoHealing.State != AutoHealingState.ERROR)
                             {
-                                autoHealing.State = AutoHealingState.Error;
+                                autoHealing.State = AutoHealingState.ERROR;
                                 manager.Attempt(autoHealing, (Guid)this._logAuditHelper.CorrelationId);
 
                                 message = string.Format("No attempts left, already used {0} of {1} in a try to apply auto-healing on the Resource: '{2}' ResourceId: {3}, AutoHealingId: {4}",

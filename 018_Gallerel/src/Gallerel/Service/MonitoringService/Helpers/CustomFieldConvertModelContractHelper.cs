@@ -221,7 +221,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
                 // An explicit narrowing cast into a nullable Int32. A null size stays null.
                 myEvent.Size = (Int32?)eventMessage.Size;
                 myEvent.LogText = eventMessage.LogText;
-                myEvent.ProcessingState = eventMessage.ProcessingState;
+                myEvent.ProcessingState = (VALRITO.Libraries.Plugins.Core.CustomFieldPlugin.Models.ProcessingState)eventMessage.ProcessingState;
                 myEvent.LogStatusId = eventMessage.LogStatusId;
                 myEvent.ReceiptStatusId = eventMessage.ReceiptStatusId;
                 myEvent.ServiceInstanceActivityId = eventMessage.ServiceInstanceActivityId;

@@ -113,7 +113,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
 		{
 			if (null != stylesheet)
 			{
-				return stylesheet.TemplateType == StylesheetTemplateType.Xslt ? 
+				return stylesheet.TemplateType == StylesheetTemplateType.XSLT ? 
 					new LightStylesheet
 			{
 				Name = stylesheet.Name,
@@ -151,14 +151,14 @@ namespace Gallerel.Service.MonitoringService.Helpers
 						AlarmId = alarm.AlarmId,
 						LogDateTime = history.LogDateTime,
 						LogText = history.LogText,
-						StatusCode = history.StatusCode
+						StatusCode = (NotificationStatusCode)history.StatusCode
 					};
 
-					// Inserted before logging and for every status; statuses other than Normal,
+					// Inserted before logging and for every status; statuses other than OK,
 					// Warning and Error are stored but not logged.
 					distributedNotificationManager.Insert(distributedNotification, correlationId);
 
-					if (history.StatusCode == AlarmHistoryStatusCode.Normal)
+					if (history.StatusCode == AlarmHistoryStatusCode.OK)
 					{
 						_log.Info(log);
 					}

@@ -583,7 +583,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
 
                         // The kept resource's status, log text and error code are overwritten so
                         // the duplication shows on it.
-                        r.StatusCode = MonitorStatusCode.Error;
+                        r.StatusCode = MonitorStatusCode.ERROR;
                         r.LogText = log;
                         r.ErrorCode = VALRITO.Libraries.Model.Log.MonitorConnectionErrorCode.ResourceDuplicates;
 
@@ -592,7 +592,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
 
                         // The duplicate itself is marked in error too, but it is never added to
                         // the result, so these assignments only affect this discarded object.
-                        resource.StatusCode = MonitorStatusCode.Error;
+                        resource.StatusCode = MonitorStatusCode.ERROR;
                         resource.LogText = logMduplicate;
                         resource.ErrorCode = VALRITO.Libraries.Model.Log.MonitorConnectionErrorCode.ResourceDuplicates;
 
@@ -935,7 +935,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
                 // Resources already flagged deleted are left as they are and not returned again.
                 if (!r.IsDeleted)
                 {
-                    r.StatusCode = MonitorStatusCode.Error;
+                    r.StatusCode = MonitorStatusCode.ERROR;
                     r.LogText = "The Resource is no longer included in the response from the Monitoring Agent and is therefore flagged as deleted.";
                     r.ErrorCode = VALRITO.Libraries.Model.Log.MonitorConnectionErrorCode.ResourceDeleted;
                     resources.Add(r);

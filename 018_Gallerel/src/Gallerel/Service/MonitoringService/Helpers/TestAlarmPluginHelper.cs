@@ -75,19 +75,19 @@ namespace Gallerel.Service.MonitoringService.Helpers
             LogInformation(String.Format("Plugin test CustomerName={0}, EnvironmentName={1}, Version={2}", customerName, environmentName, version));
 
             // Any status not listed here, including OK, falls through to the OK alarm.
-            if (status == MonitorStatusCode.Error)
+            if (status == MonitorStatusCode.ERROR)
             {
                 alarm = AlarmObjectHelper.GetErrorAlarm(environmentName.Value, customerName.Value, version.Value, _settings);
             }
-            else if (status == MonitorStatusCode.SourceError)
+            else if (status == MonitorStatusCode.CONNECTION_ERROR)
             {
                 alarm = AlarmObjectHelper.GetSourceErrorAlarm(environmentName.Value, customerName.Value, version.Value, _settings);
             }
-            else if (status == MonitorStatusCode.Unavailable)
+            else if (status == MonitorStatusCode.UNAVAILABLE)
             {
                 alarm = AlarmObjectHelper.GetUnavailableAlarm(environmentName.Value, customerName.Value, version.Value, _settings);
             }
-            else if (status == MonitorStatusCode.Warning)
+            else if (status == MonitorStatusCode.WARNING)
             {
                 alarm = AlarmObjectHelper.GetWarningAlarm(environmentName.Value, customerName.Value, version.Value, _settings);
             }

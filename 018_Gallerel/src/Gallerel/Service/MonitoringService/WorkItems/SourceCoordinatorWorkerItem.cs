@@ -157,14 +157,13 @@ namespace Gallerel.Service.MonitoringService.WorkItems
         }
 
         /// <summary>
-        /// Raises values below the minimum, but always returns 5, even when a different min is
-        /// passed; for example, 3 with min 10 gives 5.
+        /// Raises values below the minimum to the minimum; for example, 3 with min 10 gives 10.
         /// </summary>
         internal static double CheckAndGetMinPollingInterval(double pollingInterval, int min = 5)
         {
             if (pollingInterval < min)
             {
-                return 5;
+                return min;
             }
 
             return pollingInterval;
