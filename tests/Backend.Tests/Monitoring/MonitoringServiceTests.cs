@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.ServiceModel;
+using System.ServiceModel.Web;
+using System.Threading.Tasks;
+using Gallerel.Service.MonitoringService;
+using Gallerel.Service.MonitoringService.Contracts;
+using Gallerel.Service.MonitoringService.Helpers;
+using Gallerel.Service.MonitoringService.Models;
+using Gallerel.Service.MonitoringService.WorkItems;
+using VALRITO.Libraries.Api;
+using VALRITO.Libraries.Contracts.Formatters;
+using VALRITO.Libraries.Contracts.Helpers;
+using VALRITO.Libraries.Model.Config;
+using VALRITO.Libraries.Plugins.Core.AlarmPlugin.Models;
+using VALRITO.Libraries.Plugins.Core.Alarms;
+using VALRITO.Libraries.Plugins.Core.Alarms.Interfaces;
+using VALRITO.Libraries.Plugins.Core.Alarms.Models;
+using VALRITO.Libraries.Service.Contracts;
+using Xunit;
+
+namespace Backend.Tests.Monitoring
+{
+    public class MonitoringServiceTests
+    {
+        // Nothing listens here: every job below runs without a database.
+        private static IServiceSettings Settings() => new ExtendedServiceSettings { ServiceName = "MonitoringTest", ConnectionString = "Data Source=127.0.0.1;Initial Catalog=None", DefaultCacheTime = 60 };
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static (HttpStatusCode Status, string Body) Get(string url, string apiKey)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            if (apiKey != null) request.Headers["X-ApiKey"] = apiKey;
+            try
+            {
+                using (var response = (HttpWebResponse)request.GetResponse())
+                    return (response.StatusCode, new StreamReader(response.GetResponseStream()).ReadToEnd());
+            }
+            catch (WebException ex) when (ex.Response is HttpWebResponse response)
+            {
+                return (response.StatusCode, null);
+            }
+        }
+
+        [Fact]
+        public void IsAliveAndActionsAnswerOverTheWebServiceHost()
+        {
+            var settings = Settings();
+            var apiConnection = new ApiConnection("http://127.0.0.1:" + FreePort() + "/", Guid.NewGuid().ToString());
+            var workers = new Dictionary<int, SourceSynchronizerWorkerItem>();
+            var api = new ServiceApi("1.0", ref apiConnection, "test", ref settings, null, ref workers);
+            var host = new WebServiceHost(typeof(ServiceApi), new Uri(apiConnection.Uri));
+            host.Description.Behaviors.Add(new ServiceApiBehavior(() => api));
+            host.AddServiceEndpoint(typeof(IMonitoringService), new WebHttpBinding { ContentTypeMapper = new NewtonsoftJsonContentTypeMapper() }, "")
+                .Behaviors.Add(new NewtonsoftJsonBehavior { DefaultOutgoingResponseFormat = WebMessageFormat.Json });
+            host.Open();
+            try
+            {
+                Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "IsAlive", null).Status);
+                Assert.Equal(HttpStatusCode.Unauthorized, Get(apiConnection.Uri + "Actions", null).Status);
+
+                var actions = Get(apiConnection.Uri + "Actions", apiConnection.XApiKey.ToString());
+                Assert.Equal(HttpStatusCode.OK, actions.Status);
+                // SyncMonitorAgent is advertised as the contract takes it: a POST naming monitorAgentId.
+                var sync = actions.Body.Substring(actions.Body.IndexOf("SyncMonitorAgent"));
+                Assert.Contains("\"POST\"", sync);
+                Assert.Contains("monitorAgentId", sync);
+                Assert.Contains("ExecuteTest", actions.Body);
+            }
+            finally
+            {
+                host.Close();
+            }
+        }
+
+        private class RecordingPlugin : AlarmPluginDistribution
+        {
+            public AlarmObject Received;
+            public override Guid PluginGUID => Guid.Empty;
+            public override string Version => "1";
+            public override string Name => "Recording";
+            public override string Description => "";
+            public override string Settings => "";
+            public override string SettingsSchema => "";
+            public override bool UsingStylesheet => false;
+            public override LightStylesheet Stylesheet => null;
+            public override string UpdateSettings(string settings) => settings;
+            public override AlarmDistribution ExecuteAlarm(AlarmObject alarm, LightStylesheet stylesheet, string settings) => throw new InvalidOperationException();
+
+            public override AlarmDistribution ExecuteTestAlarm(AlarmObject alarm, LightStylesheet stylesheet, string settings)
+            {
+                Received = alarm;
+                return new AlarmDistribution { History = new List<AlarmHistory> { new AlarmHistory { StatusCode = AlarmHistoryStatusCode.OK, LogText = settings } } };
+            }
+        }
+
+        [Fact]
+        public void ExecuteTestRunsTheAlarmPluginOnTheSampleErrorAlarm()
+        {
+            var plugin = new RecordingPlugin();
+            var sample = AlarmObjectHelper.GetErrorAlarm("Test", "Customer", "1.0", (ExtendedServiceSettings)Settings());
+
+            var result = DistributeAlarmHelper.TestAlarm(plugin, new Alarm { Settings = "to=ops" }, sample, null);
+
+            Assert.Same(sample, plugin.Received);
+            Assert.Equal("to=ops", result.History.Single().LogText);
+            var resources = sample.MonitorViews.SelectMany(mv => mv.ChangedResources).ToList();
+            Assert.Contains(resources, r => r.StatusCode.Name == "ERROR");
+            Assert.Contains(resources, r => r.StatusCode.Name == "WARNING");
+        }
+
+        [Fact]
+        public async Task SourceSyncerAsksTheAgentForItsSourceAndSendsTheETagBack()
+        {
+            var url = "http://127.0.0.1:" + FreePort() + "/agent/";
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            var requests = new List<(string Path, string ApiKey, string IfNoneMatch)>();
+            var serve = Task.Run(() =>
+            {
+                for (var i = 0; i < 2; i++)
+                {
+                    var context = listener.GetContext();
+                    requests.Add((context.Request.Url.AbsolutePath, context.Request.Headers["X-ApiKey"], context.Request.Headers["If-None-Match"]));
+                    if (context.Request.Headers["If-None-Match"] == "\"v1\"") context.Response.StatusCode = 304;
+                    else
+                    {
+                        context.Response.Headers["ETag"] = "\"v1\"";
+                        var body = System.Text.Encoding.UTF8.GetBytes("{\"Version\":\"1\"}");
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                    }
+                    context.Response.Close();
+                }
+            });
+            try
+            {
+                var settings = Settings();
+                var syncer = new SourceSyncer(30000, "test", ref settings, 7);
+                var agent = new MonitorAgent { ServiceURL = url.TrimEnd('/'), AuthenticationEnabled = true, AuthenticationKey = "key-7", Timeout = 5 };
+
+                var first = syncer.RequestSourceData(agent);
+                var second = syncer.RequestSourceData(agent);
+                await serve;
+
+                Assert.Equal("{\"Version\":\"1\"}", first.Result);
+                Assert.Null(first.Exception);
+                Assert.Equal(HttpStatusCode.NotModified, second.HttpStatusCode);
+                Assert.Equal(("/agent/source", "key-7"), (requests[0].Path, requests[0].ApiKey));
+                Assert.True(string.IsNullOrEmpty(requests[0].IfNoneMatch));
+                Assert.Equal("\"v1\"", requests[1].IfNoneMatch);
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+
+        private static object Call(object target, string method, params object[] args) =>
+            target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+
+        [Fact]
+        public void RecurrenceResendsByTheIntervalOfTheStatusLastSent()
+        {
+            var settings = Settings();
+            var syncer = new RecurrenceSyncer(ref settings, "test");
+            var recurrence = new AlarmRecurrence
+            {
+                LastSentStatusCode = MonitorStatusCode.CONNECTION_ERROR,
+                ErrorTimeInterval = new TimeInterval { Quantity = 1, Unit = TimeUnit.Minutes },
+                ConnectionErrorTimeInterval = new TimeInterval { Quantity = 2, Unit = TimeUnit.Hours }
+            };
+
+            var interval = (TimeInterval)Call(syncer, "GetTimeInterval", recurrence);
+            Assert.Same(recurrence.ConnectionErrorTimeInterval, interval);
+            Assert.True((bool)Call(syncer, "ResendIntervalDateCheck", interval, DateTime.UtcNow.AddHours(-2).AddSeconds(-1)));
+            Assert.False((bool)Call(syncer, "ResendIntervalDateCheck", interval, DateTime.UtcNow.AddMinutes(-119)));
+
+            recurrence.LastSentStatusCode = MonitorStatusCode.ConfigurationNotValid;
+            Assert.Null(Call(syncer, "GetTimeInterval", recurrence));
+        }
+
+        [Fact]
+        public void PollingIntervalIsRaisedToTheMinimumPassed()
+        {
+            Assert.Equal(5, SourceCoordinatorWorkerItem.CheckAndGetMinPollingInterval(2));
+            Assert.Equal(30, SourceCoordinatorWorkerItem.CheckAndGetMinPollingInterval(10, 30));
+            Assert.Equal(45, SourceCoordinatorWorkerItem.CheckAndGetMinPollingInterval(45, 30));
+        }
+
+        [Fact]
+        public void NotifierCountsAViewAsChangedWhenItsStatusMovedOrHasNoHistory()
+        {
+            var settings = Settings();
+            var notifier = new Notifier("test", ref settings);
+            var now = new Dictionary<int, MonitorStatusCode> { [1] = MonitorStatusCode.OK, [2] = MonitorStatusCode.ERROR, [3] = MonitorStatusCode.WARNING };
+            var old = new Dictionary<int, MonitorStatusCode> { [1] = MonitorStatusCode.OK, [2] = MonitorStatusCode.OK };
+
+            var changed = (Dictionary<int, MonitorStatusCode>)Call(notifier, "GetChangedMonitorViews", now, old);
+
+            Assert.Equal(new[] { 2, 3 }, changed.Keys.OrderBy(k => k));
+            Assert.Equal(MonitorStatusCode.ERROR, changed[2]);
+        }
+    }
+}
