@@ -1,3 +1,4 @@
+using LazyCache;
 using VALRITO.Libraries.Common.Generic;
 using VALRITO.Libraries.Core.Interfaces;
 using VALRITO.Libraries.DAL.Log;

@@ -1,3 +1,4 @@
+using LazyCache;
 using VALRITO.Libraries.Core.Interfaces;
 using VALRITO.Libraries.DAL.Log;
 using VALRITO.Libraries.Model.Config;

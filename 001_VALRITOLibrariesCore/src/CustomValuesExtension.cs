@@ -12,7 +12,7 @@ namespace VALRITO.Libraries.Core
 	/// </summary>
 	static class CustomValuesExtension
 	{
-		public static IRepositoryItem CompressNewCustomValuesFileBase64(this IRepositoryItem item)
+		public static T CompressNewCustomValuesFileBase64<T>(this T item) where T : IRepositoryItem
 		{
 			if (item.CustomMetaDatas != null)
 			{

@@ -1,3 +1,4 @@
+using LazyCache;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+using LazyCache;
 using VALRITO.Libraries.Core.Extensions;
 using VALRITO.Libraries.Core.Interfaces;
 using VALRITO.Libraries.DAL.Config;

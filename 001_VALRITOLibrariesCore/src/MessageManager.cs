@@ -2,7 +2,6 @@ using VALRITO.Libraries.Core.Interfaces;
 using VALRITO.Libraries.DAL.Config;
 using VALRITO.Libraries.DAL.Log;
 using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Model.Generic;
 using VALRITO.Libraries.Model.Log;
 using VALRITO.Libraries.Packager;
 using log4net;

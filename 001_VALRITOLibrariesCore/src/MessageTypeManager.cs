@@ -1,6 +1,6 @@
+using LazyCache;
 using VALRITO.Libraries.Core.Interfaces;
 using VALRITO.Libraries.DAL.Config;
-using VALRITO.Libraries.DAL.Config.Mssql;
 using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Model.Config.Interfaces;
 using System;

@@ -1,8 +1,7 @@
 using VALRITO.Libraries.Core.Interfaces;
 using VALRITO.Libraries.DAL.Config;
 using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Models.Generic.Base.Time;
-using VALRITO.Libraries.Utils.Exceptions;
+using VALRITO.Models.Generic.Base.Time;
 using System;
 using System.Collections.Generic;
 

@@ -4,7 +4,6 @@ using VALRITO.Libraries.Model.Api.v4.MonitorSearchResult;
 using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Model.Log;
 using VALRITO.Libraries.Model.Log.MonitorSearch;
-using VALRITO.Libraries.Utils.Exceptions;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,6 @@
+using LazyCache;
 using VALRITO.Libraries.Core.Interfaces;
 using VALRITO.Libraries.DAL.Config;
-using VALRITO.Libraries.Model.Common;
 using VALRITO.Libraries.Model.Config;
 using Microsoft.Data.SqlClient;
 using System;

@@ -301,7 +301,7 @@ namespace VALRITO.Libraries.Core
         /// </summary>
         public virtual Resource Insert(Resource resource, Guid correlationId)
         {
-            return _resourceContext.Insert(resource, this.GetGuid(correlationId));
+            return _resourceContext.Insert(resource, GetGuid(correlationId));
         }
 
         public virtual Resource Update(Resource resource, Guid correlationId)

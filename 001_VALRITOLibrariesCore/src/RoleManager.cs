@@ -108,7 +108,7 @@ namespace VALRITO.Libraries.Core
 
         public void Restore(int roleId, Guid correlationId)
         {
-            rolesContext.Restore(roleId, this.GetGuid(correlationId));
+            rolesContext.Restore(roleId, GetGuid(correlationId));
             InvalidateCache();
         }
 

@@ -1,9 +1,7 @@
 using VALRITO.Libraries.DAL;
 using VALRITO.Libraries.DAL.Config;
 using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Model.Config.Exceptions;
 using VALRITO.Libraries.Model.Config.Interfaces;
-using VALRITO.Libraries.Model.Generic;
 using VALRITO.Libraries.Model.Queries;
 using VALRITO.Libraries.Model.Queries.Interfaces;
 using Polly;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using VALRITO.Libraries.Core.Interfaces;
 using VALRITO.Libraries.DAL.Config;
 using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Models.Generic.Base.Time;
+using VALRITO.Models.Generic.Base.Time;
 
 namespace VALRITO.Libraries.Core
 {

@@ -1,10 +1,9 @@
 using VALRITO.Libraries.Core.Helpers;
-using VALRITO.Libraries.Core.Services;
 using LazyCache;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Caching;
+using VALRITO.Libraries.Common.Cache;
 
 namespace VALRITO.Libraries.Core.Extensions
 {
@@ -16,7 +15,7 @@ namespace VALRITO.Libraries.Core.Extensions
         /// </summary>
         public static void Invalidate(this IAppCache cache, string filterStart)
         {
-            var toBeDeleted = cache.ObjectCache.Select(kvp => kvp.Key).Where(k => k.StartsWith(filterStart)).ToList();
+            var toBeDeleted = ((NamedCacheProvider)cache.CacheProvider).Keys.Where(k => k.StartsWith(filterStart)).ToList();
             foreach (var key in toBeDeleted)
             {
                 cache.Remove(key);
@@ -30,7 +29,7 @@ namespace VALRITO.Libraries.Core.Extensions
         /// </summary>
         public static void Invalidate(this IAppCache cache, List<string> startFilters)
         {
-            var toBeDeleted = cache.ObjectCache.Select(kvp => kvp.Key).Where(k => startFilters.Any((f) => k.StartsWith(f))).ToList();
+            var toBeDeleted = ((NamedCacheProvider)cache.CacheProvider).Keys.Where(k => startFilters.Any((f) => k.StartsWith(f))).ToList();
             foreach (var key in toBeDeleted)
             {
                 cache.Remove(key);
