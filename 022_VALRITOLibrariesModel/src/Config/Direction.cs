@@ -19,5 +19,12 @@ namespace VALRITO.Libraries.Model.Config
         /// </summary>
         TwoWayReceive = 10,
         TwoWaySend = 11,
+        /// <summary>
+        /// Search-only directions: events at receive (In) or send (Out) endpoints.
+        /// </summary>
+        InReceive = 20,
+        InSend = 21,
+        OutReceive = 22,
+        OutSend = 23,
     }
 }

@@ -13,7 +13,7 @@ namespace VALRITO.Libraries.Model.Config
     /// </summary>
     [Serializable]
     [DataServiceKey("ResourceId")]
-    public class Resource : MonitorItem, IResource
+    public class Resource : MonitorItem, IResource, ICustomMetaDataItem
     {
         [Required]
         [StringLength(1024)]

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace VALRITO.Libraries.Model.Config.Interfaces
 {
-    public interface ICustomMetaDataItem : IStandardItem
+    public interface ICustomMetaDataItem : IConfigItem
     {
         List<CustomMetaData> CustomMetaDatas { get; set; }
         /// <summary>

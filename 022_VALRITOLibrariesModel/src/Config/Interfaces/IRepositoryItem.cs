@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace VALRITO.Libraries.Model.Config.Interfaces
 {
-    public interface IRepositoryItem : ICustomMetaDataItem
+    public interface IRepositoryItem : ICustomMetaDataItem, IStandardItem
     {
         string ArtifactRenaming { get; set; }
         List<CustomField> CustomFields { get; set; }

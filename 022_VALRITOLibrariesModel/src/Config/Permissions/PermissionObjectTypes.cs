@@ -75,6 +75,12 @@ namespace VALRITO.Libraries.Model.Config.Permissions
         [PermissionMasterAccess(PermissionObjectTypes.MonitorView)]
         MonitorView_ViewMetrics = 2104,
 
+        /// <summary>
+        /// Permission object kinds of the two virtual message view types.
+        /// </summary>
+        VirtualView = 220,
+        VirtualViewFromRuleView = 230,
+
 
         /// <summary>
         /// Root of every repository permission; each plural member below names it as master.

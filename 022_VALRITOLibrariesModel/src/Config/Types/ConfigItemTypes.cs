@@ -127,5 +127,7 @@ namespace VALRITO.Libraries.Model.Config.Types
         BPM = 57,
         [ImplementsIsDeleted]
         Domain = 58,
+        VirtualView = 59,
+        VirtualViewFromRuleView = 60,
     }
 }
