@@ -8,7 +8,6 @@ using VALRITO.Libraries.Model.Config.Interfaces;
 using VALRITO.Libraries.Model.Config.Types;
 using VALRITO.Libraries.Model.Queries;
 using VALRITO.Libraries.Model.Queries.Interfaces;
-using VALRITO.Libraries.Model.Queries.Tablenames;
 using VALRITO.Libraries.Model.Transfigures;
 using System;
 using System.Collections.Generic;

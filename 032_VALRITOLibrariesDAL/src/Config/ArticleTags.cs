@@ -49,7 +49,7 @@ namespace VALRITO.Libraries.DAL.Config
         public List<ArticleTag> Search(int numberOfItems, int page, string filter = "", string orderBy = "", bool includeDeleted = false)
         {
             DynamicParameters p = MakeSearchParams(numberOfItems, page, filter, orderBy, includeDeleted, false);
-            return QueryMultiSelect<ArticleTag>(p, "cnfg_ArticleTags_Search");
+            return QueryMultiSelect<ArticleTag>(p, "cnfg_ArticleTags_Search", null, null);
         }
 
         public List<ArticleTag> Search(out Dictionary<int, List<ArticleTagUsage>> includeUses, int numberOfItems, int page, string filter = "", string orderBy = "", bool includeDeleted = false)
@@ -152,9 +152,9 @@ namespace VALRITO.Libraries.DAL.Config
         public virtual ArticleTag Update(ArticleTag articleTag, Guid correlationId)
         {
             DynamicParameters p = new DynamicParameters();
-            p.Add("@articleTagId", val: articleTag.ArticleTagId.Value);
-            p.Add("@name", val: articleTag.Name);
-            p.Add("@isActive", val: articleTag.IsActive);
+            p.Add("@articleTagId", value: articleTag.ArticleTagId.Value);
+            p.Add("@name", value: articleTag.Name);
+            p.Add("@isActive", value: articleTag.IsActive);
             p.Add("@isDeleted", articleTag.IsDeleted);
             p.Add("@domainUser", currentUser);
             p.Add("@correlationId", correlationId);
@@ -193,7 +193,7 @@ namespace VALRITO.Libraries.DAL.Config
             Dictionary<Int32, List<ArticleTag>> result = new Dictionary<Int32, List<ArticleTag>>();
 
             DynamicParameters p = new DynamicParameters();
-            AddIdTable(p, messageViewIds, "messageViewIds");
+            p.AddIdTable(messageViewIds, "messageViewIds");
 
             using (var conn = GetSqlConnection())
             {
@@ -291,8 +291,8 @@ namespace VALRITO.Libraries.DAL.Config
                 if (!oldTags.Contains(tag, new ArticleTag_Id_Comparer()))
                 {
                     DynamicParameters p = new DynamicParameters();
-                    p.Add("@tagId", val: tag.ArticleTagId);
-                    p.Add("@messageViewId", val: messageViewId);
+                    p.Add("@tagId", value: tag.ArticleTagId);
+                    p.Add("@messageViewId", value: messageViewId);
                     p.Add("@domainUser", this.currentUser);
                     p.Add("@correlationId", correlationId);
                     Execute(p, "cnfg_TagsInMessageViews_Insert");

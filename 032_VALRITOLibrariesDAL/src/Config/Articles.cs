@@ -9,7 +9,7 @@ using VALRITO.Libraries.DAL.Base;
 using Microsoft.Data.SqlClient;
 using VALRITO.Libraries.Model.Queries;
 using VALRITO.Libraries.Model.Queries.Interfaces;
-using VALRITO.Libraries.DAL.Base.DataAccess;
+using static VALRITO.Libraries.DAL.Base.DataAccess;
 using VALRITO.Libraries.Model.Config.Interfaces;
 using VALRITO.Libraries.DAL.TableTypes;
 using VALRITO.Libraries.Model.Config.Comparers;
@@ -253,7 +253,7 @@ namespace VALRITO.Libraries.DAL.Config
                 ArticleTags articleTagsData = new ArticleTags(connectionString, currentUser);
                 // The old children are read before any deletes so the delete and insert helpers
                 // can diff the incoming lists against the stored state.
-                var oldArticleTags = articleTagsData.SelectByArticleId(article.ArticleId.Value, allLevelts: true);
+                var oldArticleTags = articleTagsData.SelectByArticleId(article.ArticleId.Value, includeDeleted: true);
 
                 Categories categoriesData = new Categories(connectionString, currentUser);
                 var oldCategories = categoriesData.SelectAllByArticleId(article.ArticleId.Value);

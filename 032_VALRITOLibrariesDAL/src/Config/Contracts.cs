@@ -5,7 +5,7 @@ using System.Linq;
 using System.Transactions;
 using Dapper;
 using VALRITO.Libraries.DAL.Base;
-using VALRITO.Libraries.DAL.Base.DataAccess;
+using static VALRITO.Libraries.DAL.Base.DataAccess;
 using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Model.Config.Comparers;
 using VALRITO.Libraries.Model.Config.Types;
@@ -15,7 +15,6 @@ using VALRITO.Libraries.Common.Sql.DAL.Dapper;
 using Microsoft.Data.SqlClient;
 using VALRITO.Libraries.Model.Queries.Interfaces;
 using VALRITO.Libraries.Model.Queries;
-using VALRITO.Libraries.Model.Queries.Filters;
 namespace VALRITO.Libraries.DAL.Config
 {
     public class Contracts : DynamicDataAccess<Contract>

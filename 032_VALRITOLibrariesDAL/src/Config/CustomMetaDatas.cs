@@ -1,7 +1,6 @@
 #region using
 
 using Dapper;
-using VALRITO.Libraries.Common.Linq;
 using VALRITO.Libraries.DAL.Base;
 using VALRITO.Libraries.DAL.TableTypes;
 using VALRITO.Libraries.Model.Config;

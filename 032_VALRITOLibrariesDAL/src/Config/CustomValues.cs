@@ -190,7 +190,7 @@ namespace VALRITO.Libraries.DAL.Config
                         var reader = sqlCommand.ExecuteReader();
                         while (reader.Read())
                         {
-                            if (reader.IsDBNull("File"))
+                            if (reader.IsDBNull(reader.GetOrdinal("File")))
                             {
                                 return null;
                             }

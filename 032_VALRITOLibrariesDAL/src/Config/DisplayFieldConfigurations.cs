@@ -5,7 +5,7 @@ namespace VALRITO.Libraries.DAL.Config
 	using Base;
 	using Common.Sql.DAL.Dapper;
 	using Dapper;
-	using Microsoft.Data.SqlClient;
+	using global::Microsoft.Data.SqlClient;
 	using Model.Config;
 	using Model.Config.Comparers;
 	using Model.Config.Interfaces;

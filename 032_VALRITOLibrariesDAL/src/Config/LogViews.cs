@@ -1,6 +1,6 @@
 using Dapper;
 using VALRITO.Libraries.DAL.Base;
-using VALRITO.Libraries.DAL.Base.DataAccess;
+using static VALRITO.Libraries.DAL.Base.DataAccess;
 using VALRITO.Libraries.DAL.TableTypes;
 using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Model.Config.Interfaces;

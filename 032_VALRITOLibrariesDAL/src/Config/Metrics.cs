@@ -2,7 +2,7 @@ using Dapper;
 using VALRITO.Libraries.DAL.Base;
 using VALRITO.Libraries.DAL.TableTypes;
 using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Models.Generic.Base.Time;
+using VALRITO.Models.Generic.Base.Time;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;

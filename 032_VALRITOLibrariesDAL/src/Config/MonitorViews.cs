@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Dapper;
-using VALRITO.Libraries.DAL.Base.DataAccess;
+using static VALRITO.Libraries.DAL.Base.DataAccess;
 using VALRITO.Libraries.DAL.Helpers;
 using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.DAL.TableTypes;
@@ -806,7 +806,7 @@ namespace VALRITO.Libraries.DAL.Config
 
             _dataToFetch.Add(MakeReadMethod<MonitorView, ArticleTag>(
                 readMethod: null,
-                manyToOnePropertyName: nameof(MonitorView.Tags)));
+                propertyName: nameof(MonitorView.Tags)));
 
             return _dataToFetch;
         }
@@ -833,9 +833,7 @@ namespace VALRITO.Libraries.DAL.Config
 
             _dataToFetch_Single.Add(MakeReadMethod<MonitorView, ArticleTag>(
                 readMethod: DefaultReadMethod_List_Single<MonitorView, ArticleTag>,
-                childTablePropertyName: "",
-                readMethod_Single: null,
-                manyToOnePropertyName: nameof(MonitorView.Tags)));
+                propertyName: nameof(MonitorView.Tags)));
 
             return _dataToFetch_Single;
         }

@@ -7,7 +7,6 @@ using System.Data;
 using System.Linq;
 using System;
 using Newtonsoft.Json;
-using VALRITO.Libraries.Common.Providers;
 using VALRITO.Libraries.Model.Config.Interfaces;
 using System.Data.Common;
 

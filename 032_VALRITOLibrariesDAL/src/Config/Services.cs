@@ -321,7 +321,7 @@ namespace VALRITO.Libraries.DAL.Config
 
             //Receive -> Send, Two Way Receive -> Two Way Send
 
-            if (service.Direction == Direction.Recieve || service.Direction == Direction.TwoWayRecieve)
+            if (service.Direction == Direction.Receive || service.Direction == Direction.TwoWayReceive)
             {
                 //Select all the send services that this service should be connected to
                 p.Add("@receiveServiceId", service.ServiceId, null, null, null);
@@ -788,7 +788,7 @@ namespace VALRITO.Libraries.DAL.Config
             //Receive -> Send, Two Way Receive -> Two Way Send
             ICollection<Service> ServiceRelationsWithinSystem;
             ICollection<Service> ServiceRelations;
-            if (service.Direction == Direction.Recieve || service.Direction == Direction.TwoWayRecieve)
+            if (service.Direction == Direction.Receive || service.Direction == Direction.TwoWayReceive)
             {
                 ServiceRelations = service.ServiceRelationsInbound;
                 ServiceRelationsWithinSystem = service.ServiceRelationsOutbound;
@@ -827,7 +827,7 @@ namespace VALRITO.Libraries.DAL.Config
                     sendS = service.ServiceId;
                     recieveS = item.ServiceId;
                 }
-                else if (service.Direction == Direction.Recieve || service.Direction == Direction.TwoWayRecieve)
+                else if (service.Direction == Direction.Receive || service.Direction == Direction.TwoWayReceive)
                 {
                     sendS = item.ServiceId;
                     recieveS = service.ServiceId;
@@ -935,7 +935,7 @@ namespace VALRITO.Libraries.DAL.Config
                 {
                     if (service.IsOutboundWithinSystem == false)
                     {
-                        if ((service.Direction == Model.Config.Direction.Send && item.Direction == Model.Config.Direction.Recieve) || (service.Direction == Model.Config.Direction.TwoWaySend && item.Direction == Model.Config.Direction.TwoWayRecieve))
+                        if ((service.Direction == Model.Config.Direction.Send && item.Direction == Model.Config.Direction.Receive) || (service.Direction == Model.Config.Direction.TwoWaySend && item.Direction == Model.Config.Direction.TwoWayReceive))
                         {
                             sendS = service.ServiceId;
                             recieveS = item.ServiceId;
@@ -947,7 +947,7 @@ namespace VALRITO.Libraries.DAL.Config
                     }
                     else if (service.IsInboundWithinSystem == false)
                     {
-                        if ((item.Direction == Model.Config.Direction.Send && service.Direction == Model.Config.Direction.Recieve) || (item.Direction == Model.Config.Direction.TwoWaySend && service.Direction == Model.Config.Direction.TwoWayRecieve))
+                        if ((item.Direction == Model.Config.Direction.Send && service.Direction == Model.Config.Direction.Receive) || (item.Direction == Model.Config.Direction.TwoWaySend && service.Direction == Model.Config.Direction.TwoWayReceive))
                         {
                             sendS = item.ServiceId;
                             recieveS = service.ServiceId;
@@ -962,7 +962,7 @@ namespace VALRITO.Libraries.DAL.Config
                 {
                     if (service.IsOutboundWithinSystem == true)
                     {
-                        if ((service.Direction == Model.Config.Direction.Recieve || service.Direction == Model.Config.Direction.TwoWayRecieve) && (item.Direction == Model.Config.Direction.Send || item.Direction == Model.Config.Direction.TwoWaySend))
+                        if ((service.Direction == Model.Config.Direction.Receive || service.Direction == Model.Config.Direction.TwoWayReceive) && (item.Direction == Model.Config.Direction.Send || item.Direction == Model.Config.Direction.TwoWaySend))
                         {
                             sendS = item.ServiceId;
                             recieveS = service.ServiceId;
@@ -974,7 +974,7 @@ namespace VALRITO.Libraries.DAL.Config
                     }
                     else if (service.IsInboundWithinSystem == true)
                     {
-                        if ((item.Direction == Model.Config.Direction.Recieve || item.Direction == Model.Config.Direction.TwoWayRecieve) && (service.Direction == Model.Config.Direction.Send || service.Direction == Model.Config.Direction.TwoWaySend))
+                        if ((item.Direction == Model.Config.Direction.Receive || item.Direction == Model.Config.Direction.TwoWayReceive) && (service.Direction == Model.Config.Direction.Send || service.Direction == Model.Config.Direction.TwoWaySend))
                         {
                             sendS = service.ServiceId;
                             recieveS = item.ServiceId;

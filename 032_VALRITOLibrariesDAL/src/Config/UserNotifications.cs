@@ -4,7 +4,7 @@ using VALRITO.Libraries.DAL.TableTypes;
 using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Model.Config.Extensions;
 using VALRITO.Libraries.Model.Config.Interfaces;
-using VALRITO.Libraries.Models.Generic.Base.Time;
+using VALRITO.Models.Generic.Base.Time;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -9,6 +9,8 @@ using VALRITO.Libraries.Model.Config.Types;
 using VALRITO.Libraries.Model.Queries;
 using VALRITO.Libraries.Model.Queries.Interfaces;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Backend.Tests")]
+
 namespace VALRITO.Libraries.DAL.Helpers
 {
     internal class QueryBuilder

@@ -6,7 +6,7 @@ namespace VALRITO.Libraries.DAL.Helpers
 {
     internal static class QueryBuilderExtentions
     {
-        internal static void IncludeDeleted(this List<string> where, string shortName, IQueryWhere query)
+        internal static void IncludeDeleted(List<string> where, string shortName, IQueryWhere query)
         {
             // The cast throws if query is not an IncludeDeletedWhere; when Value is false, rows
             // flagged IsDeleted are excluded.

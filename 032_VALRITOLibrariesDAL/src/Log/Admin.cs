@@ -17,7 +17,7 @@ namespace VALRITO.Libraries.DAL.Log
 			{
                 using (SqlConnection conn = GetSqlConnection())
 				{
-                    using (SqlCommand cmd = GetSqlCommand(conn, "Log_Admin_CleanUpAndShrinkAllLogDatabases"))
+                    using (SqlCommand cmd = GetSqlCommand(conn, "Log_Admin_CleanUpAndShrinkAllLogDatabases", (SqlParameter)null))
 					{
 						cmd.ExecuteNonQuery();
 					}

@@ -1,12 +1,10 @@
 using VALRITO.Libraries.DAL.Base;
-using VALRITO.Libraries.DAL.Log.Dapper;
 using VALRITO.Libraries.Model;
 using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Model.Log;
 using log4net;
 using Microsoft.Data.SqlClient;
 using System;
-using static VALRITO.Libraries.Common.Constants;
 
 namespace VALRITO.Libraries.DAL.Log
 {

@@ -2,7 +2,6 @@ using Dapper;
 using VALRITO.Libraries.DAL.Base;
 using VALRITO.Libraries.Model.Config;
 using System;
-using static VALRITO.Libraries.Common.Constants;
 
 namespace VALRITO.Libraries.DAL.Log
 {

@@ -144,7 +144,7 @@ namespace VALRITO.Libraries.DAL.Log
 
                         while (reader.Read())
                         {
-                            if(reader.IsDBNull("MessageBody"))
+                            if(reader.IsDBNull(reader.GetOrdinal("MessageBody")))
                             {
                                 return null;
                             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using VALRITO.Libraries.DAL.Base;
-using VALRITO.Libraries.DAL.CustomAttributes;
 using VALRITO.Libraries.DAL.TableTypes;
 using VALRITO.Libraries.Model.Api.v4.MonitorSearchResult;
 using VALRITO.Libraries.Model.Config;

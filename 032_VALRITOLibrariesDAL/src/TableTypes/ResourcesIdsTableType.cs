@@ -142,7 +142,7 @@ namespace VALRITO.Libraries.DAL.TableTypes
     /// </summary>
     public static class ResourcesIdsTableTypeExtensions
     {
-        public static void AddResourcesIdsTable(this DynamicParameters p, List<Resource> list, string name)
+        public static void AddResourcesIdsTable(this DynamicParameters p, List<Resource> list, string name = "resources")
         {
             if (list != null && list.Count() > 0)
             {

@@ -8,7 +8,7 @@ namespace VALRITO.Libraries.DAL.TableTypes
 {
 	public static class ResourcesTableTypeTypeExtensions
 	{
-		public static void AddResourcesTable(this DynamicParameters p, List<Resource> list, string name)
+		public static void AddResourcesTable(this DynamicParameters p, List<Resource> list, string name = "resources")
 		{
 			// A null or empty list still adds the parameter as an empty table, so the procedure
 			// always receives a value for it.

@@ -4,6 +4,7 @@ using VALRITO.Libraries.DAL.Config;
 using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Model.Log.Search;
 using VALRITO.Libraries.Models.Generic.Base.SQL;
+using VALRITO.Libraries.Models.Update.Base;
 using Microsoft.Data.SqlClient;
 using Newtonsoft.Json;
 using System;
