@@ -4,6 +4,7 @@ using VALRITO.Libraries.Contracts.LogRestApi;
 using VALRITO.Libraries.Core;
 using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Model.Log;
+using LazyCache;
 using log4net;
 using Newtonsoft.Json;
 using Polly;
