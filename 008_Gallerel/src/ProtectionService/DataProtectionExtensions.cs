@@ -18,8 +18,9 @@ namespace Gallerel.ProtectionService
             {
                 section.SectionInformation.ProtectSection("CustomProtectionProvider");
                 // Save writes the changed section back to the configuration file. Without it, the
-                // change stays only in memory.
-                config.Save();
+                // change stays only in memory. Full: Mono counts a newly protected section as
+                // unmodified and fails to write it in the default mode.
+                config.Save(ConfigurationSaveMode.Full);
                 Console.WriteLine("Connection string section was encrypted.");
             }
             else
