@@ -4,8 +4,6 @@ using VALRITO.Libraries.Contracts.LogRestApi;
 using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
 using LazyCache;
 using Gallerel.LogApi;
-using Gallerel.LogApiHost.Extensions;
-using Gallerel.LogApiHost.Models;
 using Swagger.Net.Annotations;
 using Swagger.Net.Examples;
 using System;

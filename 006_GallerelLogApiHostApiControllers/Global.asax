@@ -1,0 +1,1 @@
+<%@ Application Inherits="Gallerel.LogApiHost.WebApiApplication" Language="C#" %>
