@@ -14,7 +14,7 @@ namespace Gallerel.Service.LoggingService.Helpers
     /// Loads search field expression type plug-ins from a folder and ties each one to its
     /// expression type row (found by plug-in GUID) in the configuration database.
     /// </summary>
-    internal class SearchFieldPluginHelper
+    public class SearchFieldPluginHelper
     {
         private readonly SearchFieldManager _searchFieldManager;
 
