@@ -31,6 +31,8 @@ using Xunit;
 
 namespace Backend.Tests.Logging
 {
+    using Core = Gallerel.Service.LoggingService.Core;
+
     /// <summary>A search field plug-in: the value after "expression=" in the body.</summary>
     public class KeyValuePlugin : ISearchFieldExpressionType
     {
