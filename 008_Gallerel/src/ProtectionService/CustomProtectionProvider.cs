@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
 
-namespace Gallerel.Service.MonitoringServiceHost
+namespace Gallerel.ProtectionService
 {
     /// <summary>
     /// The provider registered as "CustomProtectionProvider" under configProtectedData. A section
