@@ -116,11 +116,6 @@ namespace Gallerel.Service.MonitoringService
                 // alarms in this same pass.
                 CheckPostponedResources(monitorStatus);
                 CheckChangedResources(changedResources, monitorViewStatusesOld, monitorStatus);
-                // Name, website and description are filled in only after all groups are built, so
-                // one query covers every view.
-                AddMonitorViewInformation();
-
-                ExecuteAlarm(alarmGroups, logAuditHelper);
             }
 
             // View status changes are found independently of resource changes, so a view whose
@@ -128,10 +123,17 @@ namespace Gallerel.Service.MonitoringService
             Dictionary<int, MonitorStatusCode> changedMonitorViews = this.GetChangedMonitorViews(monitorStatus, monitorViewStatusesOld);
             if (changedMonitorViews.Any())
             {
-                // This adds alarm groups after ExecuteAlarm has already run, so those groups are
-                // cleared below without being sent in this pass.
                 CheckChangedMonitorViews(changedMonitorViews);
                 this.AddMonitorViewsHistory(changedMonitorViews);
+            }
+
+            if (this.alarmGroups.Count > 0)
+            {
+                // Name, website and description are filled in only after all groups are built, so
+                // one query covers every view.
+                AddMonitorViewInformation();
+
+                ExecuteAlarm(alarmGroups, logAuditHelper);
             }
 
             // Groups and tracked views only live for one pass; clearing them keeps alarms from
