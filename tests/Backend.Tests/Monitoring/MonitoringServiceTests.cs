@@ -202,6 +202,90 @@ namespace Backend.Tests.Monitoring
         }
 
         [Fact]
+        public async Task ConfigurationBackupFetchesARelayAgentsExportAsASuccess()
+        {
+            var url = "http://127.0.0.1:" + FreePort() + "/relay/";
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            string path = null, apiKey = null, authorization = null;
+            var serve = Task.Run(() =>
+            {
+                var context = listener.GetContext();
+                (path, apiKey, authorization) = (context.Request.Url.AbsolutePath, context.Request.Headers["X-ApiKey"], context.Request.Headers["Authorization"]);
+                var body = System.Text.Encoding.UTF8.GetBytes("{\"Version\":\"2\"}");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            });
+            try
+            {
+                var agent = new MonitorAgent { ServiceURL = url, AuthenticationEnabled = true, Timeout = 5, AuthenticationKey = "SharedAccessKeyName=root;SharedAccessKey=secret;AuthenticationKey=key-9" };
+
+                var data = MonitorAgentConfigurationBackupHelper.RequestMethodServiceBusRelay(agent);
+                await serve;
+
+                // The backup work item stores an export only when the status is OK.
+                Assert.Equal(HttpStatusCode.OK, data.HttpStatusCode);
+                Assert.Equal("{\"Version\":\"2\"}", data.Result);
+                Assert.Equal(("/relay/exportconfiguration", "key-9"), (path, apiKey));
+                Assert.StartsWith("SharedAccessSignature", authorization);
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+
+        [Fact]
+        public async Task AutoHealingPostsTheAgentActionForTheResource()
+        {
+            var url = "http://127.0.0.1:" + FreePort() + "/agent/";
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            string request = null;
+            var serve = Task.Run(() =>
+            {
+                var context = listener.GetContext();
+                request = context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + context.Request.Headers["X-ApiKey"] + " " + new StreamReader(context.Request.InputStream).ReadToEnd();
+                var body = System.Text.Encoding.UTF8.GetBytes("restarted");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            });
+            try
+            {
+                var resource = new Resource { Name = "Q1", Category = new Category { Name = "MSMQ Queue" } };
+                var action = new VALRITO.Libraries.Models.Generic.Mustache.Actions.Action { Name = "Restart", Method = "POST" };
+                var execute = typeof(AutoHealingsHelper).GetMethod("ExecuteAction", BindingFlags.NonPublic | BindingFlags.Static);
+
+                var response = (ApiResponse)execute.Invoke(null, new object[] { resource, new ApiConnectionManager(url, "key-3"), action });
+                await serve;
+
+                Assert.Equal("restarted", response.Body);
+                Assert.StartsWith("POST /agent/Restart key-3 ", request);
+                Assert.Contains("\"resourceName\":\"Q1\"", request);
+                Assert.Contains("\"categoryName\":\"MSMQ Queue\"", request);
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+
+        [Fact]
+        public void NotifierGivesAViewChangedWithoutAChangedResourceItsNewStatus()
+        {
+            var settings = Settings();
+            var notifier = new Notifier("test", ref settings);
+            var tracked = (Dictionary<int, MonitorView>)typeof(Notifier).GetField("trackedMonitorViews", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(notifier);
+            tracked[4] = new MonitorView { MonitorViewId = 4, Alarms = new List<Alarm>() };
+
+            Call(notifier, "CheckChangedMonitorViews", new Dictionary<int, MonitorStatusCode> { [4] = MonitorStatusCode.ERROR });
+
+            Assert.Equal(MonitorStatusCode.ERROR, tracked[4].StatusCode);
+        }
+
+        [Fact]
         public void NotifierCountsAViewAsChangedWhenItsStatusMovedOrHasNoHistory()
         {
             var settings = Settings();

@@ -180,6 +180,7 @@ namespace Gallerel.Service.MonitoringService
                 if (!this.alarmGroups.Any(a => a.MonitorViews.Any(i => i.MonitorViewId.Value == mvs.Key)))
                 {
                     MonitorView monitorView = GetOrMakeMonitorView(mvs.Key);
+                    monitorView.StatusCode = mvs.Value;
                     if (monitorView.Alarms == null)
                     {
                         monitorView.Alarms = this._alarmManager.GetAllByMonitorView(monitorView.MonitorViewId.Value).ToList();

@@ -223,6 +223,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
 					log.Debug("Empty ETag found. Reason: This might be the initial call to server.");
 				}
 
+				serverData.HttpStatusCode = HttpStatusCode.OK;
 				serverData.Result = result;
 			}
 			catch (WebException webException)

@@ -40,9 +40,7 @@ namespace Gallerel.Service.MonitoringService.WorkItems
             isRunning = true;
 
             var correlationId = SequentialGuid.NewSequentialGuid();
-            // This helper uses the "Source Synchronizer Worker" component name, so notifier audit
-            // entries carry that label.
-            var helper = new LogAuditHelper("Monitoring Service", "Source Synchronizer Worker")
+            var helper = new LogAuditHelper("Monitoring Service", "Notifier Worker")
             {
                 CorrelationId = correlationId
             };
