@@ -39,6 +39,10 @@ public static class Deployer
                         output.Add(dacMsgEvent.Message.Message);
                     }
                 };
+                // Progress steps are written as sqlpackage prints them, e.g. "Updating database (Complete)",
+                // which the caller looks for to judge the deployment.
+                dacService.ProgressChanged += (sender, e) =>
+                    output.Add($"{e.Message} ({(e.Status == DacOperationStatus.Running ? "Start" : e.Status == DacOperationStatus.Completed ? "Complete" : e.Status.ToString())})");
 
                 // false means upgrade an existing database rather than fail if it already exists,
                 // as the DacServices upgradeExisting flag.
