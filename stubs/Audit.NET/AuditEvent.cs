@@ -19,8 +19,7 @@ namespace Audit.Core
         public Dictionary<string, object> CustomFields { get; set; } = new Dictionary<string, object>();
         public List<string> Comments { get; set; }
         public DateTime StartDate { get; set; }
-        public DateTime? EndDate { get; set; }
-        /// <summary>Milliseconds from <see cref="StartDate"/> to <see cref="EndDate"/>.</summary>
+        /// <summary>Milliseconds from <see cref="StartDate"/> to the end of the scope.</summary>
         public int Duration { get; set; }
     }
 }

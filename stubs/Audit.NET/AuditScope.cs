@@ -47,7 +47,6 @@ namespace Audit.Core
             if (_saved)
                 return;
             _saved = true;
-            Event.EndDate = DateTime.UtcNow;
             Event.Duration = (int)_watch.ElapsedMilliseconds;
             _dataProvider?.InsertEvent(Event);
         }

@@ -71,6 +71,14 @@ namespace VALRITO.Libraries.Contracts.Formatters
                     : part.Type.IsValueType ? Activator.CreateInstance(part.Type) : null;
             }
 
+            // Mono records the template match only in its own formatter; the service reads the
+            // request URI from it.
+            var request = WebOperationContext.Current?.IncomingRequest;
+            if (request != null && request.UriTemplateMatch == null)
+            {
+                request.UriTemplateMatch = new UriTemplateMatch { RequestUri = message.Headers.To };
+            }
+
             if (message.IsEmpty)
             {
                 return;

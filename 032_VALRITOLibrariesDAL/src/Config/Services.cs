@@ -929,7 +929,7 @@ namespace VALRITO.Libraries.DAL.Config
                 int? sendS = null;
                 int? recieveS = null;
 
-                // Across systems only Send to Receive and TwoWaySend to TwoWayRecieve are allowed.
+                // Across systems only Send to Receive and TwoWaySend to TwoWayReceive are allowed.
                 // Within a system a receive-type service links to a send-type one.
                 if (!withinSystem)
                 {

@@ -33,7 +33,7 @@ namespace Backend.Tests.Core.Common
         [InlineData(null)]
         [InlineData("")]
         [InlineData("not a key")]
-        [InlineData("SU1BRkQxYWItUFEwMDAzUy0xLTEyMzQ1Njc4OTAxMjM0NTY3OC1hYmNkLUFiYzMwLTFT:c2lnbmF0dXJl")]
+        [InlineData("ZGF0YQ==:c2lnbmF0dXJl")]
         public void ProductKeyCheck_RefusesEveryMadeUpKey(string key)
         {
             Assert.False(SerialKeyVerification.KeyIsValid(ProductCategory.EntireSuite, "Customer", key));
@@ -43,7 +43,7 @@ namespace Backend.Tests.Core.Common
         [Fact]
         public void ProgramRSA_WithoutTheMakersKey_VerifiesAndReadsNothing()
         {
-            var data = Encoding.UTF8.GetBytes("IABFD1ab-PQ0003S-1");
+            var data = Encoding.UTF8.GetBytes("data");
 
             Assert.False(new ProgramRSA().VerifyHash(data, new byte[256]));
             Assert.False(SerialKeyVerification.VerifyKey(3, "Customer", Convert.ToBase64String(data) + ":" + Convert.ToBase64String(new byte[256])).IsValid);

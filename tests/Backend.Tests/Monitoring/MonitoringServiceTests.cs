@@ -79,6 +79,16 @@ namespace Backend.Tests.Monitoring
                 Assert.Contains("\"POST\"", sync);
                 Assert.Contains("monitorAgentId", sync);
                 Assert.Contains("ExecuteTest", actions.Body);
+
+                // A POST is answered through the same formatter: in maintenance mode, 400.
+                ((ExtendedServiceSettings)settings).InMaintenanceMode = true;
+                var post = (HttpWebRequest)WebRequest.Create(apiConnection.Uri + "SyncMonitorAgent");
+                post.Method = "POST";
+                post.ContentType = "application/json";
+                post.Headers["X-ApiKey"] = apiConnection.XApiKey.ToString();
+                using (var body = new StreamWriter(post.GetRequestStream())) body.Write("{\"monitorAgentId\":1,\"timeout\":5}");
+                var error = Assert.Throws<WebException>(() => post.GetResponse());
+                Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)error.Response).StatusCode);
             }
             finally
             {
