@@ -305,8 +305,9 @@ namespace Gallerel.LogApiHost.ApiControllers
                     }
                 }
 
-                // Log the list of valid objects.
-                var response = LogEventInternal(validLogEvents);
+                // Log the list of valid objects. When none is valid, the batch is answered with 400
+                // and the receipts of the invalid events.
+                var response = validLogEvents.Count > 0 ? LogEventInternal(validLogEvents) : (HttpStatusCode.BadRequest, new List<LogReceipt>());
 
                 // Add other short receipts.
                 var concatenatedList = response.Item2;
@@ -349,8 +350,7 @@ namespace Gallerel.LogApiHost.ApiControllers
         /// <returns></returns>
         private (HttpStatusCode, List<LogReceipt>) LogEventInternal(List<LogEvent> logEvents)
         {
-            // An empty list here, for example when every event in a batch failed validation, goes
-            // to GetWhyFailed, which throws for an empty list.
+            // An empty list here goes to GetWhyFailed, which throws for an empty list.
             if (logEvents == null || logEvents.Count == 0)
             {
                 GetWhyFailed(logEvents);

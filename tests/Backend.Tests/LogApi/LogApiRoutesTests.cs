@@ -72,6 +72,21 @@ namespace Backend.Tests.LogApi
         }
 
         [Fact]
+        public void InvalidEventsAreRefusedWithTheirReceiptsBeforeLogging()
+        {
+            foreach (var path in new[] { "LogEvent", "LogEvent/LogEvent" })
+            {
+                var (status, body) = Send(path, InvalidEvent);
+                Assert.Equal(HttpStatusCode.BadRequest, status);
+                Assert.Equal(8, (int)body["EventNumber"]);
+            }
+
+            var (batchStatus, receipts) = Send("LogEvent/Batch", "[" + InvalidEvent + "]");
+            Assert.Equal(HttpStatusCode.BadRequest, batchStatus);
+            Assert.Equal(8, (int)receipts.Single()["EventNumber"]);
+        }
+
+        [Fact]
         public void BodyThatIsNoListIsAnsweredWithItsJsonError()
         {
             var (status, body) = Send("LogEvent/Batch", ValidEvent);
