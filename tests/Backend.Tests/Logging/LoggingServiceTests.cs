@@ -56,10 +56,16 @@ namespace Backend.Tests.Logging
 
         private static IServiceSettings Settings() => new ExtendedServiceSettings { ServiceName = "LoggingTest", ConnectionString = ConnectionString, DefaultCacheTime = 5 };
 
-        private static HttpStatusCode Get(string url, string apiKey, out string body)
+        private static HttpStatusCode Get(string url, string apiKey, out string body, string json = null)
         {
             var request = (HttpWebRequest)WebRequest.Create(url);
             if (apiKey != null) request.Headers["X-ApiKey"] = apiKey;
+            if (json != null)
+            {
+                request.Method = "POST";
+                request.ContentType = "application/json";
+                using (var writer = new StreamWriter(request.GetRequestStream())) writer.Write(json);
+            }
             try
             {
                 using (var response = (HttpWebResponse)request.GetResponse())
@@ -76,7 +82,7 @@ namespace Backend.Tests.Logging
         }
 
         [Fact]
-        public void ServiceApiAnswersIsAliveAndActionsOverWebServiceHost()
+        public void ServiceApiAnswersIsAliveActionsAndExpressionTestsOverWebServiceHost()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -102,6 +108,14 @@ namespace Backend.Tests.Logging
                 Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "Actions?filter=", apiConnection.XApiKey.ToString(), out var actions));
                 Assert.Contains("SearchFieldExpressionTest", actions);
                 Assert.Contains("Reindex", actions);
+
+                // Expression type 1 tests and resolves from the context, with no plug-in.
+                Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "SearchFieldExpressionTest", apiConnection.XApiKey.ToString(), out var found,
+                    "{\"SearchFieldExpressionTypeId\":1,\"Expression\":\"Sender\",\"Context\":{\"Sender\":\"Jane\"}}"));
+                Assert.Equal("Jane", (string)JObject.Parse(found).SelectToken("$..Values[0]"));
+                Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "SearchFieldResolveExpressions", apiConnection.XApiKey.ToString(), out found,
+                    "{\"SearchFieldExpressionTypeId\":1,\"ContextKeySelected\":\"Sender\",\"Context\":{\"Sender\":\"Jane\"}}"));
+                Assert.Equal("Sender", (string)JObject.Parse(found).SelectToken("$..Expression"));
             }
             finally
             {
