@@ -64,8 +64,12 @@ namespace Gallerel.Service.LoggingService.WorkItems
                 //First identify the Plugins folder -> in default Program Files not the Service Files Folder...
                 var updatedPluginsFolder = UpdatePluginsFolderToGallerel5From4(false);
 
-                //Found in the new folder?
-                if (updatedPluginsFolder) return;
+                //Found in the new folder? The parameter now names it; the checker reads it from there.
+                if (updatedPluginsFolder)
+                {
+                    _searchFieldExpressionTypesPluginFolderValue = searchFieldExpressionTypesPluginFolder.Value;
+                    return;
+                }
 
                 // Fallback: use a "plugins" folder beside the entry assembly; this value is not
                 // saved back to the database.
