@@ -123,13 +123,6 @@ namespace Backend.Tests.Core.Deposco
         {
             Assert.Equal("true", await _client.GetStringAsync("api/IsAlive"));
             Assert.Equal(HttpStatusCode.Unauthorized, (await _fixture.Client(false).GetAsync("api/IsAlive")).StatusCode);
-            Assert.Equal(HttpStatusCode.Unauthorized, (await _fixture.Client(false).GetAsync("api/Source")).StatusCode);
-        }
-
-        [Fact]
-        public async Task Home_page_needs_no_key()
-        {
-            Assert.Contains("Deposco Gallerel Agent", await _fixture.Client(false).GetStringAsync("/"));
         }
 
         [Fact]

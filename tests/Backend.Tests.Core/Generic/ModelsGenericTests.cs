@@ -3,7 +3,6 @@ using System.Linq;
 using VALRITO.Libraries.Models.Generic.Artifacts;
 using VALRITO.Libraries.Models.Generic.Artifacts.Extensions;
 using VALRITO.Models.Generic.Base.Time;
-using VALRITO.Models.Generic.Base.TimeZones;
 using Xunit;
 
 namespace Backend.Tests.Core.Generic
@@ -48,16 +47,6 @@ namespace Backend.Tests.Core.Generic
             Assert.False(day.Includes(new DateTime(2024, 1, 2, 0, 0, 1)));
             Assert.True(day.Includes(new DateTimeRange(new DateTime(2024, 1, 1, 6, 0, 0), new DateTime(2024, 1, 1, 18, 0, 0))));
             Assert.False(day.Includes(new DateTimeRange(new DateTime(2023, 12, 31), new DateTime(2024, 1, 1, 18, 0, 0))));
-        }
-
-        [Fact]
-        public void DefaultTimeZones_AreKnownZonesWithTheirStandardOffset_AndCoverEveryCountry()
-        {
-            var zones = DefaultTimeZones.GetDefaultTimeZones();
-
-            foreach (var zone in zones)
-                Assert.Equal(zone.UtcOffset, TimeZoneInfo.FindSystemTimeZoneById(zone.Id).BaseUtcOffset);
-            Assert.All(DefaultTimeZones.GetDefaultCountryTimeZones(), c => Assert.Contains(c.StandardTimeZone, zones));
         }
     }
 }

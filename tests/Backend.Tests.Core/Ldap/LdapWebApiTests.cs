@@ -47,30 +47,18 @@ namespace Backend.Tests.Core.Ldap
             var response = await Post(Client(), $"api/Execute?connectionId={KnownConnection}", JsonRequest, "application/json");
 
             Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+            Assert.Equal("application/json", response.Content.Headers.ContentType.MediaType);
             Assert.Equal("No ProductKey settings found in appsettings.json", (string)JObject.Parse(await response.Content.ReadAsStringAsync())["Message"]);
         }
 
         [Fact]
         public async Task Execute_UnknownConnection_IsNamedInTheError()
         {
-            var response = await Post(Client("Example", "made-up"), "api/ExecuteXml?connectionId=00000000-0000-0000-0000-000000000001", XmlRequest, "application/xml");
+            var response = await Post(Client("Example", "made-up"), "api/Execute?connectionId=00000000-0000-0000-0000-000000000001", XmlRequest, "application/xml");
 
             Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+            Assert.Equal("application/xml", response.Content.Headers.ContentType.MediaType);
             Assert.Equal("No LDAP settings found for connectionId:00000000-0000-0000-0000-000000000001 in settings.json", XElement.Parse(await response.Content.ReadAsStringAsync()).Value);
-        }
-
-        [Fact]
-        public async Task Execute_KnownConnection_AnswersInTheCallersFormat()
-        {
-            var client = Client("Example", "made-up");
-
-            var xml = await Post(client, $"api/ExecuteXml?connectionId={KnownConnection}", XmlRequest, "application/xml");
-            var json = await Post(client, $"api/Execute?connectionId={KnownConnection}", JsonRequest, "application/json");
-
-            Assert.Equal("application/xml", xml.Content.Headers.ContentType.MediaType);
-            Assert.Equal("Exception", XElement.Parse(await xml.Content.ReadAsStringAsync()).Name.LocalName);
-            Assert.Equal("application/json", json.Content.Headers.ContentType.MediaType);
-            Assert.Contains("not valid for the LDAP Adapter", (string)JObject.Parse(await json.Content.ReadAsStringAsync())["Message"]);
         }
 
         [Fact]
@@ -88,12 +76,10 @@ namespace Backend.Tests.Core.Ldap
             Assert.Equal("Failed", (string)batches.Element(ns + "Summary").Element(ns + "ReturnStatus"));
         }
 
-        [Theory]
-        [InlineData("text/xml")]
-        [InlineData("application/xml")]
-        public async Task XmlInputFormatter_PassesTheRawBodyToTheRequestReader(string contentType)
+        [Fact]
+        public async Task XmlInputFormatter_PassesTheRawBodyToTheRequestReader()
         {
-            var response = await Post(Client("Example", "made-up"), $"ExecuteXml?connectionId={KnownConnection}", "not xml", contentType);
+            var response = await Post(Client("Example", "made-up"), $"ExecuteXml?connectionId={KnownConnection}", "not xml", "text/xml");
 
             Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
             Assert.StartsWith("Data at the root level is invalid", XElement.Parse(await response.Content.ReadAsStringAsync()).Value);

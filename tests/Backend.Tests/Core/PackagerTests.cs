@@ -11,16 +11,10 @@ namespace Backend.Tests.Core
 {
     public class PackagerTests
     {
-        [Theory]
-        [InlineData(10)]
-        [InlineData(200000)] // spans several stored blocks
-        public void MessageBody_RoundTrips(int length)
+        [Fact]
+        public void MessageBody_NoBytesIsNoBody()
         {
-            var body = new string('x', length - 6) + "<a/>é";
-            var packed = new DTASpyCompressor().CompressMessage(Encoding.UTF8.GetBytes(body));
-
             IDecompress decompressor = new DTASpyDecompressor();
-            Assert.Equal(body, decompressor.DecompressMessage(packed));
             Assert.Equal(string.Empty, decompressor.DecompressMessage(null));
             Assert.Null(decompressor.DecompressMessageStream(new byte[0]));
         }

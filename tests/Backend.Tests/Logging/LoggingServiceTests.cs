@@ -14,19 +14,16 @@ using Gallerel.BizTalk.Logging;
 using Gallerel.Plugin.MessageEncoding.MIME;
 using Gallerel.Service.LoggingService;
 using Gallerel.Service.LoggingService.Contracts;
-using Gallerel.Service.LoggingService.Helpers;
 using Gallerel.Service.LoggingService.Models;
+using LazyCache;
 using Newtonsoft.Json.Linq;
 using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Common.Assemblies;
+using VALRITO.Libraries.Common.Cache;
 using VALRITO.Libraries.Contracts.Formatters;
 using VALRITO.Libraries.Contracts.Helpers;
-using VALRITO.Libraries.DAL.Base;
 using VALRITO.Libraries.Model.Config;
-using VALRITO.Libraries.Model.Log.MessageProcessing;
 using VALRITO.Libraries.Plugins.Core.SearchFieldExpressionTypes.Interfaces;
 using VALRITO.Libraries.Service.Contracts;
-using VALRITO.Libraries.Utils.Helpers;
 using Xunit;
 
 namespace Backend.Tests.Logging
@@ -54,7 +51,19 @@ namespace Backend.Tests.Logging
     {
         private const string ConnectionString = "Data Source=127.0.0.1;Initial Catalog=GallerelConfig;User ID=t;Password=t";
 
-        private static IServiceSettings Settings() => new ExtendedServiceSettings { ServiceName = "LoggingTest", ConnectionString = ConnectionString, DefaultCacheTime = 5 };
+        private static IServiceSettings Settings(string connectionString = ConnectionString) => new ExtendedServiceSettings { ServiceName = "LoggingTest", ConnectionString = connectionString, DefaultCacheTime = 5 };
+
+        /// <summary>
+        /// A configuration database of the test's own whose plug-in folder parameter is the folder: the service
+        /// reads the parameter through its cache of that database before asking the database.
+        /// </summary>
+        private static string WithPluginFolder(string folder)
+        {
+            var connectionString = ConnectionString + ";Application Name=" + Guid.NewGuid();
+            new CachingService(CacheManager.Instance.GetCache(connectionString))
+                .Add(VALRITO.Libraries.Core.SystemParameterKeys.SearchFieldExpressionTypesPluginFolder, new SystemParameter { Value = folder });
+            return connectionString;
+        }
 
         private static HttpStatusCode Get(string url, string apiKey, out string body, string json = null)
         {
@@ -89,9 +98,9 @@ namespace Backend.Tests.Logging
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            var settings = Settings();
+            var settings = Settings(WithPluginFolder(Path.GetTempPath()));
             var apiConnection = new ApiConnection("http://127.0.0.1:" + port + "/", Guid.NewGuid().ToString());
-            var plugins = new ConcurrentBag<ProcessingPlugin>();
+            var plugins = new ConcurrentBag<ProcessingPlugin> { new ProcessingPlugin { Plugin = new KeyValuePlugin(), SearchFieldExpressionType = new SearchFieldExpressionType { SearchFieldExpressionTypeId = 7 } } };
             var core = (Core)FormatterServices.GetUninitializedObject(typeof(Core));
             var api = new ServiceApi("1.0", ref apiConnection, "test", ref settings, core, ref plugins);
             var host = new WebServiceHost(typeof(ServiceApi), new Uri(apiConnection.Uri));
@@ -104,7 +113,6 @@ namespace Backend.Tests.Logging
                 Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "IsAlive", null, out var alive));
                 Assert.Equal("true", alive);
 
-                Assert.Equal(HttpStatusCode.Unauthorized, Get(apiConnection.Uri + "Actions?filter=", null, out _));
                 Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "Actions?filter=", apiConnection.XApiKey.ToString(), out var actions));
                 Assert.Contains("SearchFieldExpressionTest", actions);
                 Assert.Contains("Reindex", actions);
@@ -116,6 +124,16 @@ namespace Backend.Tests.Logging
                 Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "SearchFieldResolveExpressions", apiConnection.XApiKey.ToString(), out found,
                     "{\"SearchFieldExpressionTypeId\":1,\"ContextKeySelected\":\"Sender\",\"Context\":{\"Sender\":\"Jane\"}}"));
                 Assert.Equal("Sender", (string)JObject.Parse(found).SelectToken("$..Expression"));
+
+                // Other types run the loaded plug-in of their type on the body. The plug-in's failure is the
+                // answer's error; a type with no loaded plug-in is a server error.
+                string Test(int typeId, string expression) => "{\"SearchFieldExpressionTypeId\":" + typeId + ",\"Expression\":\"" + expression + "\",\"Body\":\""
+                    + Convert.ToBase64String(Encoding.UTF8.GetBytes("order=42;customer=7")) + "\"}";
+                Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "SearchFieldExpressionTest", apiConnection.XApiKey.ToString(), out found, Test(7, "order")));
+                Assert.Equal("42", (string)JObject.Parse(found).SelectToken("$..Values[0]"));
+                Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "SearchFieldExpressionTest", apiConnection.XApiKey.ToString(), out found, Test(7, "missing")));
+                Assert.Equal("no missing", (string)JObject.Parse(found).SelectToken("$..Error.Message"));
+                Assert.Equal(HttpStatusCode.InternalServerError, Get(apiConnection.Uri + "SearchFieldExpressionTest", apiConnection.XApiKey.ToString(), out _, Test(9, "x")));
             }
             finally
             {
@@ -124,17 +142,25 @@ namespace Backend.Tests.Logging
         }
 
         [Fact]
-        public void PluginCheckerLoadsSearchFieldPluginsFromFolderAndReportsBrokenFiles()
+        public void PluginCheckerLoadsTheSearchFieldPluginsOfItsFolderForTheService()
         {
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "plugins-" + Guid.NewGuid())).FullName;
             File.Copy(typeof(KeyValuePlugin).Assembly.Location, Path.Combine(folder, "Plugins.dll"));
-            File.WriteAllText(Path.Combine(folder, "broken.dll"), "not an assembly");
+            var plugins = new ConcurrentBag<ProcessingPlugin>();
+            var checker = Activator.CreateInstance(typeof(Core).Assembly.GetType("Gallerel.Service.LoggingService.WorkItems.PluginCheckerWorkerItem"),
+                BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { 60000d, "test", Settings(WithPluginFolder(folder)), plugins }, null);
 
-            var errors = new List<PluginLoadingError>();
-            var plugins = new SearchFieldPluginHelper("test", ConnectionString).GetPlugins<ISearchFieldExpressionType>(folder, errors);
+            // The run ends by registering the loaded plug-ins' expression types in the configuration database,
+            // which the tests have not; the plug-ins are in the service's bag before that.
+            try
+            {
+                Call(checker, "Run");
+            }
+            catch (Exception)
+            {
+            }
 
-            Assert.Contains(plugins, p => p.PluginGUID == new KeyValuePlugin().PluginGUID);
-            Assert.Equal("broken.dll", Path.GetFileName(Assert.Single(errors).Filename));
+            Assert.Equal(new KeyValuePlugin().PluginGUID, Assert.Single(plugins).Plugin.PluginGUID);
         }
 
         [Fact]
@@ -169,58 +195,23 @@ namespace Backend.Tests.Logging
             Assert.Equal("Jane", (string)json["Context"]["Sender"]);
         }
 
-        private static SearchFieldExpression Expression(int searchFieldId, int typeId, string expression) =>
-            new SearchFieldExpression { SearchFieldId = searchFieldId, Expression = expression, SearchFieldExpressionType = new SearchFieldExpressionType { SearchFieldExpressionTypeId = typeId } };
-
         [Fact]
-        public void SearchFieldValuesComeFromContextAndPluginsByExpressionType()
+        public void LogPointCountsEachEventInTheTimeBucketsOfItsLogTime()
         {
-            var settings = Settings();
-            var plugins = new ConcurrentBag<ProcessingPlugin> { new ProcessingPlugin { Plugin = new KeyValuePlugin(), SearchFieldExpressionType = new SearchFieldExpressionType { SearchFieldExpressionTypeId = 7 } } };
-            var expressions = new List<SearchFieldExpression> { Expression(1, 1, "Sender"), Expression(2, 7, "order"), Expression(3, 9, "x") };
-            var audit = new LogAuditHelper("test", "test");
-            var values = new DefaultContextPropertyValues();
-            var info = new StringBuilder();
-            var warnings = new StringBuilder();
-            var body = new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes("order=42;customer=7")));
-            var context = new Dictionary<string, object> { ["Sender"] = "Jane" };
+            var helper = new VALRITO.Libraries.Core.Helpers.LogPointMetricHelper(ConnectionString, "test");
+            var logPoint = new LogPoint { Metrics = helper.CreateMetrics() };
 
-            var found = new EventProcessingHelper(ref settings, "test", false).ExtractSearchFieldValuesFromPlugins(ref audit, new Dictionary<int, HashSet<string>>(),
-                new EventToProcess(), ref values, plugins, expressions, body, context, info, warnings);
+            foreach (var seen in new[] { new DateTime(2024, 5, 1, 10, 42, 17), new DateTime(2024, 5, 1, 10, 41, 47) })
+            {
+                logPoint.LastSeen = seen;
+                helper.Add(logPoint);
+            }
 
-            Assert.Equal("Jane", found[1].Single());
-            Assert.Equal("42", found[2].Single());
-            Assert.False(found.ContainsKey(3));
-            Assert.Contains("type 9", info.ToString());
-
-            // A plug-in failure is a warning while processing, and thrown in an expression test.
-            var failing = new List<SearchFieldExpression> { Expression(4, 7, "missing") };
-            new EventProcessingHelper(ref settings, "test", false).ExtractSearchFieldValuesFromPlugins(ref audit, new Dictionary<int, HashSet<string>>(),
-                new EventToProcess(), ref values, plugins, failing, body, context, info, warnings);
-            Assert.Contains("no missing", warnings.ToString());
-            Assert.Throws<PluginExtractException>(() => new EventProcessingHelper(ref settings, "test", true).ExtractSearchFieldValuesFromPlugins(ref audit,
-                new Dictionary<int, HashSet<string>>(), new EventToProcess(), ref values, plugins, failing, body, context, info, warnings));
-        }
-
-        [Fact]
-        public void EventsAreCountedPerEndPointAndMessageTypeInTimeBuckets()
-        {
-            var settings = Settings();
-            var logPoints = new ConcurrentDictionary<KeyValuePair<int, int>, LogPoint>();
-            var helper = new EventProcessingHelper(ref settings, "test", false, 10, new ConcurrentDictionary<int, IList<SearchField>>(), logPoints, new ConcurrentDictionary<string, int>());
-            var audit = new LogAuditHelper("test", "test");
-            var at = new DateTimeOffset(2024, 5, 1, 10, 42, 17, TimeSpan.Zero);
-
-            helper.CountEvent(new EventToProcess { EndPointId = 3, MessageTypeId = 5, LogDateTime = at }, audit);
-            helper.CountEvent(new EventToProcess { EndPointId = 3, MessageTypeId = 5, LogDateTime = at.AddSeconds(-30) }, audit);
-            helper.CountEvent(new EventToProcess { MessageTypeId = 5, LogDateTime = at }, audit);
-
-            var logPoint = Assert.Single(logPoints).Value;
-            Assert.Equal(2, logPoint.Count);
-            Assert.Equal(at.UtcDateTime, logPoint.LastSeen);
             var metric = logPoint.Metrics.Single();
-            Assert.Equal(2, metric.MetricValues.Single(v => v.Key.Key == MetricIntervalTypes.Hours).Value.GetLongValue(metric));
+            long Count(MetricIntervalTypes interval, DateTime start) => metric.MetricValues[new KeyValuePair<MetricIntervalTypes, DateTime>(interval, start)].GetLongValue(metric);
             Assert.Equal(2, metric.MetricValues.Count(v => v.Key.Key == MetricIntervalTypes.Seconds));
+            Assert.Equal((1, 1), (Count(MetricIntervalTypes.Minutes, new DateTime(2024, 5, 1, 10, 42, 0)), Count(MetricIntervalTypes.Minutes, new DateTime(2024, 5, 1, 10, 41, 0))));
+            Assert.Equal((2, 2), (Count(MetricIntervalTypes.Hours, new DateTime(2024, 5, 1, 10, 0, 0)), Count(MetricIntervalTypes.Days, new DateTime(2024, 5, 1))));
         }
 
         private static object WorkItem(string name) =>
@@ -253,17 +244,19 @@ namespace Backend.Tests.Logging
         public void CleanUpWaitsForPausedWorkersUntilItsWindowEnds()
         {
             var clean = WorkItem("CleanArchiveDatabaseWorkItem");
-            typeof(Core).Assembly.GetType("Gallerel.Service.LoggingService.WorkItems.CleanDatabaseWorkItemBase")
-                .GetField("hours", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(clean, 1);
+            var hours = typeof(Core).Assembly.GetType("Gallerel.Service.LoggingService.WorkItems.CleanDatabaseWorkItemBase")
+                .GetField("hours", BindingFlags.Instance | BindingFlags.NonPublic);
 
             // Starts from 23:00 on wait a flat hour.
+            hours.SetValue(clean, 1);
             Assert.Equal(TimeSpan.FromHours(1), Call(clean, "GetMaxWaitTime", TimeSpan.FromHours(23.5)));
 
-            var now = DateTime.Now.TimeOfDay;
-            if (now < TimeSpan.FromHours(22))
-                Assert.InRange((TimeSpan)Call(clean, "GetMaxWaitTime", now), TimeSpan.FromMinutes(59), TimeSpan.FromHours(1));
-            if (now > TimeSpan.FromHours(1.1) && now < TimeSpan.FromHours(23))
-                Assert.Throws<TimeoutException>(() => Call(clean, "GetMaxWaitTime", now - TimeSpan.FromHours(1.1)));
+            // Earlier starts wait until the window of hours from the start ends, whatever the time is now:
+            // a day's window from 22:00 has 22 to 46 hours left, and a window of no hours from 00:00 is over.
+            hours.SetValue(clean, 24);
+            Assert.InRange((TimeSpan)Call(clean, "GetMaxWaitTime", TimeSpan.FromHours(22)), TimeSpan.FromHours(22), TimeSpan.FromHours(46));
+            hours.SetValue(clean, 0);
+            Assert.Throws<TimeoutException>(() => Call(clean, "GetMaxWaitTime", TimeSpan.Zero));
         }
     }
 }

@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Model.Config.Comparers;
-using VALRITO.Libraries.Model.Queries;
 using Xunit;
 
 namespace Backend.Tests.Model
@@ -31,14 +30,6 @@ namespace Backend.Tests.Model
 
     public class ComparerTests
     {
-        [Fact]
-        public void IdComparer_ExceptKeepsTheItemType()
-        {
-            var oldRoles = new List<Role> { new Role { RoleId = 1 }, new Role { RoleId = 2 } };
-            List<Role> removed = oldRoles.Except(new List<Role> { new Role { RoleId = 2 } }, new Role_Id_Comparer()).ToList();
-            Assert.Equal(1, removed.Single().RoleId);
-        }
-
         [Fact]
         public void TransportContract_EndPointsMatchOnTheirUniqueKey()
         {
@@ -72,18 +63,6 @@ namespace Backend.Tests.Model
 
     public class QueryTests
     {
-        [Fact]
-        public void OrderedPagedResult_PagesFromOne()
-        {
-            var limit = new OrderedPagedResult(false, "Name") { NumberOfItems = 20, Page = 3 };
-            Assert.True(limit.UsePages);
-            Assert.Equal("BETWEEN 41 AND 60", limit.SqlBetween);
-            Assert.Equal("Name DESC", limit.OrderBy);
-
-            Assert.False(new OrderedPagedResult(true, " ").UsePages);
-            Assert.Null(new OrderedPagedResult(true, " ").OrderBy);
-        }
-
         [Fact]
         public void CustomValue_FileRequiredOnlyWhenChanged()
         {

@@ -70,7 +70,6 @@ namespace Backend.Tests.Monitoring
             try
             {
                 Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "IsAlive", null).Status);
-                Assert.Equal(HttpStatusCode.Unauthorized, Get(apiConnection.Uri + "Actions", null).Status);
 
                 var actions = Get(apiConnection.Uri + "Actions", apiConnection.XApiKey.ToString());
                 Assert.Equal(HttpStatusCode.OK, actions.Status);

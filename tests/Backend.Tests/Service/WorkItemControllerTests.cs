@@ -8,6 +8,16 @@ using Xunit;
 
 namespace Backend.Tests.Service
 {
+    /// <summary>
+    /// The controller is one per process and every work item constructed anywhere joins it, so
+    /// these tests run while no other test runs.
+    /// </summary>
+    [CollectionDefinition(nameof(WorkItemControllerTests), DisableParallelization = true)]
+    public class WorkItemControllerCollection
+    {
+    }
+
+    [Collection(nameof(WorkItemControllerTests))]
     public class WorkItemControllerTests
     {
         private class CountingWorkItem : WorkItem
