@@ -6,7 +6,7 @@ using VALRITO.Libraries.Model.Config;
 namespace VALRITO.Libraries.Core
 {
     /// <summary>
-    /// A read-only lookup over transport contracts, with no caching and no writes.
+    /// A lookup over transport contracts, with no caching; Update is its only write.
     /// </summary>
     public class TransportContractManager
     {
@@ -46,6 +46,15 @@ namespace VALRITO.Libraries.Core
         public List<TransportContract> GetByMessageTypeIdAndEndPointId(Int32 messageTypeId, Int32 endPointId)
         {
             return this.transportContractsContext.SelectByMessageTypeIdAndEndPointId(messageTypeId, endPointId);
+        }
+
+        /// <summary>
+        /// Saves the transport contract and makes its end point and message type links match its
+        /// lists: links missing from the lists are deleted, new ones inserted.
+        /// </summary>
+        public TransportContract Update(TransportContract transportContract, Guid correlationId)
+        {
+            return this.transportContractsContext.Update(transportContract, correlationId);
         }
     }
 }
