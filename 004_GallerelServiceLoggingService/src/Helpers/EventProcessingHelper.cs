@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using VALRITO.Libraries.Common.Generic;
-using VALRITO.Libraries.Contracts.LogRestApi;
 using VALRITO.Libraries.Core;
 using VALRITO.Libraries.Core.Helpers;
 using VALRITO.Libraries.DAL.Base;
@@ -18,6 +17,7 @@ using VALRITO.Libraries.Packager;
 using VALRITO.Libraries.Plugins.Core.SearchFieldExpressionTypes.Interfaces;
 using VALRITO.Libraries.Service.Contracts;
 using VALRITO.Libraries.Utils.Helpers;
+using Gallerel.Service.LoggingService.BizTalk.Helpers;
 using Gallerel.Service.LoggingService.Models;
 
 namespace Gallerel.Service.LoggingService.Helpers
@@ -186,17 +186,21 @@ namespace Gallerel.Service.LoggingService.Helpers
 
         /// <summary>
         /// The event's message type id: the one it has, else the type named by its original message
-        /// type name (or the BizTalk message type in its context), created when missing. Names are
-        /// cached in the shared dictionary for the batch.
+        /// type name (for a BizTalk log agent's event, as MessageProcessingBizTalkHelper resolves it
+        /// from the body, end point or context), created when missing. Names are cached in the
+        /// shared dictionary for the batch.
         /// </summary>
         public int CreateMessageTypeIfNotExists(LogAuditHelper logAuditHelper, IDictionary<string, object> contextProperties, ref EventToProcess eventToProcess)
         {
             if (eventToProcess.MessageTypeId.HasValue) return eventToProcess.MessageTypeId.Value;
 
             var name = eventToProcess.OriginalMessageTypeName;
-            if (string.IsNullOrWhiteSpace(name) && contextProperties != null &&
-                contextProperties.TryGetValue(DefaultContextProperties.MessageTypeNameFromBizTalk, out var fromBizTalk))
-                name = fromBizTalk?.ToString();
+            if (new LogAgentManager(_settings.ConnectionString, _currentUser).IsLogAgentBizTalkLogAgent(eventToProcess.LogAgentValueId))
+            {
+                var settings = _settings;
+                string nameFromContext = null;
+                name = new MessageProcessingBizTalkHelper(ref settings, _currentUser).ResolveMessageTypeFromBizTalk(contextProperties, ref eventToProcess, name, name, ref nameFromContext);
+            }
             if (string.IsNullOrWhiteSpace(name)) name = "Unparsed Interchange";
 
             var correlationId = (Guid)logAuditHelper.CorrelationId;
