@@ -123,11 +123,11 @@ namespace Gallerel.LogApiHost.ApiControllers
                 LogAgentValueId = 42,
                 EndPointName = "INT101: Receive Hello World Log Events",
                 EndPointUri = @"C:\temp\in",
-                EndPointDirection = LogEventEndPointDirection.IN,
+                EndPointDirection = LogEventEndPointDirection.Incoming,
                 EndPointTypeId = LogEventEndPointType.AzureFunction,
                 OriginalMessageTypeName = "Hello.World.File/1.0",
                 LogDateTime = DateTime.UtcNow, // Important to use UTC
-                EventDirection = LogEventEventDirection.GOT,
+                EventDirection = LogEventEventDirection.Received,
                 ProcessingUser = @"DOMAIN\user",
                 SequenceNo = 000000,
                 EventNumber = 000000,

@@ -6,7 +6,6 @@ namespace VALRITO.Libraries.Contracts.LogRestApi
     public enum LogEventEndPointDirection
     {
         Incoming = 0,
-        IN = Incoming,
         Outgoing = 1
     }
 
@@ -27,7 +26,6 @@ namespace VALRITO.Libraries.Contracts.LogRestApi
     public enum LogEventEventDirection
     {
         Received = 16 | 1,
-        GOT = Received,
         ReceivedSuccess = Received | 2048,
         ReceivedFailure = Received | 16384,
         Sent = 16 | 2,
