@@ -1,15 +1,18 @@
+using log4net.Config;
 using System.Web;
 using System.Web.Http;
 
 namespace Gallerel.LogApiHost
 {
     /// <summary>
-    /// The Log API's web application (Global.asax): registers the controllers' attribute routes.
+    /// The Log API's web application (Global.asax): configures log4net from Web.config and
+    /// registers the controllers' attribute routes.
     /// </summary>
     public class WebApiApplication : HttpApplication
     {
         protected void Application_Start()
         {
+            XmlConfigurator.Configure();
             GlobalConfiguration.Configure(Register);
         }
 
