@@ -14,6 +14,7 @@ namespace Gallerel.LDAP.Libraries
     using Response;
 
     using Newtonsoft.Json;
+    using Newtonsoft.Json.Converters;
     using Newtonsoft.Json.Linq;
     using VALRITO.Libraries.Common.Generic;
     using VALRITO.Libraries.Common.ProductSecurity;
@@ -242,7 +243,9 @@ namespace Gallerel.LDAP.Libraries
         {
             if (isJson)
             {
-                return Strings.GenerateStreamFromString(JsonConvert.SerializeObject(response));
+                // The pass-through element is named PassThruContent already, so its own name is left
+                // out and the JSON answer carries the content once, as the request did.
+                return Strings.GenerateStreamFromString(JsonConvert.SerializeObject(response, new XmlNodeConverter { OmitRootObject = true }));
             }
 
             var namespaces = new XmlSerializerNamespaces();
