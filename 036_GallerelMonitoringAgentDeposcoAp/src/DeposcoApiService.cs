@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
-using System.Net.Http.Headers;
+using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using Gallerel.Agent.Core.Services;
 using Gallerel.MonitoringAgent.Deposco.App.Helpers;
@@ -12,12 +12,14 @@ using Gallerel.MonitoringAgent.Deposco.App.Models.DeposcoApiResponses;
 using Gallerel.MonitoringAgent.Deposco.App.Models.Settings;
 using log4net;
 using Newtonsoft.Json;
+using VALRITO.Libraries.Api.Requests;
 
 namespace Gallerel.MonitoringAgent.Deposco.App
 {
     /// <summary>
-    /// Reads new sales orders from the Deposco REST API of one configuration. A failed call is
-    /// logged and returned as a response with no orders and its Exception set.
+    /// Reads new sales orders from the Deposco REST API of one configuration, through the agent's
+    /// REST client helper. A failed call is logged and returned as a response with no orders and its
+    /// Exception set.
     /// </summary>
     public class DeposcoApiService
     {
@@ -25,13 +27,13 @@ namespace Gallerel.MonitoringAgent.Deposco.App
 
         private readonly DeposcoConfiguration _configuration;
         private readonly ISettingsService<SettingsModel> _settingsService;
-        private readonly IHttpClientFactory _httpClientFactory;
+        private readonly IRestClientHelper _restClientHelper;
 
         public DeposcoApiService(DeposcoConfiguration configuration, ISettingsService<SettingsModel> settingsService, IHttpClientFactory httpClientFactory)
         {
             _configuration = configuration;
             _settingsService = settingsService;
-            _httpClientFactory = httpClientFactory;
+            _restClientHelper = new RestClientHelper(httpClientFactory);
         }
 
         /// <summary>
@@ -68,19 +70,22 @@ namespace Gallerel.MonitoringAgent.Deposco.App
             var response = new PartnerSalesOrdersResponse { PartnerName = tradingPartner };
             try
             {
-                using var request = new HttpRequestMessage(HttpMethod.Get, url);
-                request.Headers.Authorization = new AuthenticationHeaderValue("Basic",
-                    new DeposcoAuthentication(_configuration.UserName, _configuration.Password).CreateAuthorizationHeader());
-                request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-
-                using var httpResponse = await _httpClientFactory.CreateClient().SendAsync(request);
-                var body = await httpResponse.Content.ReadAsStringAsync();
-                if (!httpResponse.IsSuccessStatusCode)
+                var apiResponse = await _restClientHelper.SendRequest(new ApiRequest
                 {
-                    throw new HttpRequestException($"Deposco answered {(int)httpResponse.StatusCode} {httpResponse.ReasonPhrase} to {request.RequestUri}. {body}");
+                    Uri = url,
+                    Method = ApiRequestMethod.Get,
+                    Headers = new Dictionary<string, string>
+                    {
+                        ["Authorization"] = "Basic " + new DeposcoAuthentication(_configuration.UserName, _configuration.Password).CreateAuthorizationHeader(),
+                        ["Accept"] = "application/json"
+                    }
+                });
+                if (apiResponse.Exception != null)
+                {
+                    ExceptionDispatchInfo.Throw(apiResponse.Exception);
                 }
 
-                var orders = JsonConvert.DeserializeObject<PartnerSalesOrdersResponse>(body, new JsonSerializerSettings { DateParseHandling = DateParseHandling.DateTimeOffset });
+                var orders = JsonConvert.DeserializeObject<PartnerSalesOrdersResponse>(apiResponse.Body, new JsonSerializerSettings { DateParseHandling = DateParseHandling.DateTimeOffset });
                 response.Order = orders?.Order ?? new List<Order>();
             }
             catch (Exception exception)
