@@ -4,23 +4,16 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.ServiceModel;
-using System.ServiceModel.Web;
 using System.Text;
 using Gallerel.BizTalk.Logging;
 using Gallerel.Plugin.MessageEncoding.MIME;
 using Gallerel.Service.LoggingService;
-using Gallerel.Service.LoggingService.Contracts;
 using Gallerel.Service.LoggingService.Models;
 using LazyCache;
 using Newtonsoft.Json.Linq;
-using VALRITO.Libraries.Api;
 using VALRITO.Libraries.Common.Cache;
-using VALRITO.Libraries.Contracts.Formatters;
-using VALRITO.Libraries.Contracts.Helpers;
 using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Plugins.Core.SearchFieldExpressionTypes.Interfaces;
 using VALRITO.Libraries.Service.Contracts;
@@ -47,8 +40,16 @@ namespace Backend.Tests.Logging
         }
     }
 
-    public class LoggingServiceTests
+    [Collection(WorkItemControllerCollection.Name)]
+    public class LoggingServiceTests : IClassFixture<SqlServerStandIn>
     {
+        private readonly SqlServerStandIn _sqlServer;
+
+        public LoggingServiceTests(SqlServerStandIn sqlServer)
+        {
+            _sqlServer = sqlServer;
+        }
+
         private const string ConnectionString = "Data Source=127.0.0.1;Initial Catalog=GallerelConfig;User ID=t;Password=t";
 
         private static IServiceSettings Settings(string connectionString = ConnectionString) => new ExtendedServiceSettings { ServiceName = "LoggingTest", ConnectionString = connectionString, DefaultCacheTime = 5 };
@@ -91,53 +92,43 @@ namespace Backend.Tests.Logging
         }
 
         [Fact]
-        public void ServiceApiAnswersIsAliveActionsAndExpressionTestsOverWebServiceHost()
+        public void CoreStartsAgainstTheConfigurationDatabaseAndItsWebServiceHostAnswers()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            var settings = Settings(WithPluginFolder(Path.GetTempPath()));
-            var apiConnection = new ApiConnection("http://127.0.0.1:" + port + "/", Guid.NewGuid().ToString());
-            var plugins = new ConcurrentBag<ProcessingPlugin> { new ProcessingPlugin { Plugin = new KeyValuePlugin(), SearchFieldExpressionType = new SearchFieldExpressionType { SearchFieldExpressionTypeId = 7 } } };
-            var core = (Core)FormatterServices.GetUninitializedObject(typeof(Core));
-            var api = new ServiceApi("1.0", ref apiConnection, "test", ref settings, core, ref plugins);
-            var host = new WebServiceHost(typeof(ServiceApi), new Uri(apiConnection.Uri));
-            host.Description.Behaviors.Add(new ServiceApiBehavior(() => api));
-            var endpoint = host.AddServiceEndpoint(typeof(ILoggingService), new WebHttpBinding { ContentTypeMapper = new NewtonsoftJsonContentTypeMapper() }, "");
-            endpoint.Behaviors.Add(new NewtonsoftJsonBehavior { DefaultOutgoingResponseFormat = WebMessageFormat.Json });
-            host.Open();
+            // As 012's host builds them, on the stand-in.
+            IServiceSettings settings = new ExtendedServiceSettings
+            {
+                ServiceName = "LoggingTest",
+                ConnectionString = _sqlServer.ConnectionString,
+                DefaultCacheTime = 5,
+                CacheKey_SearchFieldsInMessageTypes_ActiveDatabase = Guid.NewGuid().ToString(),
+                CacheKey_SearchFieldsInMessageTypes_ArchiveDatabase = Guid.NewGuid().ToString(),
+                SqlAuthentication = new SqlAuthentication { UserId = "gallerel", Password = "change-me" }
+            };
+            ServiceProcess.Prepare();
+            var core = new Core(ref settings);
             try
             {
-                Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "IsAlive", null, out var alive));
+                // The endpoint is the configuration's; the key is the one the start saved.
+                const string uri = "http://127.0.0.1:25394/Gallerel/LoggingService/";
+                var apiKey = _sqlServer.SavedApiKey("LoggingService", uri);
+
+                Assert.Equal(HttpStatusCode.OK, Get(uri + "IsAlive", null, out var alive));
                 Assert.Equal("true", alive);
 
-                Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "Actions?filter=", apiConnection.XApiKey.ToString(), out var actions));
+                Assert.Equal(HttpStatusCode.Unauthorized, Get(uri + "Actions?filter=", null, out _));
+                Assert.Equal(HttpStatusCode.OK, Get(uri + "Actions?filter=", apiKey, out var actions));
                 Assert.Contains("SearchFieldExpressionTest", actions);
                 Assert.Contains("Reindex", actions);
 
-                // Expression type 1 tests and resolves from the context, with no plug-in.
-                Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "SearchFieldExpressionTest", apiConnection.XApiKey.ToString(), out var found,
-                    "{\"SearchFieldExpressionTypeId\":1,\"Expression\":\"Sender\",\"Context\":{\"Sender\":\"Jane\"}}"));
-                Assert.Equal("Jane", (string)JObject.Parse(found).SelectToken("$..Values[0]"));
-                Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "SearchFieldResolveExpressions", apiConnection.XApiKey.ToString(), out found,
-                    "{\"SearchFieldExpressionTypeId\":1,\"ContextKeySelected\":\"Sender\",\"Context\":{\"Sender\":\"Jane\"}}"));
-                Assert.Equal("Sender", (string)JObject.Parse(found).SelectToken("$..Expression"));
-
-                // Other types run the loaded plug-in of their type on the body. The plug-in's failure is the
-                // answer's error; a type with no loaded plug-in is a server error.
-                string Test(int typeId, string expression) => "{\"SearchFieldExpressionTypeId\":" + typeId + ",\"Expression\":\"" + expression + "\",\"Body\":\""
-                    + Convert.ToBase64String(Encoding.UTF8.GetBytes("order=42;customer=7")) + "\"}";
-                Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "SearchFieldExpressionTest", apiConnection.XApiKey.ToString(), out found, Test(7, "order")));
-                Assert.Equal("42", (string)JObject.Parse(found).SelectToken("$..Values[0]"));
-                Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "SearchFieldExpressionTest", apiConnection.XApiKey.ToString(), out found, Test(7, "missing")));
-                Assert.Equal("no missing", (string)JObject.Parse(found).SelectToken("$..Error.Message"));
-                Assert.Equal(HttpStatusCode.InternalServerError, Get(apiConnection.Uri + "SearchFieldExpressionTest", apiConnection.XApiKey.ToString(), out _, Test(9, "x")));
+                // A message type is re-indexed in every log database: the stand-in has one, which
+                // answers two events.
+                Assert.Equal(HttpStatusCode.OK, Get(uri + "Reindex", apiKey, out var reindexed, "[{\"MessageTypeId\":1}]"));
+                Assert.True((bool)JObject.Parse(reindexed).SelectToken("$..Items[0].Data"));
+                Assert.Equal(2, (int)JObject.Parse(reindexed).SelectToken("$..Pagination.NumberOfItems"));
             }
             finally
             {
-                host.Close();
+                core.Stop();
             }
         }
 

@@ -5,17 +5,13 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.ServiceModel;
-using System.ServiceModel.Web;
 using System.Threading.Tasks;
 using Gallerel.Service.MonitoringService;
-using Gallerel.Service.MonitoringService.Contracts;
 using Gallerel.Service.MonitoringService.Helpers;
 using Gallerel.Service.MonitoringService.Models;
 using Gallerel.Service.MonitoringService.WorkItems;
+using Newtonsoft.Json.Linq;
 using VALRITO.Libraries.Api;
-using VALRITO.Libraries.Contracts.Formatters;
-using VALRITO.Libraries.Contracts.Helpers;
 using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Plugins.Core.AlarmPlugin.Models;
 using VALRITO.Libraries.Plugins.Core.Alarms;
@@ -26,9 +22,19 @@ using Xunit;
 
 namespace Backend.Tests.Monitoring
 {
-    public class MonitoringServiceTests
+    using Core = Gallerel.Service.MonitoringService.Core;
+
+    [Collection(WorkItemControllerCollection.Name)]
+    public class MonitoringServiceTests : IClassFixture<SqlServerStandIn>
     {
-        // Nothing listens here: every job below runs without a database.
+        private readonly SqlServerStandIn _sqlServer;
+
+        public MonitoringServiceTests(SqlServerStandIn sqlServer)
+        {
+            _sqlServer = sqlServer;
+        }
+
+        // Nothing listens here: the jobs that take these settings run without a database.
         private static IServiceSettings Settings() => new ExtendedServiceSettings { ServiceName = "MonitoringTest", ConnectionString = "Data Source=127.0.0.1;Initial Catalog=None", DefaultCacheTime = 60 };
 
         private static int FreePort()
@@ -40,10 +46,16 @@ namespace Backend.Tests.Monitoring
             return port;
         }
 
-        private static (HttpStatusCode Status, string Body) Get(string url, string apiKey)
+        private static (HttpStatusCode Status, string Body) Get(string url, string apiKey, string json = null)
         {
             var request = (HttpWebRequest)WebRequest.Create(url);
             if (apiKey != null) request.Headers["X-ApiKey"] = apiKey;
+            if (json != null)
+            {
+                request.Method = "POST";
+                request.ContentType = "application/json";
+                using (var body = new StreamWriter(request.GetRequestStream())) body.Write(json);
+            }
             try
             {
                 using (var response = (HttpWebResponse)request.GetResponse())
@@ -51,27 +63,34 @@ namespace Backend.Tests.Monitoring
             }
             catch (WebException ex) when (ex.Response is HttpWebResponse response)
             {
-                return (response.StatusCode, null);
+                return (response.StatusCode, new StreamReader(response.GetResponseStream()).ReadToEnd());
             }
         }
 
         [Fact]
-        public void IsAliveAndActionsAnswerOverTheWebServiceHost()
+        public void CoreStartsAgainstTheConfigurationDatabaseAndItsWebServiceHostAnswers()
         {
-            var settings = Settings();
-            var apiConnection = new ApiConnection("http://127.0.0.1:" + FreePort() + "/", Guid.NewGuid().ToString());
-            var workers = new Dictionary<int, SourceSynchronizerWorkerItem>();
-            var api = new ServiceApi("1.0", ref apiConnection, "test", ref settings, null, ref workers);
-            var host = new WebServiceHost(typeof(ServiceApi), new Uri(apiConnection.Uri));
-            host.Description.Behaviors.Add(new ServiceApiBehavior(() => api));
-            host.AddServiceEndpoint(typeof(IMonitoringService), new WebHttpBinding { ContentTypeMapper = new NewtonsoftJsonContentTypeMapper() }, "")
-                .Behaviors.Add(new NewtonsoftJsonBehavior { DefaultOutgoingResponseFormat = WebMessageFormat.Json });
-            host.Open();
+            // As 009's host builds them, on the stand-in.
+            IServiceSettings settings = new ExtendedServiceSettings
+            {
+                ServiceName = "MonitoringTest",
+                ConnectionString = _sqlServer.ConnectionString,
+                DefaultCacheTime = 5,
+                AlarmPlugins = new List<IAlarmPluginBase>(),
+                CustomFieldPlugins = new List<VALRITO.Libraries.Plugins.Core.CustomFieldPlugin.Interfaces.ICustomFieldPluginBase>()
+            };
+            ServiceProcess.Prepare();
+            var core = new Core(ref settings);
             try
             {
-                Assert.Equal(HttpStatusCode.OK, Get(apiConnection.Uri + "IsAlive", null).Status);
+                // The endpoint is the configuration's; the key is the one the start saved.
+                const string uri = "http://127.0.0.1:25395/Gallerel/MonitoringService/";
+                var apiKey = _sqlServer.SavedApiKey("MonitoringService", uri);
 
-                var actions = Get(apiConnection.Uri + "Actions", apiConnection.XApiKey.ToString());
+                Assert.Equal(HttpStatusCode.OK, Get(uri + "IsAlive", null).Status);
+
+                Assert.Equal(HttpStatusCode.Unauthorized, Get(uri + "Actions", null).Status);
+                var actions = Get(uri + "Actions", apiKey);
                 Assert.Equal(HttpStatusCode.OK, actions.Status);
                 // SyncMonitorAgent is advertised as the contract takes it: a POST naming monitorAgentId.
                 var sync = actions.Body.Substring(actions.Body.IndexOf("SyncMonitorAgent"));
@@ -79,19 +98,16 @@ namespace Backend.Tests.Monitoring
                 Assert.Contains("monitorAgentId", sync);
                 Assert.Contains("ExecuteTest", actions.Body);
 
-                // A POST is answered through the same formatter: in maintenance mode, 400.
-                ((ExtendedServiceSettings)settings).InMaintenanceMode = true;
-                var post = (HttpWebRequest)WebRequest.Create(apiConnection.Uri + "SyncMonitorAgent");
-                post.Method = "POST";
-                post.ContentType = "application/json";
-                post.Headers["X-ApiKey"] = apiConnection.XApiKey.ToString();
-                using (var body = new StreamWriter(post.GetRequestStream())) body.Write("{\"monitorAgentId\":1,\"timeout\":5}");
-                var error = Assert.Throws<WebException>(() => post.GetResponse());
-                Assert.Equal(HttpStatusCode.BadRequest, ((HttpWebResponse)error.Response).StatusCode);
+                // The agent is read from the configuration database; the licence check refused the
+                // made-up key, so nothing monitors it.
+                var synced = Get(uri + "SyncMonitorAgent", apiKey, "{\"monitorAgentId\":1,\"timeout\":1}");
+                Assert.Equal(HttpStatusCode.BadRequest, synced.Status);
+                Assert.Equal("Monitoring has not started yet", (string)JObject.Parse(synced.Body).SelectToken("$..Error.Title"));
+                Assert.Contains("Deposco agent", (string)JObject.Parse(synced.Body).SelectToken("$..Error.Message"));
             }
             finally
             {
-                host.Close();
+                core.Stop();
             }
         }
 

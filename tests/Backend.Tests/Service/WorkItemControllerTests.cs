@@ -8,16 +8,7 @@ using Xunit;
 
 namespace Backend.Tests.Service
 {
-    /// <summary>
-    /// The controller is one per process and every work item constructed anywhere joins it, so
-    /// these tests run while no other test runs.
-    /// </summary>
-    [CollectionDefinition(nameof(WorkItemControllerTests), DisableParallelization = true)]
-    public class WorkItemControllerCollection
-    {
-    }
-
-    [Collection(nameof(WorkItemControllerTests))]
+    [Collection(WorkItemControllerCollection.Name)]
     public class WorkItemControllerTests
     {
         private class CountingWorkItem : WorkItem
