@@ -15,19 +15,21 @@ using Xunit;
 
 namespace Backend.Tests.LogApi
 {
-    public class LogApiRoutesTests : IDisposable
+    public class LogApiRoutesTests : IDisposable, IClassFixture<SqlServerStandIn>
     {
         private const string ValidEvent = "{\"LogAgentValueId\":42,\"LogDateTime\":\"2024-05-01T10:00:00Z\",\"EndPointName\":\"INT101\",\"EndPointDirection\":0,\"EndPointTypeId\":1,\"EventNumber\":7}";
         private const string InvalidEvent = "{\"LogAgentValueId\":42,\"EndPointDirection\":5,\"EndPointTypeId\":9,\"EventDirection\":3,\"EventNumber\":8}";
 
         private readonly HttpClient _client;
+        private readonly SqlServerStandIn _sqlServer;
 
-        public LogApiRoutesTests()
+        public LogApiRoutesTests(SqlServerStandIn sqlServer)
         {
-            // The controllers read the connection string as the Web.config gives it; Mono lets
-            // the test domain add it.
+            // The controllers read the connection string as the Web.config gives it, here the
+            // stand-in's; Mono lets the test domain add it.
+            _sqlServer = sqlServer;
             if (ConfigurationManager.ConnectionStrings["GallerelConfigDatabase"] == null)
-                ConfigurationManager.ConnectionStrings.Add(new ConnectionStringSettings("GallerelConfigDatabase", "Data Source=127.0.0.1;Initial Catalog=GallerelConfig;Integrated Security=True"));
+                ConfigurationManager.ConnectionStrings.Add(new ConnectionStringSettings("GallerelConfigDatabase", sqlServer.ConnectionString));
 
             var httpConfiguration = new HttpConfiguration();
             WebApiApplication.Register(httpConfiguration);
@@ -69,6 +71,21 @@ namespace Backend.Tests.LogApi
             var (status, body) = Send("LogEvent/Batch/Validate", "[" + ValidEvent + "," + InvalidEvent + "]");
             Assert.Equal(HttpStatusCode.BadRequest, status);
             Assert.Equal(new[] { 0, 1 }, body.Select(r => (int)r["Status"]));
+        }
+
+        [Fact]
+        public void EventIsLoggedToTheDatabaseAndAnsweredWithItsReceipt()
+        {
+            var (status, receipt) = Send("LogEvent", "{\"LogAgentValueId\":42,\"EndPointName\":\"INT101: Receive Hello World Log Events\",\"EndPointUri\":\"/tmp/in\",\"EndPointDirection\":0,\"EndPointTypeId\":1,"
+                + "\"OriginalMessageTypeName\":\"Hello.World.File/1.0\",\"LogDateTime\":\"2026-12-14T10:00:00Z\",\"EventNumber\":9,\"LogText\":\"File OK\",\"Context\":{\"Filename\":\"HelloWorld.json\"}}");
+
+            // The receipt carries the event id the log database gave (the stand-in's) after the
+            // log agent was looked up by its value id and the event written.
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Equal((0, 9), ((int)receipt["Status"], (int)receipt["EventNumber"]));
+            Assert.Equal("6f1b2c3d-0000-4000-8000-00000000e001", (string)receipt["EventId"]);
+            Assert.Contains("cnfg_LogAgents_SelectByValueId @logAgentValueId=42 ", _sqlServer.Output);
+            Assert.Matches("Log_Events_Insert .* @agentSourceId=42 @EventNumber=9 @logText='File OK'", _sqlServer.Output);
         }
 
         [Fact]
