@@ -265,7 +265,7 @@ namespace SqlServer.StandIn
         internal static string Display(object value)
         {
             var text = value is byte[] bytes ? $"0x{Convert.ToHexString(bytes.AsSpan(0, Math.Min(bytes.Length, 16)))}{(bytes.Length > 16 ? $"…({bytes.Length} bytes)" : "")}" : Text(value) ?? "null";
-            text = text.Length > 200 ? text.Substring(0, 200) + "…" : text;
+            text = text.Length > 1000 ? text.Substring(0, 1000) + "…" : text;
             return value is string or Guid or DateTime or DateTimeOffset or TimeSpan ? "'" + text + "'" : text;
         }
 

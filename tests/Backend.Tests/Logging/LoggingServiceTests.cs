@@ -125,6 +125,10 @@ namespace Backend.Tests.Logging
                 Assert.Equal(HttpStatusCode.OK, Get(uri + "Reindex", apiKey, out var reindexed, "[{\"MessageTypeId\":1}]"));
                 Assert.True((bool)JObject.Parse(reindexed).SelectToken("$..Items[0].Data"));
                 Assert.Equal(2, (int)JObject.Parse(reindexed).SelectToken("$..Pagination.NumberOfItems"));
+
+                // Expression type 1 takes the value of the context property the expression names.
+                Assert.Equal(HttpStatusCode.OK, Get(uri + "SearchFieldExpressionTest", apiKey, out var tested, "{\"SearchFieldExpressionTypeId\":1,\"Expression\":\"Sender\",\"Context\":{\"Sender\":\"Jane\"}}"));
+                Assert.Equal("Jane", (string)JObject.Parse(tested).SelectToken("$..Items[0].Data.Values[0]"));
             }
             finally
             {
