@@ -20,9 +20,8 @@ namespace Backend.Tests.Logging
     {
         /// <summary>
         /// The parameters and the service lookups are answered from the managers' cache of a
-        /// connection string of its own. Its database is a loopback port nobody listens on (and
-        /// under Mono SqlConnection cannot even be made), so only a call that gets past the cache
-        /// fails: here the insert of the missing service, when Create is allowed.
+        /// connection string of its own. Its database is a loopback port nobody listens on, so only
+        /// a call that gets past the cache fails: here the insert of the missing service, when Create is allowed.
         /// </summary>
         [Fact]
         public void ServiceNamedInContextIsCreatedOnlyWhenMissingAndCreateIsAllowed()
