@@ -77,6 +77,17 @@ namespace Backend.Tests.Core.Ldap
         }
 
         [Fact]
+        public async Task JsonAnswer_CarriesThePassThruContentOnce()
+        {
+            var body = JsonRequest.Replace("{\"Batches\"", "{\"ReturnResponseOnExceptions\":true,\"PassThruContent\":{\"Order\":{\"Id\":\"42\"}},\"Batches\"");
+
+            var response = await Post(Client("Example", "made-up"), $"api/Execute?connectionId={KnownConnection}", body, "application/json");
+            var answer = JObject.Parse(await response.Content.ReadAsStringAsync());
+
+            Assert.Equal("42", (string)answer.SelectToken("PassThruContent.Order.Id"));
+        }
+
+        [Fact]
         public async Task XmlInputFormatter_PassesTheRawBodyToTheRequestReader()
         {
             var response = await Post(Client("Example", "made-up"), $"ExecuteXml?connectionId={KnownConnection}", "not xml", "text/xml");
