@@ -43,6 +43,9 @@ namespace Gallerel.Service.LoggingService.Helpers
         private readonly ConcurrentDictionary<int, IList<SearchField>> _searchFieldsForMessageTypeId;
         private readonly ConcurrentDictionary<KeyValuePair<int, int>, LogPoint> _logPoints;
         private readonly ConcurrentDictionary<string, int> _messageTypes;
+        // Made for the first BizTalk log agent's event and kept for the batch: its constructor
+        // configures log4net again, and it keeps its own managers between calls.
+        private MessageProcessingBizTalkHelper _bizTalkHelper;
 
         public EventProcessingHelper(ref IServiceSettings settings, string currentUser, bool test)
             : this(ref settings, currentUser, test, DefaultBatchSize, new ConcurrentDictionary<int, IList<SearchField>>(),
@@ -199,7 +202,8 @@ namespace Gallerel.Service.LoggingService.Helpers
             {
                 var settings = _settings;
                 string nameFromContext = null;
-                name = new MessageProcessingBizTalkHelper(ref settings, _currentUser).ResolveMessageTypeFromBizTalk(contextProperties, ref eventToProcess, name, name, ref nameFromContext);
+                _bizTalkHelper ??= new MessageProcessingBizTalkHelper(ref settings, _currentUser);
+                name = _bizTalkHelper.ResolveMessageTypeFromBizTalk(contextProperties, ref eventToProcess, name, name, ref nameFromContext);
             }
             if (string.IsNullOrWhiteSpace(name)) name = "Unparsed Interchange";
 
