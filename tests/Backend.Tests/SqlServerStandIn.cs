@@ -24,10 +24,7 @@ namespace Backend.Tests
 
         public SqlServerStandIn()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Port = FreePort();
 
             var app = typeof(SqlServerStandIn).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "SqlServerStandIn").Value;
             var dataFile = Path.Combine(Path.GetDirectoryName(app), "data.json");
@@ -48,6 +45,16 @@ namespace Backend.Tests
         }
 
         public int Port { get; }
+
+        /// <summary>A loopback port that nothing listens on when it is picked.</summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
 
         public string ConnectionString => "Data Source=127.0.0.1," + Port + ";Initial Catalog=GallerelConfig;User ID=gallerel;Password=change-me;Encrypt=False;Enlist=False";
 

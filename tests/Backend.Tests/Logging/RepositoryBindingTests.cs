@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using Gallerel.Service.LoggingService.Models;
 using LazyCache;
@@ -26,10 +24,7 @@ namespace Backend.Tests.Logging
         [Fact]
         public void ServiceNamedInContextIsCreatedOnlyWhenMissingAndCreateIsAllowed()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = SqlServerStandIn.FreePort();
 
             var connectionString = $"Data Source=127.0.0.1,{port};Initial Catalog=Binding{Guid.NewGuid():N};User ID=t;Password=t;Connect Timeout=2";
             IAppCache cache = new CachingService(CacheManager.Instance.GetCache(connectionString));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using Gallerel.Service.MonitoringService;
@@ -36,15 +35,6 @@ namespace Backend.Tests.Monitoring
 
         // Nothing listens here: the jobs that take these settings run without a database.
         private static IServiceSettings Settings() => new ExtendedServiceSettings { ServiceName = "MonitoringTest", ConnectionString = "Data Source=127.0.0.1;Initial Catalog=None", DefaultCacheTime = 60 };
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         private static (HttpStatusCode Status, string Body) Get(string url, string apiKey, string json = null)
         {
@@ -150,7 +140,7 @@ namespace Backend.Tests.Monitoring
         [Fact]
         public async Task SourceSyncerAsksTheAgentForItsSourceAndSendsTheETagBack()
         {
-            var url = "http://127.0.0.1:" + FreePort() + "/agent/";
+            var url = "http://127.0.0.1:" + SqlServerStandIn.FreePort() + "/agent/";
             var listener = new HttpListener();
             listener.Prefixes.Add(url);
             listener.Start();
@@ -229,7 +219,7 @@ namespace Backend.Tests.Monitoring
         [Fact]
         public async Task ConfigurationBackupFetchesARelayAgentsExportAsASuccess()
         {
-            var url = "http://127.0.0.1:" + FreePort() + "/relay/";
+            var url = "http://127.0.0.1:" + SqlServerStandIn.FreePort() + "/relay/";
             var listener = new HttpListener();
             listener.Prefixes.Add(url);
             listener.Start();
@@ -264,7 +254,7 @@ namespace Backend.Tests.Monitoring
         [Fact]
         public async Task AutoHealingPostsTheAgentActionForTheResource()
         {
-            var url = "http://127.0.0.1:" + FreePort() + "/agent/";
+            var url = "http://127.0.0.1:" + SqlServerStandIn.FreePort() + "/agent/";
             var listener = new HttpListener();
             listener.Prefixes.Add(url);
             listener.Start();

@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using VALRITO.Libraries.Api;
@@ -48,10 +47,7 @@ namespace Backend.Tests.Service
         [Fact]
         public void InformationAnswersByApiKeyAndETag()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = SqlServerStandIn.FreePort();
 
             IServiceSettings settings = new ServiceSettings { ServiceName = "ApiTest", DefaultCacheTime = 60 };
             var apiConnection = new ApiConnection("http://127.0.0.1:" + port + "/", Guid.NewGuid().ToString());
