@@ -415,7 +415,10 @@ namespace Gallerel.LogApiHost.ApiControllers
             // Attribute-based validation from the base controller supplies the first errors. The
             // date, enum and body checks below only add to that list, so one event can report
             // several problems at once.
-            ErrorsAndWarnings returnErrorsAndWarnings = new ErrorsAndWarnings() { EventNumber = data.EventNumber, Errors = this.ValidateItem<LogEvent>(data) };
+            ErrorsAndWarnings returnErrorsAndWarnings = new ErrorsAndWarnings() { EventNumber = data?.EventNumber ?? 0, Errors = this.ValidateItem<LogEvent>(data) };
+            if (data == null)
+                return returnErrorsAndWarnings;
+
             // LogDateTime must lie between 1990-01-01 00:00:00Z and 9999-12-12 23:59:59Z
             // inclusive. An unset DateTimeOffset (year 1) falls below the lower bound, which is
             // how a missing date is caught.

@@ -13,7 +13,6 @@ using Microsoft.Extensions.Logging;
 using Gallerel.Agent.Core.Middlewares;
 using Gallerel.Agent.Core.Services;
 using Gallerel.Agent.Core.WorkerItems;
-using Gallerel.MonitoringAgent.Deposco.App.Helpers;
 using Gallerel.MonitoringAgent.Deposco.App.Models.Settings;
 using Gallerel.MonitoringAgent.Deposco.App.WorkerItems;
 
@@ -88,9 +87,6 @@ namespace Gallerel.MonitoringAgent.Deposco.App
             // Provides the IHttpClientFactory that DeposcoBackgroundService hands to
             // DeposcoFactory.
             services.AddHttpClient();
-            // The HTTP calls to the Deposco API, over that factory, for whatever takes them by
-            // injection; DeposcoApiService, which its callers build with new, makes its own the same way.
-            services.AddSingleton<IRestClientHelper, RestClientHelper>();
 
             //Swagger 
             services.AddSwaggerGen(c =>
