@@ -115,6 +115,10 @@ namespace Gallerel.Plugin.MessageEncoding.MIME
                     {
                         Console.WriteLine("Canceled!");
                     }
+                    catch (FormatException)
+                    {
+                        // Not a mail: outData stays null and the input comes back unchanged.
+                    }
                 });
 
                 thread.Start();
