@@ -130,13 +130,11 @@ namespace Gallerel.MonitoringAgent.Deposco.App.Models.Settings
             }
             else
             {
-                // Both missing thresholds are created before the update. After editing one
-                // category, the other exists with zero warning and error times.
-                if (specificConfiguration.NewSalesOrders == null)
+                if (specificConfiguration.NewSalesOrders == null && categoryId == CategoryTypes.NEWSALESORDERS.CategoryId)
                 {
                     specificConfiguration.NewSalesOrders = new TimeSpanThreshold();
                 }
-                if (specificConfiguration.SlaSalesOrders == null)
+                if (specificConfiguration.SlaSalesOrders == null && categoryId == CategoryTypes.SLASALESORDERS.CategoryId)
                 {
                     specificConfiguration.SlaSalesOrders = new TimeSpanThreshold();
                 }
