@@ -43,20 +43,21 @@ namespace Gallerel.Service.LoggingService.Helpers
         private readonly ConcurrentDictionary<int, IList<SearchField>> _searchFieldsForMessageTypeId;
         private readonly ConcurrentDictionary<KeyValuePair<int, int>, LogPoint> _logPoints;
         private readonly ConcurrentDictionary<string, int> _messageTypes;
-        // Made for the first BizTalk log agent's event and kept for the batch: its constructor
-        // configures log4net again, and it keeps its own managers between calls.
-        private MessageProcessingBizTalkHelper _bizTalkHelper;
+        // The work item's one helper for BizTalk log agents' events (null in test mode): its
+        // constructor configures log4net again, and it keeps its own managers between calls.
+        private readonly MessageProcessingBizTalkHelper _bizTalkHelper;
 
         public EventProcessingHelper(ref IServiceSettings settings, string currentUser, bool test)
             : this(ref settings, currentUser, test, DefaultBatchSize, new ConcurrentDictionary<int, IList<SearchField>>(),
-                new ConcurrentDictionary<KeyValuePair<int, int>, LogPoint>(), new ConcurrentDictionary<string, int>())
+                new ConcurrentDictionary<KeyValuePair<int, int>, LogPoint>(), new ConcurrentDictionary<string, int>(), null)
         {
         }
 
         public EventProcessingHelper(ref IServiceSettings settings, string currentUser, bool test, int batchSize,
             ConcurrentDictionary<int, IList<SearchField>> searchFieldsForMessageTypeId,
             ConcurrentDictionary<KeyValuePair<int, int>, LogPoint> logPoints,
-            ConcurrentDictionary<string, int> messageTypes)
+            ConcurrentDictionary<string, int> messageTypes,
+            MessageProcessingBizTalkHelper bizTalkHelper)
         {
             _settings = settings;
             _currentUser = currentUser;
@@ -65,6 +66,7 @@ namespace Gallerel.Service.LoggingService.Helpers
             _searchFieldsForMessageTypeId = searchFieldsForMessageTypeId;
             _logPoints = logPoints;
             _messageTypes = messageTypes;
+            _bizTalkHelper = bizTalkHelper;
         }
 
         /// <summary>
@@ -200,9 +202,7 @@ namespace Gallerel.Service.LoggingService.Helpers
             var name = eventToProcess.OriginalMessageTypeName;
             if (new LogAgentManager(_settings.ConnectionString, _currentUser).IsLogAgentBizTalkLogAgent(eventToProcess.LogAgentValueId))
             {
-                var settings = _settings;
                 string nameFromContext = null;
-                _bizTalkHelper ??= new MessageProcessingBizTalkHelper(ref settings, _currentUser);
                 name = _bizTalkHelper.ResolveMessageTypeFromBizTalk(contextProperties, ref eventToProcess, name, name, ref nameFromContext);
             }
             if (string.IsNullOrWhiteSpace(name)) name = "Unparsed Interchange";

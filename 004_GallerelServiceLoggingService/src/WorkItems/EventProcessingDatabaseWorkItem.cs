@@ -23,6 +23,7 @@ using VALRITO.Libraries.Model.Log.MessageProcessing;
 using VALRITO.Libraries.Model.Config;
 using Gallerel.Service.LoggingService.Models;
 using Gallerel.Service.LoggingService.Helpers;
+using Gallerel.Service.LoggingService.BizTalk.Helpers;
 using VALRITO.Libraries.DAL.Base;
 using VALRITO.Libraries.Model.Log;
 
@@ -60,6 +61,7 @@ namespace Gallerel.Service.LoggingService.WorkItems
         private ConcurrentDictionary<int, IList<VALRITO.Libraries.Model.Config.SearchField>> _searchFieldsForMessageTypeId;
         private ConcurrentDictionary<KeyValuePair<int, int>, LogPoint> _logPoints;
         private ConcurrentDictionary<string, int> _messageTypes;
+        private readonly MessageProcessingBizTalkHelper _bizTalkHelper;
 
         internal EventProcessingDatabaseWorkItem(double interval,
                                                  string currentUser,
@@ -68,6 +70,7 @@ namespace Gallerel.Service.LoggingService.WorkItems
                                                  base(interval, currentUser, ref settings)
         {
             _settings = settings;
+            _bizTalkHelper = new MessageProcessingBizTalkHelper(ref settings, currentUser);
             _processingPlugins = processingPlugins;
             // MinValue makes the first run always count.
             _lastCountEventCheck = DateTime.MinValue;
@@ -295,7 +298,7 @@ namespace Gallerel.Service.LoggingService.WorkItems
                                 EventToProcess = eventToProcess,
 
                                 EPH = new EventProcessingHelper(ref _settings, this.CurrentUser, false, batchSize,
-                                        this._searchFieldsForMessageTypeId, _logPoints, _messageTypes), // Process Event Helper
+                                        this._searchFieldsForMessageTypeId, _logPoints, _messageTypes, _bizTalkHelper), // Process Event Helper
                                 DefaultContextPropertyValues = new DefaultContextPropertyValues
                                 {
                                     ProcessingState = VALRITO.Libraries.Model.Log.ProcessingState.Processed
@@ -598,7 +601,7 @@ namespace Gallerel.Service.LoggingService.WorkItems
                         // same dictionaries, so the counts for each log point build up in
                         // _logPoints.
                         var  eventProcessingHelper = new EventProcessingHelper(ref _settings, this.CurrentUser, false, batchSize, 
-                                                                                            this._searchFieldsForMessageTypeId, _logPoints, _messageTypes); // Process Event Helper
+                                                                                            this._searchFieldsForMessageTypeId, _logPoints, _messageTypes, _bizTalkHelper); // Process Event Helper
 
                         System.Threading.Interlocked.Increment(ref stats.NumberOfItems);
 

@@ -4,6 +4,7 @@ using System.Data.SqlTypes;
 using System.IO;
 using System.Text;
 using DtaSpy;
+using Gallerel.Service.LoggingService.BizTalk.Helpers;
 using Gallerel.Service.LoggingService.Helpers;
 using Gallerel.Service.LoggingService.Models;
 using LazyCache;
@@ -28,7 +29,7 @@ namespace Backend.Tests.Logging
             var messageTypes = new ConcurrentDictionary<string, int> { ["Unparsed Interchange"] = 1, ["urn:orders#Order"] = 42 };
             IServiceSettings settings = new ExtendedServiceSettings { ServiceName = "LoggingTest", ConnectionString = connectionString };
             var helper = new EventProcessingHelper(ref settings, "test", false, 10, new ConcurrentDictionary<int, IList<SearchField>>(),
-                new ConcurrentDictionary<KeyValuePair<int, int>, LogPoint>(), messageTypes);
+                new ConcurrentDictionary<KeyValuePair<int, int>, LogPoint>(), messageTypes, new MessageProcessingBizTalkHelper(ref settings, "test"));
 
             var body = new MemoryStream();
             using (var part = new BizTalkMessagePartStream(body, StreamMode.Write))
