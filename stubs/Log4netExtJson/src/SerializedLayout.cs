@@ -3,7 +3,6 @@
 // message and exception, the lines a service's DiagnosticsSearch reads back from its
 // diagnostic.log.json. Configured as <layout type="log4net.Layout.SerializedLayout, log4net.Ext.Json" />.
 using System.IO;
-using System.Threading;
 using log4net.Core;
 using Newtonsoft.Json;
 
@@ -28,7 +27,8 @@ namespace log4net.Layout
                 level = loggingEvent.Level?.Name,
                 appname = loggingEvent.Domain,
                 logger = loggingEvent.LoggerName,
-                thread = Thread.CurrentThread.ManagedThreadId,
+                // The logging thread's number, as the event holds it (a named thread's name is no number: 0).
+                thread = int.TryParse(loggingEvent.ThreadName, out var threadId) ? threadId : 0,
                 ndc = loggingEvent.LookupProperty("NDC")?.ToString(),
                 message = loggingEvent.RenderedMessage,
                 exception = loggingEvent.ExceptionObject?.ToString()

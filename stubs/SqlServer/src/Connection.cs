@@ -289,11 +289,8 @@ namespace SqlServer.StandIn
                     }
 
                     break;
-                case 9: // TM_SAVE_XACT
-                    Log($"save transaction {r.BVarChar()}");
-                    break;
-                default: // TM_GET_DTC_ADDRESS, TM_PROPAGATE_XACT, TM_PROMOTE_XACT
-                    throw new NotSupportedException($"transaction manager request {request} (distributed transactions) is refused by the stand-in");
+                default: // TM_GET_DTC_ADDRESS, TM_PROPAGATE_XACT, TM_PROMOTE_XACT, TM_SAVE_XACT
+                    throw new NotSupportedException($"transaction manager request {request} is refused by the stand-in");
             }
 
             Done(0xFD, 0, 0);

@@ -70,9 +70,9 @@ namespace SqlServer.StandIn
             var type = r.U8();
             switch (type)
             {
-                case 0x1F: case 0x30: case 0x32: case 0x34: case 0x38: case 0x3A: case 0x3B: case 0x3C: case 0x3D: case 0x3E: case 0x7A: case 0x7F:
+                case 0x1F: case 0x30: case 0x32: case 0x34: case 0x38: case 0x3A: case 0x3B: case 0x3D: case 0x3E: case 0x7F:
                     return new TypeInfo(type, FixedLength(type), 0, false);
-                case 0x24: case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: // guid, intn, bitn, fltn, moneyn, datetimen
+                case 0x24: case 0x26: case 0x68: case 0x6D: case 0x6F: // guid, intn, bitn, fltn, datetimen
                     return new TypeInfo(type, r.U8(), 0, false);
                 case 0x37: case 0x3F: case 0x6A: case 0x6C: // decimal, numeric
                     var length = r.U8();
@@ -89,15 +89,6 @@ namespace SqlServer.StandIn
                     var charLength = r.U16();
                     r.Bytes(5);
                     return new TypeInfo(type, charLength, 0, charLength == 0xFFFF);
-                case 0xF1: // xml
-                    if (r.U8() == 1)
-                    {
-                        r.BVarChar();
-                        r.BVarChar();
-                        r.UsVarChar();
-                    }
-
-                    return new TypeInfo(type, 0, 0, true);
                 case 0xF3: // table-valued parameter: database, schema and type name
                     var parts = new[] { r.BVarChar(), r.BVarChar(), r.BVarChar() };
                     return new TypeInfo(type, 0, 0, false, string.Join(".", parts.Where(p => p.Length > 0)));
@@ -111,7 +102,7 @@ namespace SqlServer.StandIn
             0x1F => 0,
             0x30 or 0x32 => 1,
             0x34 => 2,
-            0x38 or 0x3A or 0x3B or 0x7A => 4,
+            0x38 or 0x3A or 0x3B => 4,
             _ => 8,
         };
 
@@ -188,7 +179,7 @@ namespace SqlServer.StandIn
             return Decode(t, bytes);
         }
 
-        static bool IsFixed(byte type) => type is 0x1F or 0x30 or 0x32 or 0x34 or 0x38 or 0x3A or 0x3B or 0x3C or 0x3D or 0x3E or 0x7A or 0x7F;
+        static bool IsFixed(byte type) => type is 0x1F or 0x30 or 0x32 or 0x34 or 0x38 or 0x3A or 0x3B or 0x3D or 0x3E or 0x7F;
 
         static object Decode(TypeInfo t, byte[] b)
         {
@@ -200,8 +191,6 @@ namespace SqlServer.StandIn
                     return b[0] != 0;
                 case 0x3B: case 0x3E: case 0x6D:
                     return b.Length == 4 ? BitConverter.ToSingle(b) : BitConverter.ToDouble(b);
-                case 0x3C: case 0x7A: case 0x6E: // money: high half first
-                    return (b.Length == 4 ? BitConverter.ToInt32(b) : ((long)BitConverter.ToInt32(b) << 32) | BitConverter.ToUInt32(b, 4)) / 10000m;
                 case 0x3A: case 0x3D: case 0x6F:
                     return b.Length == 4
                         ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(b)).AddMinutes(BitConverter.ToUInt16(b, 2))
@@ -223,7 +212,7 @@ namespace SqlServer.StandIn
                     return new DateTimeOffset(Date(b, b.Length - 5) + Time(b, b.Length - 5, t.Scale) + offset, offset);
                 case 0xA7: case 0xAF:
                     return Encoding.Latin1.GetString(b);
-                case 0xE7: case 0xEF: case 0xF1:
+                case 0xE7: case 0xEF:
                     return Encoding.Unicode.GetString(b).TrimStart('\uFEFF');
                 default:
                     return b;
