@@ -58,9 +58,9 @@ namespace Backend.Tests.Logging
         /// A configuration database of the test's own whose plug-in folder parameter is the folder: the service
         /// reads the parameter through its cache of that database before asking the database.
         /// </summary>
-        private static string WithPluginFolder(string folder)
+        private string WithPluginFolder(string folder)
         {
-            var connectionString = ConnectionString + ";Application Name=" + Guid.NewGuid();
+            var connectionString = _sqlServer.ConnectionString + ";Application Name=" + Guid.NewGuid();
             new CachingService(CacheManager.Instance.GetCache(connectionString))
                 .Add(VALRITO.Libraries.Core.SystemParameterKeys.SearchFieldExpressionTypesPluginFolder, new SystemParameter { Value = folder });
             return connectionString;
@@ -145,17 +145,12 @@ namespace Backend.Tests.Logging
             var checker = Activator.CreateInstance(typeof(Core).Assembly.GetType("Gallerel.Service.LoggingService.WorkItems.PluginCheckerWorkerItem"),
                 BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { 60000d, "test", Settings(WithPluginFolder(folder)), plugins }, null);
 
-            // The run ends by registering the loaded plug-ins' expression types in the configuration database,
-            // which the tests have not; the plug-ins are in the service's bag before that.
-            try
-            {
-                Call(checker, "Run");
-            }
-            catch (Exception)
-            {
-            }
+            Call(checker, "Run");
 
-            Assert.Equal(new KeyValuePlugin().PluginGUID, Assert.Single(plugins).Plugin.PluginGUID);
+            // The stand-in's data file has the plug-in registered as expression type 2.
+            var plugin = Assert.Single(plugins).Plugin;
+            Assert.Equal(new KeyValuePlugin().PluginGUID, plugin.PluginGUID);
+            Assert.Equal(2, plugin.SearchFieldExpressionTypeId);
         }
 
         [Fact]

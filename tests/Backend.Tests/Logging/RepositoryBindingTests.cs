@@ -2,64 +2,54 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Gallerel.Service.LoggingService.Models;
-using LazyCache;
-using VALRITO.Libraries.Common.Cache;
-using VALRITO.Libraries.Core;
-using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Model.Log.MessageProcessing;
 using VALRITO.Libraries.Service.Contracts;
 using VALRITO.Libraries.Utils.Helpers;
 using Xunit;
-using ConfigService = VALRITO.Libraries.Model.Config.Service;
 
 namespace Backend.Tests.Logging
 {
-    public class RepositoryBindingTests
+    public class RepositoryBindingTests : IClassFixture<SqlServerStandIn>
     {
+        private readonly SqlServerStandIn _sqlServer;
+
+        public RepositoryBindingTests(SqlServerStandIn sqlServer)
+        {
+            _sqlServer = sqlServer;
+        }
+
         /// <summary>
-        /// The parameters and the service lookups are answered from the managers' cache of a
-        /// connection string of its own. Its database is a loopback port nobody listens on, so only
-        /// a call that gets past the cache fails: here the insert of the missing service, when Create is allowed.
+        /// The stand-in's data file allows Create on services and contracts, not on systems and
+        /// integrations, and Update on contracts; it holds contract 5 "Orders Contract" (transport
+        /// contract 7, end point 2, message type 2) and no system, integration or service.
         /// </summary>
         [Fact]
-        public void ServiceNamedInContextIsCreatedOnlyWhenMissingAndCreateIsAllowed()
+        public void ItemsNamedInContextAreCreatedAndBoundAsTheirAutomappingParametersAllow()
         {
-            var port = SqlServerStandIn.FreePort();
-
-            var connectionString = $"Data Source=127.0.0.1,{port};Initial Catalog=Binding{Guid.NewGuid():N};User ID=t;Password=t;Connect Timeout=2";
-            IAppCache cache = new CachingService(CacheManager.Instance.GetCache(connectionString));
-            cache.Add("SystemParameterKeys_GetByKey_" + SystemParameterKeys.AllowRepositoryAutomapping, new SystemParameter { Value = "true" });
-            cache.Add("Service_Name_Orders", new ConfigService { ServiceId = 4, Name = "Orders" });
-            cache.GetOrAdd("Service_Name_Invoices", () => (ConfigService)null);
-
-            IServiceSettings settings = new ExtendedServiceSettings { ServiceName = "BindingTest", ConnectionString = connectionString };
+            IServiceSettings settings = new ExtendedServiceSettings { ServiceName = "BindingTest", ConnectionString = _sqlServer.ConnectionString + ";Application Name=" + Guid.NewGuid() };
             var type = typeof(ExtendedServiceSettings).Assembly.GetType("Gallerel.Service.LoggingService.Helpers.RepositoryBindingHelper");
             var helper = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)[0].Invoke(new object[] { settings, "test" });
-            Assert.True((bool)type.GetProperty("AllowRepositoryBinding").GetValue(helper));
 
-            Exception Bind(string service, bool create)
-            {
-                var key = "RepositoryParameterManager_" + RepositoryParameterKeys.AutomappingOperationsOnServices;
-                cache.Remove(key);
-                cache.Add(key, new RepositoryParameter { Value = "{\"Create\":" + (create ? "true" : "false") + ",\"Update\":false}" });
-                var args = new object[] { new LogAuditHelper("test", "test"), new Dictionary<string, object> { ["Service"] = service }, new EventToProcess { EndPointId = 3 }, 5 };
-                try
-                {
-                    type.GetMethod("RepositoryBinding").Invoke(helper, args);
-                    return null;
-                }
-                catch (TargetInvocationException ex)
-                {
-                    return ex.InnerException;
-                }
-            }
+            // An event of end point 1 and message type 3.
+            void Bind(Dictionary<string, object> context) => type.GetMethod("RepositoryBinding").Invoke(helper,
+                new object[] { new LogAuditHelper("test", "test") { CorrelationId = Guid.NewGuid() }, context, new EventToProcess { EndPointId = 1 }, 3 });
 
-            Assert.Null(Bind("Orders", true));
-            Assert.Null(Bind("Invoices", false));
+            Bind(new Dictionary<string, object> { ["System"] = "Warehouse", ["Integration"] = "Order Flow", ["Service"] = "Invoices", ["Contract"] = "Invoice Contract" });
+            var calls = _sqlServer.Output;
+            Assert.DoesNotContain("cnfg_Systems_Insert", calls);
+            Assert.DoesNotContain("cnfg_Integrations_Insert", calls);
+            Assert.Contains("cnfg_Services_Insert @name='Invoices'", calls);
+            // The new contract's transport contract (9) is inserted with the event's end point and message type.
+            Assert.Contains("cnfg_TransportContracts_Insert @name='Invoice Contract'", calls);
+            Assert.Contains("cnfg_EndPointsInTransportContracts_Insert @endPointId=1 @transportContractId=9", calls);
+            Assert.Contains("cnfg_MessageTypesInTransportContracts_Insert @messageTypeId=3 @transportContractId=9", calls);
+            Assert.Matches("cnfg_Contracts_Insert @name='Invoice Contract' .*@serviceId=8 .*@transportContractId=9", calls);
 
-            var insert = Bind("Invoices", true);
-            Assert.NotNull(insert);
-            Assert.Contains("Services.Insert", insert.StackTrace);
+            Bind(new Dictionary<string, object> { ["Contract"] = "Orders Contract" });
+            calls = _sqlServer.Output;
+            Assert.Contains("cnfg_TransportContracts_Update @name='Orders Contract'", calls);
+            Assert.Contains("cnfg_EndPointsInTransportContracts_Insert @endPointId=1 @transportContractId=7", calls);
+            Assert.Contains("cnfg_MessageTypesInTransportContracts_Insert @messageTypeId=3 @transportContractId=7", calls);
         }
     }
 }
