@@ -18,7 +18,7 @@ namespace VALRITO.Libraries.Core
 			{
 				foreach (CustomMetaData customMetadata in item.CustomMetaDatas)
 				{
-					if (customMetadata.DataType == CustomMetaDataType.RepositoryItem)
+					if (customMetadata.DataType == CustomMetaDataType.RepositoryItem && customMetadata.CustomValues != null)
 					{
 						foreach (CustomValue customValue in customMetadata.CustomValues)
 						{
