@@ -64,6 +64,7 @@ namespace VALRITO.Libraries.Core
       
       // Size grows each time a part is read, so reading the same part again counts it twice.
       Size += output.Length;
+      output.Seek(0, SeekOrigin.Begin);
       return output;
     }
   }
