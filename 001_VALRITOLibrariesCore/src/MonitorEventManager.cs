@@ -126,6 +126,8 @@ namespace VALRITO.Libraries.Core
 
             // Example: 10 per page, page 3 means 20 events come before the page.
             int totalNumberOfLogsBeforeTheSelectedPage = numberOfItems * (page - 1);
+            int pageSize = numberOfItems;
+            int requestedPage = page;
             int numberOfLogsToDecreaseOnTheNewLogDatabase = 0;
             foreach (LogDatabase logDatabase in logDatabases)
             {
@@ -147,10 +149,10 @@ namespace VALRITO.Libraries.Core
                     // Turns the page number into one relative to this database. Example: 25 prior
                     // events fill ceil(25/10) = 3 pages, so page 4 becomes page 1; any smaller
                     // page also falls to 1.
-                    int pageInPreviousLogDatabase = (int)Math.Ceiling(totalNumberOfMonitorEvents / (float)numberOfItems);
-                    if (page - pageInPreviousLogDatabase > 0)
+                    int pageInPreviousLogDatabase = (int)Math.Ceiling(totalNumberOfMonitorEvents / (float)pageSize);
+                    if (requestedPage - pageInPreviousLogDatabase > 0)
                     {
-                        page -= pageInPreviousLogDatabase;
+                        page = requestedPage - pageInPreviousLogDatabase;
                     }
                     else
                     {
@@ -164,14 +166,14 @@ namespace VALRITO.Libraries.Core
                 totalNumberOfMonitorEvents += eventsInLogDb;
                 // Fetches only while the page is not full and this database holds events past the
                 // skipped ones.
-                if (monitorEvents.Count < numberOfItems && eventsInLogDb > 0 && totalNumberOfMonitorEvents > totalNumberOfLogsBeforeTheSelectedPage)
+                if (monitorEvents.Count < pageSize && eventsInLogDb > 0 && totalNumberOfMonitorEvents > totalNumberOfLogsBeforeTheSelectedPage)
                 {
                     if (numberOfItems > 0)
                     {
                         // Shrinks the request to the rows still missing. Example: 5 rows collected
                         // of 10 asks for 5 more. From here on numberOfItems is the remaining
                         // count, not the page size.
-                        numberOfItems = numberOfItems - monitorEvents.Count;
+                        numberOfItems = pageSize - monitorEvents.Count;
                     }
                     List<MonitorEvent> monitorEventsInLogDatabase = monitorEventsContext.SelectByResourceId(resourceId, fromDate, toDate, logDatabase.Server, logDatabase.Database, numberOfItems, page, numberOfLogsToDecreaseOnTheNewLogDatabase);
 
