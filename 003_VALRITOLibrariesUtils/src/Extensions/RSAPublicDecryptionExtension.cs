@@ -20,7 +20,9 @@ namespace VALRITO.Libraries.Utils.Extensions
             if (cipherData == null) throw new ArgumentNullException("cipherData");
             // BigInteger reads bytes as little-endian two's complement, so cipherData is taken in
             // that order.
-            BigInteger cipher = new BigInteger(cipherData);
+            byte[] unsignedCipher = new byte[cipherData.Length + 1];
+            Array.Copy(cipherData, unsignedCipher, cipherData.Length);
+            BigInteger cipher = new BigInteger(unsignedCipher);
 
             // get public key parameters
             RSAParameters par = rsa.ExportParameters(false);
