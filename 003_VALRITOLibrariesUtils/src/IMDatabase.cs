@@ -321,14 +321,14 @@ namespace VALRITO.Libraries.Utils
                         // result is shown as a property value and a bad size must not stop the
                         // Information call.
                         return "Size: No Database found. Database: '" + database + @"', ConnectionString: '" +
-                               connectionString + @"'";
+                               RemovePassword(connectionString) + @"'";
                     }
                 }
             }
             catch (Exception ex)
             {
                 return "Size: " + ex.Message + ". Database: '" + database + @"', ConnectionString: '" +
-                       connectionString + @"'";
+                       RemovePassword(connectionString) + @"'";
             }
 
             return string.Format("{0} MB", iSize);
@@ -533,18 +533,16 @@ namespace VALRITO.Libraries.Utils
 
                 process.Start();
 
-                // Standard output is read to the end before standard error. If the tool fills the
-                // error pipe first, both processes can wait on each other and hang.
+                // Standard error is read in the background while standard output is read, so
+                // neither pipe can fill up and block the tool.
+                var errorOutput = process.StandardError.ReadToEndAsync();
                 while (!process.StandardOutput.EndOfStream)
                 {
                     fullOutput += process.StandardOutput.ReadLine() + Environment.NewLine;
                 }
 
                 // Final to get the error messages
-                while (!process.StandardError.EndOfStream)
-                {
-                    fullOutput += process.StandardError.ReadLine() + Environment.NewLine;
-                }
+                fullOutput += errorOutput.Result;
 
                 process.WaitForExit();
             }
@@ -694,6 +692,20 @@ namespace VALRITO.Libraries.Utils
             // Doubling ] keeps the name inside one bracketed identifier, so "a]b" becomes
             // "[a]]b]".
             return (value ?? string.Empty).Replace("]", "]]");
+        }
+
+        private static string RemovePassword(string connectionString)
+        {
+            try
+            {
+                var builder = new SqlConnectionStringBuilder(connectionString);
+                builder.Remove("Password");
+                return builder.ConnectionString;
+            }
+            catch (Exception)
+            {
+                return string.Empty;
+            }
         }
 
         private static string EscapeArgument(string value)
