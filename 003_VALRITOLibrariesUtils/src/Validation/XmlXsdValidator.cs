@@ -29,6 +29,8 @@ namespace VALRITO.Libraries.Utils.Validation
         public bool IsValidXmlEx(Stream strXmlLocation, Stream strXsdLocation)
         {
             var boolean = false;
+            nErrors = 0;
+            errors = null;
 
             try
             {
