@@ -90,7 +90,7 @@ namespace VALRITO.Libraries.Utils
        /// <exception cref="System.InvalidOperationException"></exception>
         public static void ChangeDescription(string serviceName, string description, string serverName = "")
         {
-            if (!ServiceExists(serviceName))
+            if (!ServiceExists(serviceName, serverName))
             {
                 throw new InvalidOperationException(string.Format("Can't update a service that does not exist. Name: {0} on Server: {1}", serviceName, serverName));
             }
@@ -113,7 +113,7 @@ namespace VALRITO.Libraries.Utils
         /// <exception cref="System.InvalidOperationException"></exception>
         public static void UninstallService(string serviceName, string serverName = "")
         {
-            if (!ServiceExists(serviceName))
+            if (!ServiceExists(serviceName, serverName))
             {
                 throw new InvalidOperationException(string.Format("Cannot uninstall a service that does not exist. Name: {0} on Server: {1}", serviceName, serverName));
             }
@@ -137,7 +137,7 @@ namespace VALRITO.Libraries.Utils
         /// <exception cref="System.InvalidOperationException"></exception>
         public static bool ChangePathForService(string serviceName, string binPath, string serverName, out string output)
         {
-            if (!ServiceExists(serviceName))
+            if (!ServiceExists(serviceName, serverName))
             {
                 throw new InvalidOperationException(string.Format("Cannot change path for a service that does not exist. Name: {0} on Server: {1}", serviceName, serverName));
             }
@@ -160,7 +160,7 @@ namespace VALRITO.Libraries.Utils
         /// <exception cref="System.InvalidOperationException"></exception>
         public static bool ChangeStartTypeForService(string serviceName, StartType startType, string serverName, out string output)
         {
-            if (!ServiceExists(serviceName))
+            if (!ServiceExists(serviceName, serverName))
             {
                 throw new InvalidOperationException(string.Format("Cannot change start type for a service that does not exist. Name: {0} on Server: {1}", serviceName, serverName));
             }
@@ -397,8 +397,15 @@ namespace VALRITO.Libraries.Utils
                 if (controller.Status == ServiceControllerStatus.Stopped)
                 {
                     controller.Start();
-                    // Blocks with no timeout until the service reports Running.
-                    controller.WaitForStatus(ServiceControllerStatus.Running);
+                    // Blocks until the service reports Running, or returns to Stopped when it
+                    // fails during startup.
+                    controller.Refresh();
+                    while (controller.Status != ServiceControllerStatus.Running &&
+                           controller.Status != ServiceControllerStatus.Stopped)
+                    {
+                        System.Threading.Thread.Sleep(250);
+                        controller.Refresh();
+                    }
 
                     if (controller.Status == ServiceControllerStatus.Running)
                     {
