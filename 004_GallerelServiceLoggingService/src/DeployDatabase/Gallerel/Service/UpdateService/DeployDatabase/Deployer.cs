@@ -44,9 +44,9 @@ public static class Deployer
                 dacService.ProgressChanged += (sender, e) =>
                     output.Add($"{e.Message} ({(e.Status == DacOperationStatus.Running ? "Start" : e.Status == DacOperationStatus.Completed ? "Complete" : e.Status.ToString())})");
 
-                // false means upgrade an existing database rather than fail if it already exists,
+                // true means upgrade an existing database rather than fail if it already exists,
                 // as the DacServices upgradeExisting flag.
-                dacService.Deploy(dacpac, targetDatabaseName, false, options);
+                dacService.Deploy(dacpac, targetDatabaseName, true, options);
             }
 
             output.Add("Successfully published database.");
