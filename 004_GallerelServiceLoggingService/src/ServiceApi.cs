@@ -430,6 +430,8 @@ namespace Gallerel.Service.LoggingService
                                 // stream is read again for each candidate below.
                                 memoryStream.CopyTo(memoryStream2);
 
+                                memoryStream2.Position = 0;
+
                                 // Always reset position
                                 memoryStream.Position = 0;
 
@@ -637,7 +639,7 @@ namespace Gallerel.Service.LoggingService
                     Thread.Sleep(100);
                     foreach (var task in returningTasks)
                     {
-                        if (task.IsCompleted)
+                        if (task.Status == TaskStatus.RanToCompletion)
                         {
                             // A completed task stays in returningTasks and is seen again on every
                             // later pass. Removing its key after the first read is what stops its
