@@ -44,7 +44,7 @@ namespace Gallerel.Service.MonitoringServiceHost
         /// </summary>
         public override void Init()
         {
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12; ;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12; ;
 
             settings = new Gallerel.Service.MonitoringService.Models.ExtendedServiceSettings()
             {
