@@ -34,6 +34,8 @@ namespace Gallerel.Service.MonitoringServiceHost
 
         public delegate bool HandlerRoutine(CtrlTypes CtrlType);
 
+        private static readonly HandlerRoutine ConsoleCtrlHandler = ConsoleCtrlCheck;
+
         #endregion
 
         [DllImport("Kernel32")]
@@ -59,7 +61,7 @@ namespace Gallerel.Service.MonitoringServiceHost
             }
 
             // Interactive mode
-            SetConsoleCtrlHandler(ConsoleCtrlCheck, true);
+            SetConsoleCtrlHandler(ConsoleCtrlHandler, true);
 
             try
             {
@@ -86,6 +88,7 @@ namespace Gallerel.Service.MonitoringServiceHost
 
                 Console.Write(" Stopping the service... ");
                 s?.Stop();
+                TerminationCompletedEvent.Set();
 
                 Console.WriteLine("OK!");
 
