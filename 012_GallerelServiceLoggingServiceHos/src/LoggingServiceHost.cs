@@ -64,13 +64,14 @@ namespace Gallerel.Service.LoggingServiceHost
 			string saPassword = String.Empty;
 
 			// Only parts whose key contains "User ID" or "Password" are read; the value kept is
-			// the trimmed text after the last '='. Parts matching neither leave both values empty.
+			// the trimmed text after the last '=' for the login and after the first '=' for the
+			// password. Parts matching neither leave both values empty.
 			foreach (var item in connectionString.Split(';'))
 			{
 				if (item.Contains("User ID"))
 					saLoginName = item.Split('=').Last().Trim();
 				else if (item.Contains("Password"))
-					saPassword = item.Split('=').Last().Trim();
+					saPassword = item.Substring(item.IndexOf('=') + 1).Trim();
 			}
 
 			// Built anew on every Init, so each start gets fresh cache keys. SqlAuthentication is
