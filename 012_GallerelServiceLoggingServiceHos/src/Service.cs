@@ -20,6 +20,7 @@ namespace Gallerel.Service.LoggingServiceHost
         /// </summary>
         private static readonly ManualResetEvent TerminationRequestedEvent;
         private static readonly ManualResetEvent TerminationCompletedEvent;
+        private static readonly HandlerRoutine ConsoleCtrlHandler = ConsoleCtrlCheck;
         #endregion
 
         static Service()
@@ -61,7 +62,7 @@ namespace Gallerel.Service.LoggingServiceHost
                 return;
             }
 
-            SetConsoleCtrlHandler(ConsoleCtrlCheck, true);
+            SetConsoleCtrlHandler(ConsoleCtrlHandler, true);
 
             try
             {
@@ -93,6 +94,7 @@ namespace Gallerel.Service.LoggingServiceHost
                 Console.Write(" Stopping the service... ");
                 // Stop raises OnStop, which stops both engines.
                 consoleService?.Stop();
+                TerminationCompletedEvent.Set();
                 Console.WriteLine("OK!");
 
                 VALRITO.Libraries.Common.Gallerel.ConsoleApp.PostTermination();
