@@ -324,6 +324,7 @@ namespace Gallerel.Service.LoggingService.BizTalk.Helpers
                                 // yields "ORDERS:D" for an ORDERS D header.
                                 parseString = parseString
                                     .Replace("MessageReferenceNumber", "0")
+                                    .Replace("MessageTypeSubFunctionIdentification", "7")
                                     .Replace("MessageType", "1")
                                     .Replace("MessageVersionNumber", "2")
                                     .Replace("MessageReleaseNumber", "3")
