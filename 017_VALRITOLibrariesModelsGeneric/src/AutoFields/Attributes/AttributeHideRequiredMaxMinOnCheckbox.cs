@@ -10,9 +10,9 @@ namespace VALRITO.Libraries.Models.Generic.AutoFields.Attributes
 		public AttributeHideRequiredMaxMinOnCheckbox(string checkbox, long max, long min)
 		{
 			NgFocus = "";
-			// Required and hide share the same expression, so the field is required exactly while
-			// it is hidden.
-			NgRequired = "$data." + checkbox;
+			// Required is the negation of the hide expression, so the field is required exactly while
+			// it is visible.
+			NgRequired = "!$data." + checkbox;
 			NgHide = "$data." + checkbox;
 			Max = max;
 			Min = min;
