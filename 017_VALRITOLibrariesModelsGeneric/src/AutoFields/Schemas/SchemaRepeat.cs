@@ -35,7 +35,7 @@ namespace VALRITO.Libraries.Models.Generic.AutoFields.Schemas
             this.description = description;
             // The template is stored as JSON with double quotes turned into single quotes, so
             // {"a":1} becomes {'a':1}.
-            this.modelTemplate = JsonConvert.SerializeObject(modelTemplate).Replace("'", "'").Replace('"', '\'');
+            this.modelTemplate = JsonConvert.SerializeObject(modelTemplate).Replace("'", "\\'").Replace('"', '\'');
             this.schema = schema;
         }
     }
