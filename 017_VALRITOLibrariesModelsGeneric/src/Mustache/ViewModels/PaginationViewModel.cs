@@ -44,6 +44,12 @@ namespace VALRITO.Libraries.Models.Generic.Mustache.ViewModels
                     return this.NumberOfItems;
                 }
 
+                // A page size of 0 puts every item on the one page.
+                if (this.NumberOfItems == 0)
+                {
+                    return (int)TotalNumberOfItemsAvailable;
+                }
+
                 // For example 25 items at 10 per page leave 5 items on the last page.
                 var itemsOnLastPage = (int)TotalNumberOfItemsAvailable % this.NumberOfItems;
 
