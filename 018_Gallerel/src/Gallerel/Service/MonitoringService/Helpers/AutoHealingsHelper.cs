@@ -292,8 +292,8 @@ namespace Gallerel.Service.MonitoringService.Helpers
                 if (!string.IsNullOrEmpty(autoHealing.Filter))
                 {
                     // A plain case-sensitive substring test on the trimmed filter; a null LogText
-                    // throws here.
-                    if (!resource.LogText.Contains(autoHealing.Filter.Trim()))
+                    // never matches.
+                    if (resource.LogText == null || !resource.LogText.Contains(autoHealing.Filter.Trim()))
                     {
                         continue;
                     }
