@@ -171,9 +171,14 @@ public class RecurrenceSyncer
         var customer = _systemParameterManager.GetByKey(SystemParameterKeys.CustomerName).Value;
         var status = GetProductStatus();
 
-        // First throws if no loaded plugin matches the alarm id; this happens outside the try, so
-        // the exception reaches Sync's handler and stops the remaining views.
-        var alarmPlugin = _settings.AlarmPlugins.Where(ap => ap.AlarmPluginId == alarm.AlarmId).First();
+        // If no loaded plugin matches the alarm id, the alarm is logged and skipped so the
+        // remaining views and alarms are still processed.
+        var alarmPlugin = _settings.AlarmPlugins.Where(ap => ap.AlarmPluginId == alarm.AlarmId).FirstOrDefault();
+        if (alarmPlugin == null)
+        {
+            _log.Error(string.Format("No loaded alarm plugin matches AlarmId={0}.", alarm.AlarmId));
+            return;
+        }
 
         Guid messageId = SequentialGuid.NewSequentialGuid();
 
