@@ -207,10 +207,14 @@ namespace Gallerel.Service.MonitoringService
             {
                 // GetResponse throws a WebException for non-success statuses, so this block only
                 // sees successful replies.
-                var response = webRequest.GetResponse();
-                var content = new StreamReader(response.GetResponseStream()).ReadToEnd();
-
-                var responseETag = response.Headers.Get("ETag");
+                string content;
+                string responseETag;
+                using (var response = webRequest.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                {
+                    content = reader.ReadToEnd();
+                    responseETag = response.Headers.Get("ETag");
+                }
 
                 if (!(string.IsNullOrEmpty(responseETag)))
                 {
@@ -358,11 +362,16 @@ namespace Gallerel.Service.MonitoringService
 
             try
             {
-                var response = webRequest.GetResponse();
-                var content = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                string content;
+                string responseETag;
+                using (var response = webRequest.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                {
+                    content = reader.ReadToEnd();
 
-                //Get the Header ETag data
-                var responseETag = response.Headers.Get("ETag");
+                    //Get the Header ETag data
+                    responseETag = response.Headers.Get("ETag");
+                }
 
                 if (!(string.IsNullOrEmpty(responseETag)))
                 {
@@ -693,6 +702,9 @@ namespace Gallerel.Service.MonitoringService
 
             //flag the agent "connected" status to false.
             _monitorAgentManager.AliveStatus(monitorAgent, false);
+            // The stored ETag belongs to a body that failed to map, so the next poll asks for a
+            // full body.
+            _eTag = null;
 
             // requestTries is not reset on this path, so every later failure comes straight here
             // until a successful mapping or a 304 clears it. monitorAgent.Resources was loaded in
