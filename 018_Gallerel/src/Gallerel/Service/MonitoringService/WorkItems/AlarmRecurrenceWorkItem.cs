@@ -107,6 +107,10 @@ internal class AlarmRecurrenceWorkItem : CoreServiceWorkItem
                     // date 2.5 days ago give 3 steps, 3 days forward. If the end date is still in
                     // the future, the step count is zero or negative.
                     double timesForward = Math.Ceiling((double)(DateTime.Now.ToUniversalTime() - un.EndDate).Ticks / interval.Ticks);
+                    if (timesForward <= 0)
+                    {
+                        continue;
+                    }
                     interval = TimeSpan.FromTicks(interval.Ticks * (long)timesForward);
 
                     // 4. Move UserNotification to next occurance.
