@@ -45,11 +45,13 @@ internal class DatabaseCleanupWorkItem : CoreServiceWorkItem
 
     protected override void Run()
     {
-        // Skips the run while an earlier one is active. The flag is reset only after all three
-        // cleanups return. Each cleanup catches its own exceptions, so the flag is normally reset.
+        // Skips the run while an earlier one is active. The flag is reset once all three
+        // cleanups return or one of them throws.
         if (IsSerialKeyValid && !isRunning)
         {
             isRunning = true;
+            try
+            {
 
             LogAuditHelper logAuditHelper = new LogAuditHelper("Monitoring Service", "Database Cleanup Worker");
             logAuditHelper.CorrelationId = VALRITO.Libraries.Common.Generic.SequentialGuid.NewSequentialGuid();
@@ -59,8 +61,11 @@ internal class DatabaseCleanupWorkItem : CoreServiceWorkItem
             CleanupMonitorEvents(logAuditHelper);
             CleanupAgentBackups(logAuditHelper);
             CleanupMonitorViewHistory(logAuditHelper);
-
-            isRunning = false;
+            }
+            finally
+            {
+                isRunning = false;
+            }
         }
     }
 
