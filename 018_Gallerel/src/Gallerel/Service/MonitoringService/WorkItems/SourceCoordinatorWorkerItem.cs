@@ -78,8 +78,9 @@ namespace Gallerel.Service.MonitoringService.WorkItems
                     //Remove threads of any deleted sources
                     foreach (var sourceId in _sourceSynchronizerWorkerItems.Where(f => !sources.Any(s => s.MonitorAgentId == f.Key)).Select(f => f.Key).ToList())
                     {
-                        // Removing an entry drops it from this dictionary only; this method does
-                        // not call Stop on it or tell the controller.
+                        // The synchronizer is stopped before its entry is removed; this method
+                        // does not tell the controller.
+                        _sourceSynchronizerWorkerItems[sourceId].Stop();
                         _sourceSynchronizerWorkerItems.Remove(sourceId);
                     }
 
