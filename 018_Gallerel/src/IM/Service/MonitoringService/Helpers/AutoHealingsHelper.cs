@@ -254,7 +254,7 @@ namespace IM.Service.MonitoringService.Helpers
                 {
                     // A filtered rule matches when the trimmed filter occurs in the resource's log
                     // text; the first match in sort order wins.
-                    if (resource.LogText.Contains(ah.Filter.Trim()))
+                    if (resource.LogText != null && resource.LogText.Contains(ah.Filter.Trim()))
                     {
                         return ah;
                     }
