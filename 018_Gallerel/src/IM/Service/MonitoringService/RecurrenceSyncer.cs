@@ -178,9 +178,14 @@ namespace IM.Service.MonitoringService
 			var customerName = this._systemParameterManager.GetByKey(VALRITO.Libraries.Core.SystemParameterKeys.CustomerName).Value;
 			ProductStatus productStatus = GetProductStatus();
 
-			// First() throws if no loaded plugin has this alarm id. That happens before the try
-			// block, so the exception reaches Sync's catch and ends the rest of that pass.
-			IAlarmPluginBase alarmPlugin = _settings.AlarmPlugins.Where(ap => ap.AlarmPluginId == alarm.AlarmId).First();
+			// If no loaded plugin has this alarm id, the alarm is logged and skipped, and the rest
+			// of the pass continues.
+			IAlarmPluginBase alarmPlugin = _settings.AlarmPlugins.Where(ap => ap.AlarmPluginId == alarm.AlarmId).FirstOrDefault();
+			if (alarmPlugin == null)
+			{
+				_log.Error($"No loaded alarm plugin found for AlarmId={alarm.AlarmId}.");
+				return;
+			}
 
 			var sendAlarmId = SequentialGuid.NewSequentialGuid();
 
