@@ -212,8 +212,10 @@ namespace VALRITO.Libraries.CloudHub
                 {
                     wc.Encoding = Encoding.UTF8;
                     wc.Headers[HttpRequestHeader.ContentType] = "application/json";
+                    wc.SetTimeOutIfHasValue(Timeout);
+                    wc.SetProxyIfRequired(_useProxy, _proxyUri, _proxyPort, _proxyCredential);
 
-                    // The login request goes directly without the proxy, timeout or
+                    // The login request uses the proxy and timeout but not the
                     // org/environment headers used for API calls.
                     var authResult = JsonConvert.DeserializeObject<AccessTokenResponse>(wc.UploadString(new Uri(requestUri), "POST", data));
 
