@@ -256,9 +256,9 @@ namespace VALRITO.Libraries.CloudHub.Managers
                     {
                         _access_token = response.AccessToken;
                         access_token = _access_token;
-                        // The token is kept for 23 hours from the request time, whatever
-                        // expires_in says.
-                        _access_token_expires = now.AddHours(23);
+                        // The token is kept for expires_in seconds from the request time, or
+                        // for 23 hours when the response gives no expires_in.
+                        _access_token_expires = response.ExpiresIn.HasValue ? now.AddSeconds(response.ExpiresIn.Value) : now.AddHours(23);
                         return true;
                     }
                 }
