@@ -112,11 +112,18 @@ namespace VALRITO.Libraries.CloudHub.Managers
         {
             var requestUri = $"applications/{applicationName}" + $"/logs?limit={limit}";
 
-            // No failure check: on error the body may be null or an error payload, and
-            // deserialization then throws or returns nothing usable.
+            // On error the body may be null or an error payload, so no list is returned then.
             var authResponse = cloudHubConnectionManager.GetRequest(requestUri);
+            if (authResponse.Exception != null || authResponse.Body == null)
+            {
+                return null;
+            }
 
             var logEventsApiResult = JsonConvert.DeserializeObject<List<LogEventApiResult>>(authResponse.Body);
+            if (logEventsApiResult == null)
+            {
+                return null;
+            }
 
             var tmpResult = logEventsApiResult.Select(l => l.ConvertToLogEvent()).ToList();
 
