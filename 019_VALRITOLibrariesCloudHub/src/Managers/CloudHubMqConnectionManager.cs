@@ -164,9 +164,8 @@ namespace VALRITO.Libraries.CloudHub.Managers
                 {
                     webClient.Encoding = Encoding.UTF8;
                     webClient.Headers[HttpRequestHeader.ContentType] = "application/json";
-                    // The body is sent literally: the braces and placeholders are not substituted
-                    // because this is not passed through string.Format.
-                    var json = webClient.UploadString(new Uri(url), "POST", "{?username={0}&password={1}}");
+                    // The body is a JSON object carrying the user name and password.
+                    var json = webClient.UploadString(new Uri(url), "POST", JsonConvert.SerializeObject(new { username = _userName, password = _password }));
 
                     var response = JsonConvert.DeserializeObject<AccessTokenResponse>(json);
                     if (response != null && (!string.IsNullOrWhiteSpace(response.AccessToken)))
