@@ -119,6 +119,9 @@ namespace VALRITO.Libraries.CloudHub.Managers
                     }
                     webClient.SetProxyIfRequired(_useProxy, _proxyUri, _proxyPort, _proxyCredential);
                     webClient.Encoding = Encoding.UTF8;
+                    string access_token;
+                    bool hasToken = GetToken(out access_token);
+
                     var headersToSet = new Dictionary<string, string>
                     {
                         { "X-ANYPNT-ENV-ID", _environmentId },
@@ -127,8 +130,7 @@ namespace VALRITO.Libraries.CloudHub.Managers
                     };
                     webClient.AddCustomHeadersWithDefaultJsonContentType(headersToSet);
 
-                    string access_token;
-                    if (GetToken(out access_token))
+                    if (hasToken)
                     {
                         // The scheme is written in lowercase here, while the other manager uses
                         // "Bearer".
