@@ -33,13 +33,19 @@ namespace VALRITO.Libraries.CloudHub.Managers
 
         /// <summary>
         /// Only the application name is used to build the request; the other arguments are not
-        /// applied, and an HTTP error is not checked before the body is deserialized.
+        /// applied; on an HTTP error or an empty body null is returned.
         /// </summary>
         public List<LogEvent> GetLogs(string applicationName, string deploymentId, string instanceId, long startTime, long endTime, string filter, int limit, int maxMessageLength, bool descending)
         {
             string requestUri = "applications/" + applicationName + "/logs";
 
-            return JsonConvert.DeserializeObject<List<LogEventApiResult>>(cloudHubConnectionManager.GetRequest(requestUri).Body).Select(l => l.ConvertToLogEvent()).ToList();
+            var logResponse = cloudHubConnectionManager.GetRequest(requestUri);
+            if (logResponse.Exception != null || logResponse.Body == null)
+            {
+                return null;
+            }
+
+            return JsonConvert.DeserializeObject<List<LogEventApiResult>>(logResponse.Body)?.Select(l => l.ConvertToLogEvent()).ToList();
         }
 
 
