@@ -110,7 +110,7 @@ namespace VALRITO.Libraries.CloudHub.Model
         [JsonProperty("name")]
         public string Name { get; set; }
 
-        [JsonProperty("defaultLockTtl ")]
+        [JsonProperty("defaultLockTtl")]
         public long DefaultLockTtl { get; set; }
 
         [JsonProperty("defaultDelay")]
