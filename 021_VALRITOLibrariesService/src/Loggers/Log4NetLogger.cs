@@ -215,9 +215,9 @@ namespace VALRITO.Libraries.Service.Loggers
                         continue;
                     }
 
-                    // The filter must equal the whole message, case-sensitive; an empty or
+                    // The filter must occur within the message, case-sensitive; an empty or
                     // whitespace filter matches everything.
-                    if (!string.IsNullOrWhiteSpace(filter) && String.Compare(filter, logMessage.message) != 0)
+                    if (!string.IsNullOrWhiteSpace(filter) && (logMessage.message == null || !logMessage.message.Contains(filter)))
                     {
                         continue;
                     }
