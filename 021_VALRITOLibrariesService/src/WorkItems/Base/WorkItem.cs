@@ -237,6 +237,10 @@ namespace VALRITO.Libraries.Service.WorkItems.Base
                     // background.
                     Task.Factory.StartNew(() => { Run(); }, cancellationToken).ContinueWith(t =>
                     {
+                        if (t.IsFaulted)
+                        {
+                            LogWarning(WorkItemName + " run exception occurred", t.Exception);
+                        }
                     }).Wait(cancellationToken);
                 }
             }
@@ -321,8 +325,8 @@ namespace VALRITO.Libraries.Service.WorkItems.Base
                 if (DateTime.UtcNow > _firstPaused.Value.Add(timeout.Value))
                 {
                     LogDebug($"{WorkItemName} is pausing, thread run about to be canceled with force, after waiting more than {timeout.Value.TotalSeconds} seconds");
-                    // Throws if no run has ever started, because the token source is still null.
-                    _cancelTokenForRun.Cancel();
+                    // Nothing is cancelled if no run has ever started, because the token source is still null.
+                    _cancelTokenForRun?.Cancel();
                 }
                 else
                 {
