@@ -4,9 +4,9 @@ namespace VALRITO.Libraries.Model.Api.v4.Branding
     {
         public string Name { get; set; }
         /// <summary>
-        /// Getter only, so no assignment can set it and it stays null here.
+        /// Settable, so building or deserializing the details can assign it.
         /// </summary>
-        public string Version {get;}
+        public string Version {get; set;}
         public string DisplayName { get; set; }
         /// <summary>
         /// Icon and Logo hold raw image bytes.
