@@ -57,8 +57,8 @@ namespace VALRITO.Libraries.Model.Config
 
         /// <summary>
         /// With no value set this is built from Domain and Name, e.g. "DOM" and "Grp" give
-        /// "DOM\Grp". Once set, it is rebuilt from the split parts, so "DOM\Grp\X" reads back as
-        /// "DOM\Grp".
+        /// "DOM\Grp". Once set with a backslash, it is rebuilt from the split parts, so "DOM\Grp\X"
+        /// reads back as "DOM\Grp"; a value without a backslash is returned as set.
         /// </summary>
         [Required]
         public virtual string DomainGroupName
@@ -69,6 +69,8 @@ namespace VALRITO.Libraries.Model.Config
                 {
                     return Domain + '\\' + Name;
                 }
+                if (domainGroupName.IndexOf('\\') < 0)
+                    return domainGroupName;
                 return DomainName + '\\' + GroupName;
             }
             set
@@ -180,20 +182,13 @@ namespace VALRITO.Libraries.Model.Config
         }
 
         /// <summary>
-        /// The hash joins DomainGroupName, Description and role names in list order, while Equals
-        /// uses Name and ignores role order. Null Description and null Roles add nothing.
+        /// The hash joins Name and Description, the fields Equals compares exactly; roles are left
+        /// out since Equals ignores their order and duplicates. Null values add nothing.
         /// </summary>
         public int GetHashCode(ActiveDirectoryGroup obj)
         {
-            string hCode = obj.DomainGroupName + obj.Description;
+            string hCode = obj.Name + obj.Description;
 
-            if (obj.Roles != null)
-            {
-                foreach (var item in obj.Roles)
-                {
-                    hCode+= item.Name;
-                }
-            }
             return hCode.GetHashCode();
         }
     }
