@@ -80,7 +80,7 @@ namespace VALRITO.Libraries.Model.Config
         {
             // Hashes on the name alone so that equal categories share a bucket; Name must not be
             // null.
-            return obj.Name.GetHashCode();
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj.Name);
         }
 
         #endregion
