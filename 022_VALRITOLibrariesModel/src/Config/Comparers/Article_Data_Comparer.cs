@@ -65,11 +65,13 @@ namespace VALRITO.Libraries.Model.Config.Comparers
 
             int hashValue = hash;
 
-            foreach (var _articleTag in obj.ArticleTags)
+            var _articleTagComparer = new ArticleTag_Name_Comparer();
+            int tagHash = 0;
+            foreach (var _articleTag in obj.ArticleTags.Distinct(_articleTagComparer))
             {
-                var _articleTagComparer = new ArticleTag_Name_Comparer();
-                hashValue = (hashValue * prime) ^ (_articleTagComparer.GetHashCode(_articleTag));
+                tagHash = unchecked(tagHash + _articleTagComparer.GetHashCode(_articleTag));
             }
+            hashValue = (hashValue * prime) ^ tagHash;
             // A null Content hashes to -2 so that it differs from an empty-tag start.
             hashValue = (hashValue * prime) ^ (obj.Content != null ? obj.Content.GetHashCode() : -2);
             hashValue = (hashValue * prime) ^ (obj.IsDeleted.GetHashCode());
