@@ -80,12 +80,14 @@ namespace VALRITO.Libraries.Model.Config.Comparers
                 _hashCode = (_hashCode * 16777619) ^ (obj.ValueType.CustomFieldTypeId.GetHashCode());
             }
 
-            // The value hashes are folded in list order.
+            // The distinct value hashes are combined without regard to order.
             var _comparerCustomValue = new CustomValue_Data_Comparer(true);
-            foreach (var _customValue in obj.CustomValues)
+            int _valuesHash = 0;
+            foreach (var _customValueHash in obj.CustomValues.Select(_customValue => _comparerCustomValue.GetHashCode(_customValue)).Distinct())
             {
-                _hashCode = (_hashCode * 16777619) ^ (_comparerCustomValue.GetHashCode(_customValue));
+                _valuesHash ^= _customValueHash;
             }
+            _hashCode = (_hashCode * 16777619) ^ _valuesHash;
 
             return _hashCode;
         }
