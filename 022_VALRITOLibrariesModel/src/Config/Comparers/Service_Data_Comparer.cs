@@ -94,26 +94,28 @@ namespace VALRITO.Libraries.Model.Config.Comparers
 
                 // Hash through the Transport Contract list
                 StandardNoneIsDeleted_UniqueName_Comparer comparer = new StandardNoneIsDeleted_UniqueName_Comparer();
-                foreach (var item in obj.TransportContracts)
+                hash *= 16777619;
+                foreach (var itemHash in obj.TransportContracts.Select(item => comparer.GetHashCode(item)).Distinct())
                 {
                     // Contracts are hashed by name only, a coarser key than the data comparer used
                     // in Equals; equal services still get equal hashes because equal contracts
-                    // share a name. The fold depends on list order, while Equals does not.
-                    hash = (hash * 16777619) ^ comparer.GetHashCode(item);
+                    // share a name. Like Equals, the fold ignores list order and duplicates.
+                    hash ^= itemHash;
                 }
 
                 // Service relations
                 Standard_UniqueName_Comparer comparerSrInSrOut = new Standard_UniqueName_Comparer();
-                foreach (var item in obj.ServiceRelationsInbound)
+                hash *= 16777619;
+                foreach (var itemHash in obj.ServiceRelationsInbound.Select(item => comparerSrInSrOut.GetHashCode(item)).Distinct())
                 {
-                    // Inbound and outbound relations feed the same running hash, so moving a
-                    // relation from one list to the other can leave the hash order-dependent but
-                    // unchanged in kind.
-                    hash = (hash * 16777619) ^ comparerSrInSrOut.GetHashCode(item);
+                    // Inbound and outbound relations feed the same running hash, each list folded
+                    // without regard to order or duplicates.
+                    hash ^= itemHash;
                 }
-                foreach (var item in obj.ServiceRelationsOutbound)
+                hash *= 16777619;
+                foreach (var itemHash in obj.ServiceRelationsOutbound.Select(item => comparerSrInSrOut.GetHashCode(item)).Distinct())
                 {
-                    hash = (hash * 16777619) ^ comparerSrInSrOut.GetHashCode(item);
+                    hash ^= itemHash;
                 }
 
                 // Return the hash
