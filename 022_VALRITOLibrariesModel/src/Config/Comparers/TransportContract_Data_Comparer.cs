@@ -73,19 +73,22 @@ namespace VALRITO.Libraries.Model.Config.Comparers
 
                 // Hash through the Message Types lost
                 Standard_UniqueName_Comparer comparerMt = new Standard_UniqueName_Comparer();
-                foreach (var item in obj.MessageTypes)
+                int mtHash = 0;
+                foreach (var itemHash in obj.MessageTypes.Select(item => comparerMt.GetHashCode(item)).Distinct())
                 {
-                    // Hash folding here is order-sensitive while Equals is set-based, so equal
-                    // contracts with reordered lists can hash differently.
-                    hash = (hash * 16777619) ^ comparerMt.GetHashCode(item);
+                    // Hash folding here ignores order and duplicates, matching the set-based Equals.
+                    mtHash ^= itemHash;
                 }
+                hash = (hash * 16777619) ^ mtHash;
 
                 // Hash through the End Points list
                 EndPoint_Unique_Comparer comparerEp = new EndPoint_Unique_Comparer();
-                foreach (var item in obj.EndPoints)
+                int epHash = 0;
+                foreach (var itemHash in obj.EndPoints.Select(item => comparerEp.GetHashCode(item)).Distinct())
                 {
-                    hash = (hash * 16777619) ^ comparerEp.GetHashCode(item);
+                    epHash ^= itemHash;
                 }
+                hash = (hash * 16777619) ^ epHash;
 
                 // Return the hash
                 return hash;
