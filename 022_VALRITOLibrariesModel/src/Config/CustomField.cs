@@ -110,9 +110,9 @@ namespace VALRITO.Libraries.Model.Config
 
         public int GetHashCode(CustomField obj)
         {
-            // The hash is case-sensitive while Equals is not, so "Abc" and "abc" can land in
-            // different buckets and be missed by hash-based lookups. Name must not be null.
-            return obj.Name.GetHashCode();
+            // The hash ignores case, as Equals does, so "Abc" and "abc" share a bucket.
+            // Name must not be null.
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj.Name);
         }
 
         #endregion
@@ -143,7 +143,7 @@ namespace VALRITO.Libraries.Model.Config
 
         public int GetHashCode(CustomField obj)
         {
-            return obj.Name.GetHashCode();
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj.Name);
         }
 
         #endregion
