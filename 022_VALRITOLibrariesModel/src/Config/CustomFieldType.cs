@@ -122,8 +122,8 @@ namespace VALRITO.Libraries.Model.Config
     }
 
     /// <summary>
-    /// Matches custom field types by name, ignoring case. The hash is on the case-sensitive name,
-    /// so names that differ only in case may hash differently.
+    /// Matches custom field types by name, ignoring case. The hash also ignores case,
+    /// so names that differ only in case hash the same.
     /// </summary>
     public class CustomFieldTypeNameComparer : IEqualityComparer<CustomFieldType>
     {
@@ -147,7 +147,7 @@ namespace VALRITO.Libraries.Model.Config
 
         public int GetHashCode(CustomFieldType obj)
         {
-            return obj.Name.GetHashCode();
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj.Name);
         }
 
         #endregion
