@@ -168,9 +168,8 @@ namespace VALRITO.Libraries.Model.Config
 
         public int GetHashCode(CustomValue obj)
         {
-            // The hash is case-sensitive and Value must be non-null, even though Equals ignores
-            // case.
-            return obj.Value.GetHashCode();
+            // The hash ignores case as Equals does, and Value must be non-null.
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj.Value);
         }
 
         #endregion
