@@ -7,9 +7,9 @@ using Newtonsoft.Json;
 namespace VALRITO.Libraries.Model.Config
 {
     /// <summary>
-    /// The key name given here is "FilterGroup", not the FilterGroupId property.
+    /// The key name given here is the FilterGroupId property.
     /// </summary>
-    [DataServiceKey("FilterGroup")]
+    [DataServiceKey("FilterGroupId")]
     public class FilterGroup : ConfigCreatedChangedItem
     {
         public int? FilterGroupId { get; set; }
