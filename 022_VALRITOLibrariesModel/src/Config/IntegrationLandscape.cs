@@ -142,7 +142,7 @@ namespace VALRITO.Libraries.Model.Config
                                                 integrationLandscapePosition.Properties =
                                                     new Dictionary<string, string>();
 
-                                                var entryProp = jProperty.First;
+                                                var entryProp = (jProperty.Value as JArray)?.First;
                                                 while (entryProp != null)
                                                 {
                                                     if (entryProp.Type == JTokenType.Object)
