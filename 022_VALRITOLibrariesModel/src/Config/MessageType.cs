@@ -80,9 +80,8 @@ namespace VALRITO.Libraries.Model.Config
 
         public int GetHashCode(MessageType obj)
         {
-            // Equals ignores case but this hash does not, so "Order" and "order" are equal yet
-            // hash differently and may be missed by hashed lookups; a null name throws here.
-            return obj.Name.GetHashCode();
+            // Hashes with the same case-insensitive rule as Equals; a null name throws here.
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj.Name);
         }
     }
 }
