@@ -207,10 +207,15 @@ namespace VALRITO.Libraries.Model.Config
 
             if (obj.Users != null && obj.Users.Count > 0)
             {
-                foreach (User user in obj.Users)
+                var ColComparer = new User_DomainUserNameComparer();
+                int usersCode = 0;
+
+                foreach (User user in obj.Users.Distinct(ColComparer))
                 {
-                    objCode.Append(user.DomainUserName);
+                    usersCode ^= ColComparer.GetHashCode(user);
                 }
+
+                objCode.Append(usersCode);
             }
 
             return objCode.ToString().GetHashCode();
