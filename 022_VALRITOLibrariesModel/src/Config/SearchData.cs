@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using VALRITO.Libraries.Model.Log;
 
@@ -231,6 +232,7 @@ namespace VALRITO.Libraries.Model.Config
                 {
                     if (item.SearchField != null)
                     {
+                        if (byPart.Length > 0) byPart += ",";
                         if (string.Compare(item.SearchField.SearchFieldDataType.Name, "Integer") == 0)
                         {
                             byPart +=
@@ -513,9 +515,9 @@ namespace VALRITO.Libraries.Model.Config
             }
             else if (string.Compare(item.SearchField.SearchFieldDataType.Name, "Real number with 2 decimals") == 0)
             {
-                if (float.TryParse(item.SearchValue, out var result))
+                if (float.TryParse(item.SearchValue, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
                 {
-                    value = (result + i).ToString();
+                    value = (result + i).ToString(CultureInfo.InvariantCulture);
                 }
             }
 
