@@ -85,7 +85,11 @@ namespace VALRITO.Libraries.Model.Config
                 {
                     return Domain + "\\" + Name;
                 }
-                // When the value has been set, it is rebuilt from the parsed parts, so "\bob"
+                if (domainUserName.IndexOf('\\') < 0)
+                {
+                    return domainUserName;
+                }
+                // When the value has been set with a backslash, it is rebuilt from the parsed parts, so "\bob"
                 // becomes "\bob" again with an empty domain.
                 return DomainName + "\\" + UserName;
             }
@@ -197,20 +201,21 @@ namespace VALRITO.Libraries.Model.Config
         {
             StringBuilder sb = new StringBuilder();
 
-            // The hash uses DomainUserName, but Equals compares Name without Domain; two equal
-            // users in different domains get different hashes.
-            sb.Append(obj.DomainUserName + (obj.Description ?? string.Empty) + (obj.MailAddress ?? string.Empty));
+            // The hash uses Name without Domain, as Equals does.
+            sb.Append(obj.Name + (obj.Description ?? string.Empty) + (obj.MailAddress ?? string.Empty));
 
+            int rolesHash = 0;
             if (obj.Roles != null && obj.Roles.Count > 0)
             {
-                foreach (var role in obj.Roles)
+                var roleNameComparer = new Role_NameComparer();
+                foreach (var role in obj.Roles.Distinct(roleNameComparer))
                 {
-                    // The hash depends on role order, while Equals does not.
-                    sb.Append(role.Name);
+                    // Roles are combined so that their order does not change the hash, as in Equals.
+                    rolesHash ^= roleNameComparer.GetHashCode(role);
                 }
             }
 
-            return sb.ToString().GetHashCode();
+            return sb.ToString().GetHashCode() ^ rolesHash;
         }
     }
 }
