@@ -135,8 +135,9 @@ namespace IS.BizTalk.Adapters.LDAP
 
 				foreach (Domain domain in domains)
 				{
-					// The forest's global catalogs are listed once per domain, so a forest with 3
-					// domains and 2 global catalogs yields 6 records.
+					// The forest's global catalogs are listed only once, from the first domain
+					// that is enumerated.
+					if (gclIndex == 0)
 					foreach (GlobalCatalog gc in domain.Forest.GlobalCatalogs)
 					{
 						var gcRecord = new DirectoryEntry();
