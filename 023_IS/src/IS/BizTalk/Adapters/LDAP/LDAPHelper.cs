@@ -301,9 +301,9 @@ namespace IS.BizTalk.Adapters.LDAP
                 {
                   if (propertyName == "lockoutDuration" || propertyName == "lockOutObservationWindow")
                   {
-                    // Only the minutes component of the span is returned, not the total. A 90
-                    // minute duration yields "30".
-                    v = TimeSpan.FromTicks(num).Minutes.ToString();
+                    // These are stored as negative ticks, so they are negated and given as total
+                    // whole minutes. A 90 minute duration yields "90".
+                    v = ((long)TimeSpan.FromTicks(num * -1L).TotalMinutes).ToString();
                   }
                   else if (propertyName == "rIDAvailablePool")
                   {
