@@ -149,12 +149,10 @@ namespace IS.BizTalk.Adapters.LDAP
 
         private void MoveToOperation(ActiveDirectoryHelper adHelper, XElement operationXElement, Operation operationResponse)
         {
-            // Null is the only case that reaches the expected-count check here. An empty
-            // collection takes the first branch, records zero found, and leaves an empty
-            // OperationResult in place.
+            // A null or empty result from the search reaches the expected-count check here.
             using (System.DirectoryServices.SearchResultCollection searchResultCollection = adHelper.FindOUs(this.With.searchFilter, this.With.searchScope, false, this.With.sizeLimit, this.With.expectedMatchCount, string.Empty))
             {
-                if (searchResultCollection != null)
+                if (searchResultCollection != null && searchResultCollection.Count > 0)
                 {
                     operationResponse.RecordsFoundCount = searchResultCollection.Count;
                     operationResponse.SearchResult = new SearchResult();
@@ -312,7 +310,7 @@ namespace IS.BizTalk.Adapters.LDAP
         {
             using (System.DirectoryServices.SearchResultCollection searchResultCollection = adHelper.FindOUs(this.With.searchFilter, this.With.searchScope, false, this.With.sizeLimit, this.With.expectedMatchCount, string.Empty))
             {
-                if (searchResultCollection != null)
+                if (searchResultCollection != null && searchResultCollection.Count > 0)
                 {
                     operationResponse.RecordsFoundCount = searchResultCollection.Count;
                     operationResponse.SearchResult = new SearchResult();
@@ -405,11 +403,11 @@ namespace IS.BizTalk.Adapters.LDAP
                             IEnumerable<XElement> objectClassElements = operationXElement.Descendants("objectClass");
                             if (objectClassElements != null && objectClassElements.Count() > 0)
                             {
-                                // The loop goes over every descendant of every objectClass
-                                // element, and each one overwrites the class name. The last
-                                // descendant wins, and a descendant without a Name element sets
-                                // the class name to its null value.
-                                foreach (XElement objectClassElement in objectClassElements.Descendants())
+                                // The loop goes over every objectClass element, and each one
+                                // overwrites the class name. The last element wins, and an
+                                // element without a Name child sets the class name to its null
+                                // value.
+                                foreach (XElement objectClassElement in objectClassElements)
                                     objectClassName = XElementHelper.ElementValueNull(objectClassElement, "Name");
                             }
                             ouDirectoryEntry = adHelper.Create(namePrefix, XElementHelper.Attribute(operationXElement, "name", true), objectClassName, properties, directoryEntry);
