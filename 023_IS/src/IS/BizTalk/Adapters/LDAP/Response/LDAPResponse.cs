@@ -194,6 +194,8 @@ namespace IS.BizTalk.Adapters.LDAP.Response
     {
         public List<Property> Properties;
 
+        private static readonly XmlSerializer RecordsSerializerCache = new XmlSerializer(typeof(DirectoryEntries), new XmlRootAttribute("DirectoryEntries") { Namespace = "http://adapters.example/BizTalk/Adapters/LDAP/Response/1.0" });
+
         public DirectoryEntry()
         {
             Properties = new List<Property>();
@@ -239,7 +241,7 @@ namespace IS.BizTalk.Adapters.LDAP.Response
                 // The root name and namespace are given explicitly so nested entries keep the
                 // DirectoryEntries element in the response namespace, with that namespace as the
                 // default.
-                XmlSerializer recordsSerializer = new XmlSerializer(typeof(DirectoryEntries), new XmlRootAttribute("DirectoryEntries") { Namespace = "http://adapters.example/BizTalk/Adapters/LDAP/Response/1.0" });
+                XmlSerializer recordsSerializer = RecordsSerializerCache;
                 recordsSerializer.Serialize(writer, Records, new XmlSerializerNamespaces(new[] { new XmlQualifiedName(string.Empty, "http://adapters.example/BizTalk/Adapters/LDAP/Response/1.0") }));
             }
         }
@@ -284,13 +286,21 @@ namespace IS.BizTalk.Adapters.LDAP.Response
             if (!reader.HasAttributes)
                 throw new System.FormatException("expected a type attribute!");
             string type = reader.GetAttribute("type"); // read the type attribute
+            name = reader.GetAttribute("name");
+            value = reader.GetAttribute("value");
+            string encodedAttribute = reader.GetAttribute("encoded");
+            encoded = encodedAttribute != null && XmlConvert.ToBoolean(encodedAttribute);
+            bool isEmpty = reader.IsEmptyElement;
             // Advance to the next element; otherwise, you stay on the current node
             reader.Read();
 
             // A type of "null" stops after the advance, without reading an end element.
-            if (type == "null")
+            if (type == "null" || isEmpty)
                 return;
-            XmlSerializer valueSerializer = new XmlSerializer(System.Type.GetType(type));
+            if (type != null)
+            {
+                XmlSerializer valueSerializer = new XmlSerializer(System.Type.GetType(type));
+            }
 
             // Read the closing tag for the current element of the child wrapper
             reader.ReadEndElement();
