@@ -404,9 +404,9 @@ namespace IS.BizTalk.Adapters.LDAP
                     }
                     for (int x = 0; x < directoryEntries.Count; x++)
                     {
-                        // Entries are recorded with With.returnProperties as given; the locally
-                        // built property list is not passed on.
-                        operationResponse.SearchResult.DirectoryEntries.Add(CreateDirectoryEntryResponse(operationResponse, x, directoryEntries[x], With.returnProperties, GetName(directoryEntries[x]), directoryEntries[x].Path, GetObjectCategory(directoryEntries[x])));
+                        // Entries are recorded with the locally built property list, which always
+                        // includes memberOf.
+                        operationResponse.SearchResult.DirectoryEntries.Add(CreateDirectoryEntryResponse(operationResponse, x, directoryEntries[x], properties, GetName(directoryEntries[x]), directoryEntries[x].Path, GetObjectCategory(directoryEntries[x])));
                     }
                 }
                 else
