@@ -75,8 +75,13 @@ namespace IS.BizTalk.Adapters.LDAP
           }
         }
 
-        // The prefix check ignores case, so "cn=x" passes. For an optional value that is missing,
-        // "" fails the prefix check and throws as well.
+        // The prefix check ignores case, so "cn=x" passes. An optional value that is missing is
+        // returned as "" without the prefix check.
+        if (!valueRequired && returnValue.Length == 0)
+        {
+          return returnValue;
+        }
+
         switch (part)
         {
           case PathPartEnum.CN:
@@ -227,7 +232,7 @@ namespace IS.BizTalk.Adapters.LDAP
     }
 
     /// <summary>
-    /// Returns the element's text, which for XElement is never null. A null element gives "".
+    /// Returns the named child element's text. A null element or a missing child gives "".
     /// </summary>
     public static string ElementValueNull(this XElement element, string elementName)
     {
@@ -236,9 +241,10 @@ namespace IS.BizTalk.Adapters.LDAP
         return "";
       }
 
-      if (element.Value != null)
+      XElement child = element.Element(elementName);
+      if (child != null)
       {
-        return element.Value;
+        return child.Value;
       }
       else
       {
