@@ -35,7 +35,7 @@ namespace VALRITO.LDAPAdapter.WebAPI.Formatters
 
         public override bool CanRead(InputFormatterContext context)
         {
-            return true;
+            return context.ModelType == typeof(string);
         }
     }
 }
