@@ -65,9 +65,54 @@ namespace VALRITO.Libraries.Api.Extensions
                     // before reading.
                     stream.CopyTo(this.ResponseStream);
                 }
+
+                webResponse = new BufferedWebResponse(httpWebResponse, new MemoryStream(this.ResponseStream.ToArray()));
             }
 
             return webResponse;
+        }
+
+        private class BufferedWebResponse : WebResponse
+        {
+            private readonly WebResponse inner;
+            private readonly Stream body;
+
+            public BufferedWebResponse(WebResponse inner, Stream body)
+            {
+                this.inner = inner;
+                this.body = body;
+            }
+
+            public override Stream GetResponseStream()
+            {
+                return body;
+            }
+
+            public override long ContentLength
+            {
+                get { return body.Length; }
+            }
+
+            public override string ContentType
+            {
+                get { return inner.ContentType; }
+            }
+
+            public override Uri ResponseUri
+            {
+                get { return inner.ResponseUri; }
+            }
+
+            public override WebHeaderCollection Headers
+            {
+                get { return inner.Headers; }
+            }
+
+            public override void Close()
+            {
+                body.Dispose();
+                inner.Close();
+            }
         }
     }
 }
