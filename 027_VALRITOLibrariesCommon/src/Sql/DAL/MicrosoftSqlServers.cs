@@ -286,7 +286,7 @@ WAITFOR DELAY '00:00:01.000'
 
             using (SqlConnection connection = GetSqlConnection())
             {
-                connection.Execute("sp_sysdac_add_instance", param: dynamicParameters, commandType: CommandType.StoredProcedure);
+                connection.Execute("[msdb].[dbo].[sp_sysdac_add_instance]", param: dynamicParameters, commandType: CommandType.StoredProcedure);
             }
         }
 
