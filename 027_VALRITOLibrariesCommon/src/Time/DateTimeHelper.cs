@@ -62,7 +62,7 @@ namespace VALRITO.Libraries.Common.Time
             var d = end - start;
 
             // Runs the loops for the amount of days to check for the matching weekday, add those dates to List
-            for (int i = (int)Math.Ceiling(d.TotalDays), j = 0; j < i; j++)
+            for (int i = (int)Math.Ceiling(d.TotalDays), j = 0; j < i || (j == i && d.Ticks >= 0 && end.AddDays(-j).Date == start.Date); j++)
             {
                 // Subtracts the days and sets a variable to that date
                 var daysSubtracted = end.AddDays(-j);
