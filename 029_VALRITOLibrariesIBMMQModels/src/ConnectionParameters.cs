@@ -216,9 +216,9 @@ namespace VALRITO.Libraries.IBM.MQ.Models
             else if (this.ConnectionType == ConnectionType.Client)
             {
                 connectionProperties.Add(global::IBM.WMQ.MQC.TRANSPORT_PROPERTY, global::IBM.WMQ.MQC.TRANSPORT_MQSERIES_CLIENT);
-                // Host comes from the shared MQEnvironment, not from ConnectionName, and Channel
-                // is not set here, so both depend on whatever was last assigned globally.
-                connectionProperties.Add(global::IBM.WMQ.MQC.HOST_NAME_PROPERTY, global::IBM.WMQ.MQEnvironment.Hostname);
+                // Host and channel come from these settings, not from the shared MQEnvironment.
+                connectionProperties.Add(global::IBM.WMQ.MQC.CHANNEL_PROPERTY, this.ChannelName);
+                connectionProperties.Add(global::IBM.WMQ.MQC.HOST_NAME_PROPERTY, this.ConnectionName);
                 connectionProperties.Add(global::IBM.WMQ.MQC.PORT_PROPERTY, this.Port);
                 connection = new global::IBM.WMQ.MQQueueManager(this.QueueManager, connectionProperties);
             }

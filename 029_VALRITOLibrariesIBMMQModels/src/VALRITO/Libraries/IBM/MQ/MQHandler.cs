@@ -94,6 +94,7 @@ namespace VALRITO.Libraries.IBM.MQ
                 }
                  
                 param.ChannelName = channelName;
+                param.ConnectionName = hostName;
                 param.ConnectionType = ConnectionType.Client;
                 param.QueueManager = queueManagerName;
                 MQEnvironment.Port = port;
