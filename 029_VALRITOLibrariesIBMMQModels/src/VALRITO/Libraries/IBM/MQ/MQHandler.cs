@@ -184,9 +184,10 @@ namespace VALRITO.Libraries.IBM.MQ
         public void PutMessage(string queueName, string messageString, bool persistent, MQQueue accessQueue = null)
         {
             CheckValidConnection();
-            // A queue passed in by the caller is reused and never closed by this method, and
-            // neither is one opened here.
-            accessQueue = accessQueue ?? GetAccessQueueForPut(queueName);
+            // A queue passed in by the caller is reused and never closed by this method, while
+            // one opened here is closed before it returns.
+            MQQueue openedQueue = accessQueue == null ? GetAccessQueueForPut(queueName) : null;
+            accessQueue = accessQueue ?? openedQueue;
 
             try
             {
@@ -235,6 +236,13 @@ namespace VALRITO.Libraries.IBM.MQ
                 // only through InnerException.
                 throw new Exception("PutMessage failed, Exception: " + ex.ToString(), ex);
             }
+            finally
+            {
+                if (openedQueue != null && openedQueue.IsOpen)
+                {
+                    openedQueue.Close();
+                }
+            }
         }
 
         /// <summary>
@@ -245,7 +253,8 @@ namespace VALRITO.Libraries.IBM.MQ
         public void PutMessage(string queueName, MQMessage queueMessage, MQQueue accessQueue)
         {
             CheckValidConnection();
-            accessQueue = accessQueue ?? GetAccessQueueForPut(queueName);
+            MQQueue openedQueue = accessQueue == null ? GetAccessQueueForPut(queueName) : null;
+            accessQueue = accessQueue ?? openedQueue;
 
             try
             {
@@ -272,6 +281,13 @@ namespace VALRITO.Libraries.IBM.MQ
             catch (MQException ex)
             {
                 throw new Exception("PutMessage failed, Exception: " + ex.ToString(), ex);
+            }
+            finally
+            {
+                if (openedQueue != null && openedQueue.IsOpen)
+                {
+                    openedQueue.Close();
+                }
             }
         }
 
@@ -1126,9 +1142,10 @@ namespace VALRITO.Libraries.IBM.MQ
         public byte[] DownloadMessage(string queueName, byte[] messageId = null, MQQueue queue = null)
         {
             CheckValidConnection();
-            // A queue passed in by the caller is never closed here, and neither is one opened
-            // here.
-            queue = queue ?? GetAccessQueueForBrowse(queueName);
+            // A queue passed in by the caller is never closed here, while one opened here is
+            // closed before returning.
+            MQQueue openedQueue = queue == null ? GetAccessQueueForBrowse(queueName) : null;
+            queue = queue ?? openedQueue;
             MQMessage queueMessage = null;
 
             try
@@ -1190,6 +1207,10 @@ namespace VALRITO.Libraries.IBM.MQ
                     _log.Error(string.Format("Failed to find message to download message id (in bytes): {0} from queue: {1}, depth: {2}", ToHexString(messageId), queueName, queueDepth), ex);
                 }
 
+                if (openedQueue != null && openedQueue.IsOpen)
+                {
+                    openedQueue.Close();
+                }
 
                 throw;
             }
@@ -1238,6 +1259,13 @@ namespace VALRITO.Libraries.IBM.MQ
                 }
 
                 throw;
+            }
+            finally
+            {
+                if (openedQueue != null && openedQueue.IsOpen)
+                {
+                    openedQueue.Close();
+                }
             }
         }
 
