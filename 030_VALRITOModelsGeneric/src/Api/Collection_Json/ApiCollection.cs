@@ -36,7 +36,8 @@ namespace VALRITO.Models.Generic.Api.Collection_Json
       if (typeof(T).IsGenericType) //List etc.
       {
         var items = new List<object>();
-        Collection.Items.ForEach(x => items.Add(x.Data));
+        if (Collection.Items != null)
+          Collection.Items.ForEach(x => items.Add(x.Data));
 
         pagination = Collection.Pagination;
 
