@@ -10,9 +10,9 @@ namespace VALRITO.Models.Generic.AutoFields.Attributes
     {
       // An empty ngFocus disables the item highlighter, as in AttributeRequired.
       NgFocus = "";
-      // Required and hidden follow the same checkbox, e.g. both "$data.enabled". Max and Min are
-      // stored exactly as passed.
-      NgRequired = "$data." + checkbox;
+      // Required and hidden follow the same checkbox inversely, e.g. "!$data.enabled" and "$data.enabled".
+      // Max and Min are stored exactly as passed.
+      NgRequired = "!$data." + checkbox;
       NgHide = "$data." + checkbox;
       Max = max;
       Min = min;
