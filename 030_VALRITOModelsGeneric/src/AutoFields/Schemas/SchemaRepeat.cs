@@ -20,8 +20,8 @@ namespace VALRITO.Models.Generic.AutoFields.Schemas
             this.label = label;
             this.description = description;
             // Double quotes become single quotes, so {"a":"b"} is stored as {'a':'b'}; the first
-            // Replace swaps a character for the same one and has no effect.
-            this.modelTemplate = JsonConvert.SerializeObject(modelTemplate).Replace("'", "'").Replace('"', '\'');
+            // Replace escapes apostrophes already present so they stay inside their strings.
+            this.modelTemplate = JsonConvert.SerializeObject(modelTemplate).Replace("'", "\\'").Replace('"', '\'');
             this.schema = schema;
         }
 
