@@ -47,7 +47,7 @@ namespace VALRITO.Models.Generic.Converters
 
                 return System.Text.Encoding.UTF8.GetString(unprotectedValue);
             }
-            catch (CryptographicException)
+            catch (Exception ex) when (ex is CryptographicException || ex is FormatException || ex is ArgumentNullException)
             {
             }
 
