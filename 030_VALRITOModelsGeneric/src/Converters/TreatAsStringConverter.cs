@@ -16,6 +16,8 @@ namespace VALRITO.Models.Generic.Converters
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
+            if (objectType == typeof(string))
+                return reader.Value?.ToString();
             return Activator.CreateInstance(objectType, new object[] { reader.Value });
         }
 
