@@ -196,6 +196,8 @@ namespace VALRITO.Models.Generic.Metrics.Colors
             {
                 _iterator = _aggregate.CreateIterator();
                 color = (GallerelColor)_iterator.First();
+                if (_iterator.IsDone())
+                    _iterator = null;
             }
             else
             {
