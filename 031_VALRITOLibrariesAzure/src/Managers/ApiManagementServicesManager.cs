@@ -154,7 +154,7 @@ namespace VALRITO.Libraries.Azure.Managers
 			var response = _azureApiConnection.Managment.HttpPut(uri, null, headers, body, apiVersion: ApiVersion.V_2022_08_01);
 
 			// If the request was successful, return the created or updated logger object
-			if (response.StatusCode == System.Net.HttpStatusCode.OK)
+			if (response.StatusCode == System.Net.HttpStatusCode.OK || response.StatusCode == System.Net.HttpStatusCode.Created)
 			{
 				return JsonConvert.DeserializeObject<LoggerContract>(response.Body);
 			}
@@ -295,9 +295,10 @@ namespace VALRITO.Libraries.Azure.Managers
 		/// <returns>API response</returns>
 		public ApiResponse InvokeApi(string urlTemplate, string body, Api.Requests.ApiRequestMethod method, Dictionary<string, string> headers, Flurl.QueryParamCollection queryParameters)
 		{
+			var query = queryParameters?.ToString();
 			Api.Requests.ApiRequest request = new Api.Requests.ApiRequest()
 			{
-				Uri = urlTemplate,
+				Uri = string.IsNullOrEmpty(query) ? urlTemplate : urlTemplate + (urlTemplate.Contains("?") ? "&" : "?") + query,
 				Body = body,
 				Headers = headers,
 				Method = method
