@@ -58,7 +58,7 @@ namespace VALRITO.Libraries.Azure.Managers
             // failing here.
             var r = await _graphClient.Applications[objectId ?? ""].Owners.GetAsync((requestConfiguration) =>
                                                                               {
-                                                                                  requestConfiguration.QueryParameters.Expand = new[] { "" };
+                                                                                  requestConfiguration.QueryParameters.Expand = null;
                                                                                   requestConfiguration.QueryParameters.Count = true;
                                                                                   requestConfiguration.QueryParameters.Top = 999;
                                                                                   // Graph requires ConsistencyLevel "eventual"
