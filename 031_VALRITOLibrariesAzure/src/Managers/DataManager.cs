@@ -59,7 +59,12 @@ namespace VALRITO.Libraries.Azure.Managers
                     {
                         try
                         {
-                            responseStream = webresponse.GetResponseStream();
+                            using (var networkStream = webresponse.GetResponseStream())
+                            {
+                                var memoryStream = new MemoryStream();
+                                networkStream.CopyTo(memoryStream);
+                                responseStream = memoryStream;
+                            }
                         }
                         catch (Exception e)
                         {
