@@ -254,7 +254,7 @@ namespace VALRITO.Libraries.Azure.Managers
                 string body = null;
                 if (responseSet.body != null)
                 {
-                    body = responseSet.body;
+                    body = responseSet.body.ToString();
                 }
 
                 Dictionary<string, string> headers = null;
