@@ -27,6 +27,7 @@ namespace VALRITO.Libraries.Azure.Managers
     {
         private static readonly log4net.ILog _log = log4net.LogManager.GetLogger("Web Sites Manager");
         private PublishingProfile _publishingProfile;
+        private string _publishingProfileSiteName;
 
         public WebSitesManager(IAzureApiConnection azureApiConnection, string subscriptionId, string resourceGroup)
             : base(azureApiConnection, subscriptionId, resourceGroup)
@@ -40,16 +41,21 @@ namespace VALRITO.Libraries.Azure.Managers
 
         public Api.ApiResponse InvokeFunction(string siteName, string functionName, string invokeUrlTemplate, string body, Api.Requests.ApiRequestMethod method, Dictionary<string, string> headers, QueryParamCollection queryParameters)
         {
+            var invokeUrl = new Flurl.Url(invokeUrlTemplate);
+            if (queryParameters != null)
+            {
+                invokeUrl.SetQueryParams(queryParameters);
+            }
             var request = new Api.Requests.ApiRequest
             {
-                Uri = invokeUrlTemplate,
+                Uri = invokeUrl.ToString(),
                 Body = body,
                 Headers = headers,
                 Method = method
             };
 
-            // Goes straight to invokeUrlTemplate. siteName, functionName and queryParameters are
-            // not used in building the request.
+            // Goes straight to invokeUrlTemplate with queryParameters added. siteName and
+            // functionName are not used in building the request.
             var response = _azureApiConnection.SendRequest(request, AzureApiType.None);
             return response;
         }
@@ -272,10 +278,9 @@ namespace VALRITO.Libraries.Azure.Managers
 
         private PublishingProfile TryGetPublishingProfile(string siteName)
         {
-            // The profile is held in a field after the first call and is never reloaded. Calls for
-            // a different siteName on the same instance therefore reuse the first site's
-            // credentials.
-            if (_publishingProfile == null)
+            // The profile is held in a field after the first call and is reloaded when a
+            // different siteName is requested on the same instance.
+            if (_publishingProfile == null || _publishingProfileSiteName != siteName)
             {
                 //First try getting it out of the cache
                 var cacheKey = $"PublishingProfile{_subscriptionId}{_resourceGroup}{siteName}";
@@ -298,6 +303,7 @@ namespace VALRITO.Libraries.Azure.Managers
                     }
                 }
             }
+            _publishingProfileSiteName = siteName;
             return _publishingProfile;
         }
 
@@ -502,9 +508,9 @@ namespace VALRITO.Libraries.Azure.Managers
                 periods.Sort((a, b) => a.LastClearDateTimeUTC.ToString().CompareTo(b.LastClearDateTimeUTC.ToString()));
                 foreach (var period in periods)
                 {
-                    // The nullable DateTime is put in through its default ToString, so the
-                    // literal's format follows the current culture and is not a fixed ISO form.
-                    var queryPart = GetQueryPart(functionAppWebSiteName, counter, period, $"datetime('{period.LastClearDateTimeUTC}')");
+                    // The DateTime is written in the invariant sortable form, so the literal's
+                    // format does not depend on the current culture.
+                    var queryPart = GetQueryPart(functionAppWebSiteName, counter, period, $"datetime('{period.LastClearDateTimeUTC.Value.ToString("s", System.Globalization.CultureInfo.InvariantCulture)}')");
                     queryParts.Add(queryPart);
                     queryPartNames.Add($"l{counter}");
                     counter++;
