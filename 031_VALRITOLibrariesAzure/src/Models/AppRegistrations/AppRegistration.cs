@@ -105,10 +105,7 @@ public class AppRegistration : AzureResource
                 InitializationCompleted = a.BackingStore.InitializationCompleted,
                 ReturnOnlyChangedValues = a.BackingStore.ReturnOnlyChangedValues
             },
-            KnownClientApplications = new System.Collections.Generic.List<object>
-            {
-                a.Api.KnownClientApplications
-            },
+            KnownClientApplications = a.Api.KnownClientApplications?.Cast<object>().ToList() ?? new System.Collections.Generic.List<object>(),
             OdataType = a.Api.OdataType,
             RequestedAccessTokenVersion = a.Api.RequestedAccessTokenVersion
         };
