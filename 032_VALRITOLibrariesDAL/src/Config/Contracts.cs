@@ -50,7 +50,7 @@ namespace VALRITO.Libraries.DAL.Config
             List<VALRITO.Libraries.Model.Config.Contract> contracts = new List<VALRITO.Libraries.Model.Config.Contract>();
             using (SqlConnection con = GetSqlConnection())
             {
-                if (select.Included != null && select.Included.All(i => i.Type == ConfigItemTypes.Service))
+                if (select.Included != null && select.Included.Any() && select.Included.All(i => i.Type == ConfigItemTypes.Service))
                 {
                     var ss = select.Included.First();
                     if (ss.Included != null && ss.Included.All(i => i.Type == ConfigItemTypes.TransportContract)) {
@@ -550,7 +550,7 @@ namespace VALRITO.Libraries.DAL.Config
                     if (item.TransportContract != null)
                     {
                         var tc = item.TransportContract;
-                        if (tc != null)
+                        if (tc != null && tc.TransportContractId == transportContractId)
                         {
                             tc.MessageTypes ??= new List<MessageType>();
                             tc.MessageTypes.Add(mt);
@@ -575,7 +575,7 @@ namespace VALRITO.Libraries.DAL.Config
                     if (item.TransportContract != null)
                     {
                         var tc = item.TransportContract;
-                        if (tc != null)
+                        if (tc != null && tc.TransportContractId == transportContractId)
                         {
                             tc.EndPoints ??= new List<EndPoint>();
                             tc.EndPoints.Add(ep);
@@ -597,9 +597,10 @@ namespace VALRITO.Libraries.DAL.Config
                     if (item.TransportContract != null)
                     {
                         var tc = item.TransportContract;
-                        if (tc != null && tc.EndPoints != null)
+                        var ep = tc?.EndPoints?.FirstOrDefault(e => e.EndPointId.Value == endPointId);
+                        if (ep != null)
                         {
-                            tc.EndPoints.FirstOrDefault(e => e.EndPointId.Value == endPointId).LogAgent = logAgent;
+                            ep.LogAgent = logAgent;
                         }
                     }
                 }
