@@ -158,6 +158,7 @@ namespace VALRITO.Libraries.DAL.Config
             parameters.Add("@includeDeleted", includeDeleted);
             parameters.Add("@filter", filter);
             parameters.Add("@basicModel", basicModel);
+            parameters.Add("@matchNameOnly", matchNameOnly);
 
             // Uses a plain single-type query, so the CustomFieldType split done in Query is not
             // applied and ValueType stays unset.
@@ -394,9 +395,9 @@ namespace VALRITO.Libraries.DAL.Config
             //
             if (customMetadata.CustomValues.Count > 0) {
                 // If cvsToDelete is still null at this point, because the type matched neither
-                // branch, Except throws on a null argument.
+                // branch, an empty list stands in for it.
                 var cvsToSoftDelete = customMetadata.CustomValues
-                    .Except(cvsToDelete, new CustomValue_Id_Comparer())
+                    .Except(cvsToDelete ?? new List<CustomValue>(), new CustomValue_Id_Comparer())
                     .Where(cv => cv.IsDeleted)
                     .ToList();
 
