@@ -186,6 +186,11 @@ namespace VALRITO.Libraries.DAL.Config
 		{
 			// Links are matched only by display field id. For example, old ids {1,2,3} against new
 			// ids {2,4} delete only 1.
+			if (displayFieldConfiguration.DisplayFields == null)
+			{
+				return;
+			}
+
 			var deletedDisplayFields = oldDisplayFields.Except<DisplayField>(displayFieldConfiguration.DisplayFields, new DisplayField_Id_Comparer()).ToList();
 
 			foreach (var displayField in deletedDisplayFields)
