@@ -365,8 +365,7 @@ namespace VALRITO.Libraries.DAL.Config
             using (SqlConnection conn = GetSqlConnection())
             using (SqlDataAdapter adapter = new SqlDataAdapter(GetSqlCommand(conn, "cnfg_Admin_Report", parameters)))
             {
-                // Fill failures are caught here, so the result depends only on whether the data
-                // set holds data afterwards.
+                // Fill failures are caught here and returned as a single error entry.
                 try
                 {
                     adapter.Fill(ds);
@@ -376,6 +375,7 @@ namespace VALRITO.Libraries.DAL.Config
                     List<KeyValuePair<string, string>> retValues = new List<KeyValuePair<string, string>>();
                     retValues.Add(
                         new KeyValuePair<string, string>("Failed to retrieve properties for Log Database.", ex.ToString()));
+                    return retValues;
                 }
             }
 
