@@ -77,9 +77,9 @@ namespace VALRITO.Libraries.DAL.Config
 
         internal void WithoutTransaction_Delete(int logAgentId, List<LogStatusCode> logStatusCodes, List<LogStatusCode> oldLogStatusCodes, Guid correlationId)
         {
-            // With no old codes there is nothing to remove. A null new list combined with
-            // non-empty old codes makes Except throw ArgumentNullException.
-            if (oldLogStatusCodes == null || oldLogStatusCodes.Count == 0)
+            // With no old codes there is nothing to remove. A null new list means "no change",
+            // so nothing is removed.
+            if (logStatusCodes == null || oldLogStatusCodes == null || oldLogStatusCodes.Count == 0)
                 return;
 
             // Codes whose ids are missing from the new list are deleted, compared by id only.
