@@ -162,6 +162,7 @@ namespace VALRITO.Libraries.DAL.Config
                 // as new rows under the new view rather than matched to existing ones.
                 filterGroupsDb.ClearFilterGroupIdsAndFilterIds(logView.SearchFields);
                 filterGroupsDb.ClearFilterGroupIdsAndFilterIds(logView.Restrictions);
+                filterGroupsDb.ClearFilterGroupIdsAndFilterIds(logView.PostGroupFilterGroups);
 
                 displayFieldsDb.WithoutTransaction_LogViewGroupBy_InsertOrUpdate(logView, null, correlationId);
 
