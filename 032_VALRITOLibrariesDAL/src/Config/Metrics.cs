@@ -59,12 +59,12 @@ namespace VALRITO.Libraries.DAL.Config
 
             // DateTime2 keeps the full range and precision of .NET DateTime, where SQL datetime
             // would round and reject dates before 1753.
-            sqlParameters.Add(new SqlParameter("@dateTimeStart", DbType.DateTime2)
+            sqlParameters.Add(new SqlParameter("@dateTimeStart", SqlDbType.DateTime2)
             {
                 Value = dateTimeRange.Start
             });
 
-            sqlParameters.Add(new SqlParameter("@dateTimeEnd", DbType.DateTime2)
+            sqlParameters.Add(new SqlParameter("@dateTimeEnd", SqlDbType.DateTime2)
             {
                 Value = dateTimeRange.End
             });
@@ -88,11 +88,11 @@ namespace VALRITO.Libraries.DAL.Config
                 {
                     Value = Convert.ToInt32(metricIntervalType)
                 },
-                new SqlParameter("@dateTimeStart", DbType.DateTime2)
+                new SqlParameter("@dateTimeStart", SqlDbType.DateTime2)
                 {
                     Value = dateTimeRange.Start
                 },
-                new SqlParameter("@dateTimeEnd", DbType.DateTime2)
+                new SqlParameter("@dateTimeEnd", SqlDbType.DateTime2)
                 {
                     Value = dateTimeRange.End
                 }
