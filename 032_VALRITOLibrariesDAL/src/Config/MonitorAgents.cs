@@ -368,7 +368,7 @@ namespace VALRITO.Libraries.DAL.Config {
                           }
                           current.Categories.Add(currentCategory);
                       }
-                      else if (c != null && currentResource.Category == null) {
+                      else if (c != null && currentResource != null && currentResource.Category == null) {
                           currentResource.Category = c;
                       }
                       // Applications follow the same rule as categories: a first-seen application
@@ -380,7 +380,7 @@ namespace VALRITO.Libraries.DAL.Config {
                           }
                           current.Applications.Add(currentApplication);
                       }
-                      else if (a != null && currentResource.Application == null) {
+                      else if (a != null && currentResource != null && currentResource.Application == null) {
                           currentResource.Application = a;
                       }
                       #endregion
