@@ -948,13 +948,17 @@ namespace VALRITO.Libraries.DAL.Config
                         }
                         if (r != null)
                         {
-                            // Users are attached to the role most recently introduced, so user
+                            // Users are attached to the role most recently seen, so user
                             // rows must follow their role within the view.
                             if (!current.Roles.Any(c => c.RoleId == r.RoleId))
                             {
                                 currentRole = r;
                                 currentRole.Users = new System.Collections.ObjectModel.Collection<User>();
                                 current.Roles.Add(r);
+                            }
+                            else
+                            {
+                                currentRole = current.Roles.First(c => c.RoleId == r.RoleId);
                             }
                         }
                         if (u != null)
