@@ -75,7 +75,7 @@ namespace VALRITO.Libraries.DAL.Config
                         }
                         if (c != null)
                         {
-                            if (currentCategory == null || currentCategory.CategoryId != c.CategoryId)
+                            if (!currentResourceDynamicValue.Categories.Any(x => x.CategoryId == c.CategoryId))
                             {
                                 currentCategory = c;
                                 currentResourceDynamicValue.Categories.Add(currentCategory);
@@ -83,7 +83,7 @@ namespace VALRITO.Libraries.DAL.Config
                         }
                         if (a != null)
                         {
-                            if (currentApplication == null || currentApplication.ApplicationId != a.ApplicationId)
+                            if (!currentResourceDynamicValue.Applications.Any(x => x.ApplicationId == a.ApplicationId))
                             {
                                 currentApplication = a;
                                 currentResourceDynamicValue.Applications.Add(currentApplication);
