@@ -159,8 +159,8 @@ namespace VALRITO.Libraries.DAL.Config
 
             // Only items that already existed are returned. New items got their role link through
             // their own insert, so the caller links only these, and each link is made once.
-            return list
-                .Where(u => all.Any(au => comparer.Equals(u, au)))
+            return all
+                .Where(au => list.Any(u => comparer.Equals(u, au)))
                 .ToList();
         }
 
