@@ -65,11 +65,10 @@ namespace VALRITO.Libraries.DAL.Config
                 newSearchFieldExpression.MessageTypes = new List<MessageType>();
             }
 
-            // The caller's object gets the new id because the merge is keyed on it; its
-            // MessageTypes, not the emptied list, are passed, so a global expression keeps
-            // whatever links the caller supplied.
+            // The caller's object gets the new id; the new object's MessageTypes, including the
+            // emptied list, are passed, so a global expression ends with no links.
             searchFieldExpression.SearchFieldExpressionId = newSearchFieldExpression.SearchFieldExpressionId;
-            InsertOrDeleteMessageTypesInSearchFieldExpression(searchFieldExpression, correlationId);
+            InsertOrDeleteMessageTypesInSearchFieldExpression(newSearchFieldExpression, correlationId);
 
             // Reloaded so the result carries the type, assembly and message types as stored.
             return SelectById(newSearchFieldExpression.SearchFieldExpressionId.Value);
@@ -127,7 +126,7 @@ namespace VALRITO.Libraries.DAL.Config
 
             SearchFieldExpression updatedSearchFieldExpression = Query(p, "cnfg_SearchFieldExpressions_Update").Single();
 
-            // Unlike Insert, the updated object is merged, so a global expression always ends with
+            // As in Insert, the updated object is merged, so a global expression always ends with
             // no message type links.
             if (!searchFieldExpression.IsGlobal)
             {
