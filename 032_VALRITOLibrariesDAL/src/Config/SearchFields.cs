@@ -203,7 +203,7 @@ namespace VALRITO.Libraries.DAL.Config
         private void DeleteSearchFieldExpressionsInSearchField(SearchField searchField, List<SearchFieldExpression> oldSearchFieldExpressions, Guid correlationId)
         {
             // compares based wholly on the Id field of the expression
-            var searchFieldExpressionsToDelete = oldSearchFieldExpressions.Except(searchField.SearchFieldExpressions, new SearchFieldExpressionComparer()).ToList();
+            var searchFieldExpressionsToDelete = oldSearchFieldExpressions.Except(searchField.SearchFieldExpressions ?? Enumerable.Empty<SearchFieldExpression>(), new SearchFieldExpressionComparer()).ToList();
             var searchFieldExpressions = new SearchFieldExpressions(connectionString, currentUser);
             foreach (var sfe in searchFieldExpressionsToDelete)
             {
