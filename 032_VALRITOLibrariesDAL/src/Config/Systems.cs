@@ -345,6 +345,7 @@ namespace VALRITO.Libraries.DAL.Config
                         s.TransportContracts = new List<Model.Config.TransportContract>();
 
                         currentService = s;
+                        currentTransportContract = null;
                         current.Services.Add(currentService);
                     }
 
