@@ -445,13 +445,13 @@ namespace VALRITO.Libraries.DAL.Helpers
                     }
                     else if (innerGroup.Key.Equals(ConfigItemTypes.Service))
                     {
-                        join.AddRange(GetJoinTable("JOIN", ConfigItemTypes.Service, innerGroup.Key, shortName));
-                        var systemShortName = GetShortName(ConfigItemTypes.System);
-                        CreateItemWhere(systemShortName, where, innerGroup, "SystemId");
+                        join.AddRange(GetJoinTable("JOIN", ConfigItemTypes.System, innerGroup.Key, shortName));
+                        var serviceShortName = GetShortName(ConfigItemTypes.Service);
+                        CreateItemWhere(serviceShortName, where, innerGroup, "ServiceId");
                     }
                     else if (innerGroup.Key.Equals(ConfigItemTypes.Contract))
                     {
-                        join.AddRange(GetJoinTable("JOIN", ConfigItemTypes.Service, innerGroup.Key, shortName));
+                        join.AddRange(GetJoinTable("JOIN", ConfigItemTypes.System, innerGroup.Key, shortName));
                         var contractShortName = GetShortName(ConfigItemTypes.Contract);
                         CreateItemWhere(contractShortName, where, innerGroup, "ContractId");
                     }
@@ -537,7 +537,7 @@ namespace VALRITO.Libraries.DAL.Helpers
             {
                 foreach (var innerGroup in group.Cast<IntItemPropertyWhere>().ToList().GroupBy(g => new { g.Type, g.PropertyName }))
                 {
-                    if (innerGroup.Key.Type.Equals(ConfigItemTypes.System))
+                    if (innerGroup.Key.Type.Equals(ConfigItemTypes.Service))
                     {
                         CreateItemIntWhere(shortName, where, innerGroup, innerGroup.Key.PropertyName);
                     }
@@ -758,10 +758,16 @@ namespace VALRITO.Libraries.DAL.Helpers
                 {
                     if (innerGroup.Key.Equals(ConfigItemTypes.ArticleTag))
                     {
-                        join.Add("JOIN [ArticleTagsInArticles] AS [ATIA] ON ATIA.[ArticleId] = " + shortName + ".[ArticleId]");
                         var articleTagShortName = GetShortName(ConfigItemTypes.ArticleTag);
-                        var articleTagTable = GetTable(ConfigItemTypes.ArticleTag, articleTagShortName);
-                        join.Add("JOIN " + articleTagTable + " ON " + articleTagShortName + ".[ArticleTagId] = ATIA.[ArticleTagId]");
+                        if (!join.Any(j => j.Contains("AS [ATIA]")))
+                        {
+                            join.Add("JOIN [ArticleTagsInArticles] AS [ATIA] ON ATIA.[ArticleId] = " + shortName + ".[ArticleId]");
+                        }
+                        if (!join.Any(j => j.Contains("[ArticleTags]")))
+                        {
+                            var articleTagTable = GetTable(ConfigItemTypes.ArticleTag, articleTagShortName);
+                            join.Add("JOIN " + articleTagTable + " ON " + articleTagShortName + ".[ArticleTagId] = ATIA.[ArticleTagId]");
+                        }
                         CreateItemWhere(articleTagShortName, where, innerGroup, "ArticleTagId");
                     }
                     else
