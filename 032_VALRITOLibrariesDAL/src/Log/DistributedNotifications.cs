@@ -128,8 +128,13 @@ namespace VALRITO.Libraries.DAL.Log
 
             var iteration = 0;
             var resultSql = string.Empty;
-            // Unlike the count method there is no guard for a null or empty LogDatabases here;
-            // with an empty list resultSql stays empty and the built statement selects from "()".
+            // As in the count method, with no log databases there is nothing to union, so an empty
+            // result is returned instead of running a query.
+            if (searchParameters.LogDatabases == null || searchParameters.LogDatabases.Count == 0)
+            {
+                return new List<NotificationSearchResultDistributedNotification>();
+            }
+
             foreach (var logDb in searchParameters.LogDatabases)
             {
                 var sqlWhere = GetNotificationSearchWhereFilter(searchParameters, notificationSearchHelper, logDb, CountType.None);
