@@ -124,7 +124,7 @@ namespace VALRITO.Libraries.DAL.Log.Helpers
             foreach (var filterGroup in filterGroups)
             {
                 var filtersFilled = filterGroup.Filters is not null && filterGroup.Filters.Count > 0;
-                var filterGroupsFilled = filterGroup.FilterGroups is not null && filterGroup.FilterGroups.Count > 0;
+                var filterGroupsFilled = this.RecursiveContains(filterGroup.FilterGroups, f => true);
                 // Groups with neither filters nor subgroups add no text and do not consume the
                 // first-group position, so no stray operator is emitted.
                 if (filtersFilled || filterGroupsFilled)
