@@ -13,6 +13,7 @@ using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -981,7 +982,7 @@ DECLARE @logDateTimeFrom DATETIMEOFFSET(7) = '{0}'
 						"FROM(SELECT [EventId],[EndPointId],[LogDateTime],[LocalInterchangeId]AS[L],[SequenceNo]" +
 						"FROM @optimizedServerDatabaseName.[dbo].[Events]WITH(NOLOCK) WHERE[EndPointDirection]={0} " +
 						"AND [LogDateTime] BETWEEN '{1}' AND '{2}') AS E2) " +
-						"AS E3 ON E3.RN=1 AND E3.EventId=E.EventId ", 0, searchData.FromDate, searchData.ToDate);
+						"AS E3 ON E3.RN=1 AND E3.EventId=E.EventId ", 0, searchData.FromDate.ToString("o", CultureInfo.InvariantCulture), searchData.ToDate.ToString("o", CultureInfo.InvariantCulture));
 				}
 				else if (searchData.Directions.First() == Direction.InSend)
 				{
@@ -991,7 +992,7 @@ DECLARE @logDateTimeFrom DATETIMEOFFSET(7) = '{0}'
 						"FROM(SELECT [EventId],[EndPointId],[LogDateTime],[LocalInterchangeId]AS[L],[SequenceNo]" +
 						"FROM @optimizedServerDatabaseName.[dbo].[Events]WITH(NOLOCK) WHERE[EndPointDirection]={0} " +
 						"AND [LogDateTime] BETWEEN '{1}' AND '{2}') AS E2) " +
-						"AS E3 ON E3.RN=1 AND E3.EventId=E.EventId ", 0, searchData.FromDate, searchData.ToDate);
+						"AS E3 ON E3.RN=1 AND E3.EventId=E.EventId ", 0, searchData.FromDate.ToString("o", CultureInfo.InvariantCulture), searchData.ToDate.ToString("o", CultureInfo.InvariantCulture));
 				}
 				else if (searchData.Directions.First() == Direction.OutReceive)
 				{
@@ -1001,7 +1002,7 @@ DECLARE @logDateTimeFrom DATETIMEOFFSET(7) = '{0}'
 						"FROM(SELECT [EventId],[EndPointId],[LogDateTime],[LocalInterchangeId]AS[L],[SequenceNo]" +
 						"FROM @optimizedServerDatabaseName.[dbo].[Events]WITH(NOLOCK) WHERE[EndPointDirection]={0} " +
 						"AND [LogDateTime] BETWEEN '{1}' AND '{2}') AS E2) " +
-						"AS E3 ON E3.RN=1 AND E3.EventId=E.EventId ", 1, searchData.FromDate, searchData.ToDate);
+						"AS E3 ON E3.RN=1 AND E3.EventId=E.EventId ", 1, searchData.FromDate.ToString("o", CultureInfo.InvariantCulture), searchData.ToDate.ToString("o", CultureInfo.InvariantCulture));
 				}
 				else if (searchData.Directions.First() == Direction.OutSend)
 				{
@@ -1011,7 +1012,7 @@ DECLARE @logDateTimeFrom DATETIMEOFFSET(7) = '{0}'
 						"FROM(SELECT [EventId],[EndPointId],[LogDateTime],[LocalInterchangeId]AS[L],[SequenceNo]" +
 						"FROM @optimizedServerDatabaseName.[dbo].[Events]WITH(NOLOCK) WHERE[EndPointDirection]={0} " +
 						"AND [LogDateTime] BETWEEN '{1}' AND '{2}') AS E2) " +
-						"AS E3 ON E3.RN=1 AND E3.EventId=E.EventId ", 1, searchData.FromDate, searchData.ToDate);
+						"AS E3 ON E3.RN=1 AND E3.EventId=E.EventId ", 1, searchData.FromDate.ToString("o", CultureInfo.InvariantCulture), searchData.ToDate.ToString("o", CultureInfo.InvariantCulture));
 				}
 			}
 			return part + searchData.FilterJoinPart;
