@@ -399,6 +399,11 @@ namespace VALRITO.Libraries.DAL.Log
 
         public List<MonitorSearchResultEvent> MonitorSearch(SearchParameters searchParameters, int monitorViewId)
         {
+            if (searchParameters.LogDatabases == null || searchParameters.LogDatabases.Count == 0)
+            {
+                return new List<MonitorSearchResultEvent>();
+            }
+
             var helper = new MonitorSearchHelper(connectionString, currentUser);
 
             //Generate SQL
@@ -415,8 +420,7 @@ namespace VALRITO.Libraries.DAL.Log
             bool first = true;
             var sql = new StringBuilder();
 
-            // LogDatabases is used here without a null check, unlike in the count and resource
-            // methods.
+            // LogDatabases has been checked above, as in the count and resource methods.
             foreach (var logDatabase in searchParameters.LogDatabases)
             {
                 var wheres = GetMonitorSearchWhereFilter(searchParameters, helper, logDatabase, false, sqlParameters);
