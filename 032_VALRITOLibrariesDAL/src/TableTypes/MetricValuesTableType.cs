@@ -49,10 +49,10 @@ namespace VALRITO.Libraries.DAL.TableTypes
                     row["DateTime"] = kv.Value.DateTime;
                     var value = kv.Value.Value;
                     // Stored bytes are big-endian; on little-endian hosts the order is flipped.
-                    // Array.Reverse works in place, so the caller's MetricValue bytes are reversed
-                    // too.
+                    // A copy is reversed, so the caller's MetricValue bytes keep their order.
                     if (BitConverter.IsLittleEndian)
                     {
+                        value = (byte[])value.Clone();
                         Array.Reverse(value);
                     }
                     row["Value"] = value;
