@@ -133,12 +133,13 @@ namespace Gallerel.LDAP.Libraries
 		{
 			try
 			{
-				// Walks the forest's global catalogs once for each domain, so with two domains
-				// each catalog is listed twice. RecordsFoundCount holds the domain count, not the
+				// Walks the forest's global catalogs once, through the first domain, since every
+				// domain shares the same forest. RecordsFoundCount holds the domain count, not the
 				// number of entries.
 				var domains = adHelper.DomainsInForest();
 
 				int searchResultDepth = 0;
+				bool catalogsListed = false;
 				if (domains != null)
 				{
 					operationResponse.SearchResult = new SearchResult();
@@ -147,6 +148,7 @@ namespace Gallerel.LDAP.Libraries
 
 				foreach (Domain domain in domains)
 				{
+					if (!catalogsListed)
 					foreach (GlobalCatalog s in domain.Forest.GlobalCatalogs)
 					{
 						var entry = new Response.DirectoryEntry();
@@ -167,6 +169,7 @@ namespace Gallerel.LDAP.Libraries
 						// Dispose of the object.
 						s.Dispose();
 					}
+					catalogsListed = true;
 
 					// Dispose of the object.
 					domain.Dispose();
