@@ -45,8 +45,8 @@ namespace Gallerel.LDAP.Libraries.Common
         /// <param name="connectionInfo"></param>
         public ActiveDirectoryHelper(ConnectionInfo connectionInfo)
         {
-            // With no server given, DsaServer is read before ConnectionInfo is assigned, and that
-            // getter dereferences ConnectionInfo.
+            // ConnectionInfo is assigned first, because the DsaServer getter dereferences it.
+            ConnectionInfo = connectionInfo;
             if (string.IsNullOrEmpty(connectionInfo.DSAServer))
             {
                 // The defaults are anonymous binding on port 389 to the server found through the
@@ -861,7 +861,7 @@ namespace Gallerel.LDAP.Libraries.Common
         /// <param name="properties"></param>
         public DirectoryEntry Update2(string dn, string name, List<ActiveDirectoryProperty> properties, string parentPath)
         {
-            var distinguishedPath = GetDistinguishedName(dn, name, parentPath);
+            var distinguishedPath = GetDistinguishedName(string.Format("{0}={1}", dn, name), null, parentPath);
 
             DirectoryEntry de = new DirectoryEntry(distinguishedPath, ConnectionInfo.UserName, ConnectionInfo.Password, ConnectionInfo.AuthenticationType);
 
@@ -1332,10 +1332,10 @@ namespace Gallerel.LDAP.Libraries.Common
                 //return deleted items also
                 if (tombstoneSearch)
                 {
-                    // In tombstone mode searcher.Filter is never assigned, so the searcher keeps
-                    // its default filter, and both objectFilter and extendedSearchFilter are
-                    // ignored.
+                    // In tombstone mode searcher.Filter holds only the deleted-object clause, and
+                    // both objectFilter and extendedSearchFilter are ignored.
                     tmpFilter += "(isDeleted=TRUE)";
+                    searcher.Filter = tmpFilter;
                     searcher.Tombstone = tombstoneSearch;
                 }
                 else
