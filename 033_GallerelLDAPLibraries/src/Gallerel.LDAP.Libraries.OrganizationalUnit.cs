@@ -353,7 +353,7 @@ namespace Gallerel.LDAP.Libraries
                 With.expectedMatchCount, string.Empty))
             {
 
-                if (entries is object)
+                if (entries is object && entries.Count > 0)
                 {
                     operationResponse.RecordsFoundCount = entries.Count;
 
@@ -471,10 +471,10 @@ namespace Gallerel.LDAP.Libraries
 
                                 if (objectClasses is object && objectClasses.Count() > 0)
                                 {
-                                    // Visits every element under every objectClass and keeps only
-                                    // the last Name found, so the final one wins; if there is
-                                    // none, the class stays organizationalUnit.
-                                    foreach (var objectClass in objectClasses.Descendants())
+                                    // Visits every objectClass and keeps only the Name of the
+                                    // last one, so the final one wins; if there is none, the
+                                    // class stays organizationalUnit.
+                                    foreach (var objectClass in objectClasses)
                                     {
                                         schemaClassName = XElementHelper.ElementValueNull(objectClass, "Name");
                                     }
