@@ -287,10 +287,9 @@ namespace Gallerel.LDAP.Libraries
                                                     With.expectedMatchCount,
                                                     string.Empty))
             {
-                // A collection that is not null but empty skips EvaluateExpectedMatchCount here,
-                // so an expectedMatchCount set with no matching group does not fail this
-                // operation. The record then shows zero found and no OperationResult.
-                if (groups != null)
+                // A null or empty collection goes to EvaluateExpectedMatchCount, so an
+                // expectedMatchCount set with no matching group fails this operation.
+                if (groups != null && groups.Count > 0)
                 {
                     operationResponse.RecordsFoundCount = groups.Count;
 
@@ -463,9 +462,9 @@ namespace Gallerel.LDAP.Libraries
                                                     With.expectedMatchCount,
                                                     string.Empty))
             {
-                // As with MoveTo, an empty but not null collection does not call
-                // EvaluateExpectedMatchCount, so no matches is not treated as a failure.
-                if (groups != null)
+                // As with MoveTo, a null or empty collection calls EvaluateExpectedMatchCount,
+                // so no matches fails when expectedMatchCount is set.
+                if (groups != null && groups.Count > 0)
                 {
                     operationResponse.RecordsFoundCount = groups.Count;
 
