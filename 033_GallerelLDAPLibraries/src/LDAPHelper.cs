@@ -399,10 +399,10 @@ namespace Gallerel.LDAP.Libraries
                                 {
                                     if ((propertyName == "lockoutDuration") || (propertyName == "lockOutObservationWindow"))
                                     {
-                                        // This gives the Minutes component, not the total. For
-                                        // example, 18,000,000,000 ticks (30 minutes) gives "30",
-                                        // while 90 minutes would give "30" as well.
-                                        value = TimeSpan.FromTicks(valueLong).Minutes.ToString(); // Get minutes instead of Calendar max and min dates.
+                                        // These values are stored as negative intervals, so they
+                                        // are negated before taking the whole total minutes. For
+                                        // example, 90 minutes gives "90".
+                                        value = ((long)TimeSpan.FromTicks(valueLong * -1).TotalMinutes).ToString(); // Get minutes instead of Calendar max and min dates.
                                     }
                                     else if (propertyName == "rIDAvailablePool")//this can't be a date time.
                                     {
