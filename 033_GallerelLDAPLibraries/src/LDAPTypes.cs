@@ -238,6 +238,9 @@ namespace Gallerel.LDAP.Libraries.Response
         /// </summary>
         public List<Property> Properties;
 
+        private static readonly Lazy<XmlSerializer> RecordsSerializer = new Lazy<XmlSerializer>(() =>
+            new XmlSerializer(typeof(DirectoryEntries), new XmlRootAttribute("DirectoryEntries") { Namespace = "http://vendor.example/BizTalk/Adapters/LDAP/Response/1.0" }));
+
         public DirectoryEntry()
         {
             Properties = new List<Property>();
@@ -282,7 +285,7 @@ namespace Gallerel.LDAP.Libraries.Response
 
             if (this.Records != null) {
                 // To fix namespace issue!
-                var serializer = new XmlSerializer(typeof(DirectoryEntries), new XmlRootAttribute("DirectoryEntries") { Namespace = "http://vendor.example/BizTalk/Adapters/LDAP/Response/1.0" }); 
+                var serializer = RecordsSerializer.Value;
                 serializer.Serialize(writer, Records, new XmlSerializerNamespaces(new[] { 
                     new XmlQualifiedName(string.Empty, "http://vendor.example/BizTalk/Adapters/LDAP/Response/1.0")
                 }));
