@@ -105,8 +105,13 @@ namespace Gallerel.LDAP.Libraries
                     }
                 }
 
-                // The prefix check runs even when the value is optional, so a missing optional
-                // attribute (empty string) still throws.
+                // The prefix check is skipped when the value is optional and empty, so a missing
+                // optional attribute gives an empty string.
+                if (!valueRequired && value.Length == 0)
+                {
+                    return value;
+                }
+
                 switch (part)
                 {
                     case PathPartEnum.CN:
@@ -279,9 +284,10 @@ namespace Gallerel.LDAP.Libraries
                 return "";
             }
 
-            // The text of the given element itself is returned, including the text of its
+            // The text of the named child element is returned, including the text of its
             // descendants.
-            return element.Value ?? "";
+            var xelement = element.Element(elementName);
+            return xelement != null ? xelement.Value : "";
         }
     }
 }
