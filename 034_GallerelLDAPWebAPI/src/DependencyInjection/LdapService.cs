@@ -27,12 +27,12 @@ public class LdapService : Abstraction.ILdapService
         _cache = cache;
         _ldapSettings = optionsSnapshot.Value;
 
-        // The file path is set only when RunningInAzure is null; a false value leaves it null, yet
-        // the file is still read later in that case.
-        if (!_ldapSettings.RunningInAzure.HasValue)
+        // The file path is set unless RunningInAzure is true, since the file is read later in
+        // those cases.
+        if (_ldapSettings.RunningInAzure != true)
         {
-            // Backslash separator joined to the content root.
-            _path = webHostEnvironment.ContentRootPath + @"\settings.json";
+            // Settings file joined to the content root.
+            _path = Path.Combine(webHostEnvironment.ContentRootPath, "settings.json");
         }
     }
 
@@ -54,7 +54,7 @@ public class LdapService : Abstraction.ILdapService
                 DSAServer = selectedConnection.DSAServer,
                 DSAServerPort = selectedConnection.DSAServerPort,
                 UserName = selectedConnection.UserName,
-                Password = _ldapSettings.RunningInAzure.HasValue ? selectedConnection.KeyVaultPassword : (string?)selectedConnection.Password!
+                Password = _ldapSettings.RunningInAzure == true ? selectedConnection.KeyVaultPassword : (string?)selectedConnection.Password!
             }
         };
 
