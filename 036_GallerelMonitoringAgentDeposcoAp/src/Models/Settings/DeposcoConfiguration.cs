@@ -59,7 +59,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App.Models.Settings
 
         public bool Validate()
         {
-            return !String.IsNullOrWhiteSpace(this.UserName) || !String.IsNullOrWhiteSpace(this.Password) || !String.IsNullOrWhiteSpace(this.TenantCode);
+            return !String.IsNullOrWhiteSpace(this.UserName) && !String.IsNullOrWhiteSpace(this.Password) && !String.IsNullOrWhiteSpace(this.TenantCode);
         }
 
         /// <summary>
