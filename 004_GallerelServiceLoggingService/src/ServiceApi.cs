@@ -724,7 +724,7 @@ namespace Gallerel.Service.LoggingService
                     Thread.Sleep(100);
                     foreach (var task in returningTasks)
                     {
-                        if (task.IsCompleted)
+                        if (task.Status == TaskStatus.RanToCompletion)
                         {
                             // Keys are message type ids, so a finished task is only counted while
                             // its id is still pending.
