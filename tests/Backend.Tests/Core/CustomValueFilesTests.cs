@@ -37,5 +37,16 @@ namespace Backend.Tests.Core
             Assert.Equal(file, attached.File);
             Assert.Equal("application/pdf", attached.ContentType);
         }
+
+        [Fact]
+        public void RepositoryItemMetadataWithoutValues_IsStoredAsItIs()
+        {
+            var extension = typeof(SystemParameterKeys).Assembly.GetType("VALRITO.Libraries.Core.CustomValuesExtension");
+            var item = new Integration { CustomMetaDatas = new List<CustomMetaData> { new CustomMetaData { DataType = CustomMetaDataType.RepositoryItem } } };
+
+            extension.GetMethod("CompressNewCustomValuesFileBase64").MakeGenericMethod(typeof(Integration)).Invoke(null, new object[] { item });
+
+            Assert.Null(item.CustomMetaDatas[0].CustomValues);
+        }
     }
 }
