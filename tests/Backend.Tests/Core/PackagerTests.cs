@@ -1,9 +1,13 @@
+using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text;
+using VALRITO.Libraries.Core;
+using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Packager;
 using Xunit;
 
@@ -42,6 +46,24 @@ namespace Backend.Tests.Core
             Assert.Equal("value", decompressor.DecompressContext(new SqlBinary(json.ToArray()), true)["ns#Name"]);
             Assert.Empty(decompressor.DecompressContext(SqlBinary.Null, true));
             Assert.Empty(decompressor.DecompressContext(SqlBinary.Null, false));
+        }
+
+        /// <summary>The two stored parts of a fragmented body, as the log database gives them.</summary>
+        private class StoredParts : MessageManager
+        {
+            public StoredParts() : base("Data Source=127.0.0.1;Initial Catalog=PackagerTests", "test") { }
+
+            public override StreamReader GetMessageBody(Guid messageGUID, int partIndex, LogDatabase logDatabase) =>
+                partIndex < 2 ? new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes("part " + partIndex + ";"))) : null;
+        }
+
+        [Fact]
+        public void MessageBody_FragmentedPartsAreJoined()
+        {
+            var body = new MessageDataPartStream("Data Source=127.0.0.1;Initial Catalog=PackagerTests", Guid.NewGuid(), "test", new LogDatabase());
+            typeof(MessageDataPartStream).GetField("messageManager", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(body, new StoredParts());
+
+            Assert.Equal("part 0;part 1;", body.GetMessageBodyStream().ReadToEnd());
         }
     }
 }
