@@ -211,6 +211,8 @@ namespace VALRITO.Libraries.CloudHub.Managers
                 {
                     webClient.Encoding = Encoding.UTF8;
                     webClient.Headers[HttpRequestHeader.ContentType] = "application/json";
+                    webClient.SetTimeOutIfHasValue(Timeout);
+                    webClient.SetProxyIfRequired(_useProxy, _proxyUri, _proxyPort, _proxyCredential);
 
                     var json = webClient.UploadString(new Uri(url), "POST", data);
                     // Only the last cookie segment containing "XSRF" is kept, taking the text
