@@ -38,7 +38,7 @@ namespace VALRITO.Libraries.CloudHub.Model
         [JsonProperty("status")]
         public string Status { get; set; }
 
-        [JsonProperty("statusMessage ")]
+        [JsonProperty("statusMessage")]
         public string StatusMessage { get; set; }
 
     }
