@@ -69,6 +69,7 @@ namespace IM.Service.MonitoringService.WorkItems
 					//Remove non-existing sources from dictionary
 					foreach (int monitorAgentId in _sourceSynchronizerWorkerItems.Where(f => !sources.Any(s => s.MonitorAgentId == f.Key)).Select(f => f.Key).ToList())
 					{
+						_sourceSynchronizerWorkerItems[monitorAgentId].Stop();
 						_sourceSynchronizerWorkerItems.Remove(monitorAgentId);
 					}
 
