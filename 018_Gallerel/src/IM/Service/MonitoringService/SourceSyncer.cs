@@ -159,11 +159,16 @@ namespace IM.Service.MonitoringService
 
             try
             {
-                var response = request.GetResponse();
-                var strResponse = new StreamReader(response.GetResponseStream()).ReadToEnd();
-                // The ETag is stored only after a successful read; an empty or missing header
-                // keeps the previous value, so the next request still sends the last known tag.
-                var approvedETag = response.Headers.Get("ETag");
+                string strResponse;
+                string approvedETag;
+                using (var response = request.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                {
+                    strResponse = reader.ReadToEnd();
+                    // The ETag is stored only after a successful read; an empty or missing header
+                    // keeps the previous value, so the next request still sends the last known tag.
+                    approvedETag = response.Headers.Get("ETag");
+                }
                 if (!string.IsNullOrEmpty(approvedETag))
                 {
                     _sourceHelper.Log($"ETag found: {approvedETag}");
@@ -270,9 +275,14 @@ namespace IM.Service.MonitoringService
             
             try
             {
-                var response = request.GetResponse();
-                var strResponse = new StreamReader(response.GetResponseStream()).ReadToEnd();
-                var approvedETag = response.Headers.Get("ETag");
+                string strResponse;
+                string approvedETag;
+                using (var response = request.GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream()))
+                {
+                    strResponse = reader.ReadToEnd();
+                    approvedETag = response.Headers.Get("ETag");
+                }
                 if (!string.IsNullOrEmpty(approvedETag))
                 {
                     _sourceHelper.Log("ETag found: " + approvedETag);
@@ -550,6 +560,9 @@ namespace IM.Service.MonitoringService
             else
             {
                 _monitorAgentManager.AliveStatus(monitorAgent, false);
+                // The stored ETag belongs to a body that failed to map, so the next poll asks for
+                // a full body.
+                _eTag = null;
                 List<Resource> resourcesToSave = new List<Resource>();
                 string message = "Error while mapping the Monitoring Agent response to model, exception: '" + exception.Message + "', response: '" + serverData.Result + "'";
                 // LogText is written only when it differs, which avoids a store write every poll
