@@ -120,5 +120,17 @@ namespace Backend.Tests.Core.Api
             Assert.Equal("STARTED", Assert.Single(applications).Status);
             Assert.StartsWith("Bearer", server.Headers["Authorization"]);
         }
+
+        [Fact]
+        public void Logs_OfAnUnknownApplication_GiveNoList()
+        {
+            using var server = new OneAnswerServer(404, "{\"message\":\"Application not found\"}");
+            var connection = new CloudHubConnectionManager("user", "secret", "org-1", "env-1", server.Url);
+
+            var logs = new ApplicationsManager(ref connection).GetLogs("missing-app", null, null, 0, 0, null, 100, 0, true);
+
+            Assert.Null(logs);
+            Assert.Equal("/applications/missing-app/logs?limit=100", server.RawUrl);
+        }
     }
 }
