@@ -119,12 +119,15 @@ namespace VALRITO.Libraries.Model.Config.Comparers
                 // Hash through the custom fields list
                 if (obj.CustomFields != null)
                 {
-                    foreach (var cfv in obj.CustomFields)
+                    var comparerCustomFieldsIn = new Config.Comparers.CustomField_InItem_Comparer();
+                    int customFieldsHash = 0;
+                    foreach (var cfvHash in obj.CustomFields.Select(cfv => comparerCustomFieldsIn.GetHashCode(cfv)).Distinct())
                     {
-                        // The item's own GetHashCode is used here, not the in-item comparer that
-                        // Equals uses.
-                        unchecked { hash = (hash * 16777619) ^ cfv.GetHashCode(); }
+                        // The in-item comparer that Equals uses, folded without regard to order or
+                        // duplicates, as Equals compares the lists as sets.
+                        customFieldsHash ^= cfvHash;
                     }
+                    unchecked { hash = (hash * 16777619) ^ customFieldsHash; }
                 }
 
                 // Return the hash
