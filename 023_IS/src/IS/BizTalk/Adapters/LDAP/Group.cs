@@ -218,9 +218,8 @@ namespace IS.BizTalk.Adapters.LDAP
         {
             using (SearchResultCollection r = adHelper.FindGroups(With.searchFilter, With.searchScope, false, With.sizeLimit, With.expectedMatchCount))
             {
-                // Only the null case goes to EvaluateExpectedMatchCount here. An empty collection
-                // takes this branch and leaves RecordsFoundCount at 0 with no error.
-                if (r != null)
+                // A null or empty result goes to EvaluateExpectedMatchCount here.
+                if (r != null && r.Count > 0)
                 {
                     operationResponse.RecordsFoundCount = r.Count;
                     operationResponse.SearchResult = new Response.SearchResult();
@@ -332,9 +331,8 @@ namespace IS.BizTalk.Adapters.LDAP
         {
             using (SearchResultCollection r = adHelper.FindGroups(With.searchFilter, With.searchScope, false, With.sizeLimit, With.expectedMatchCount))
             {
-                // As with MoveTo, an empty collection is handled here rather than by the
-                // expectedMatchCount check.
-                if (r != null)
+                // As with MoveTo, an empty collection goes to the expectedMatchCount check.
+                if (r != null && r.Count > 0)
                 {
                     operationResponse.RecordsFoundCount = r.Count;
                     operationResponse.SearchResult = new Response.SearchResult();
