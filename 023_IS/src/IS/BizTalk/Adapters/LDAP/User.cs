@@ -590,7 +590,7 @@ namespace IS.BizTalk.Adapters.LDAP
         {
             using (var directoryEntries = FindUsers(adHelper, false))
             {
-                if (directoryEntries != null)
+                if (directoryEntries != null && directoryEntries.Count > 0)
                 {
                     operationResponse.RecordsFoundCount = directoryEntries.Count;
                     operationResponse.SearchResult = new SearchResult();
@@ -700,7 +700,7 @@ namespace IS.BizTalk.Adapters.LDAP
         {
             using (var directoryEntries = FindUsers(adHelper, false))
             {
-                if (directoryEntries != null)
+                if (directoryEntries != null && directoryEntries.Count > 0)
                 {
                     operationResponse.RecordsFoundCount = directoryEntries.Count;
                     operationResponse.SearchResult = new SearchResult();
