@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Web;
@@ -10,6 +11,8 @@ using VALRITO.Libraries.Models.Generic.Api.Collection_Json;
 using VALRITO.Libraries.Service;
 using VALRITO.Libraries.Service.Contracts;
 using VALRITO.Libraries.Service.Models;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Backend.Tests.Service
@@ -44,19 +47,23 @@ namespace Backend.Tests.Service
             }
         }
 
-        [Fact]
-        public void InformationAnswersByApiKeyAndETag()
+        private static WebServiceHost Open(out ApiConnection apiConnection)
         {
-            var port = SqlServerStandIn.FreePort();
-
             IServiceSettings settings = new ServiceSettings { ServiceName = "ApiTest", DefaultCacheTime = 60 };
-            var apiConnection = new ApiConnection("http://127.0.0.1:" + port + "/", Guid.NewGuid().ToString());
+            apiConnection = new ApiConnection("http://127.0.0.1:" + SqlServerStandIn.FreePort() + "/", Guid.NewGuid().ToString());
             var api = new TestApi(ref apiConnection, ref settings);
             var host = new WebServiceHost(typeof(TestApi), new Uri(apiConnection.Uri));
             host.Description.Behaviors.Add(new ServiceApiBehavior(() => api));
             var endpoint = host.AddServiceEndpoint(typeof(IBaseContract), new WebHttpBinding { ContentTypeMapper = new NewtonsoftJsonContentTypeMapper() }, "");
             endpoint.Behaviors.Add(new NewtonsoftJsonBehavior { DefaultOutgoingResponseFormat = WebMessageFormat.Json });
             host.Open();
+            return host;
+        }
+
+        [Fact]
+        public void InformationAnswersByApiKeyAndETag()
+        {
+            var host = Open(out var apiConnection);
             try
             {
                 var url = apiConnection.Uri + "Information";
@@ -71,6 +78,29 @@ namespace Backend.Tests.Service
             finally
             {
                 host.Close();
+            }
+        }
+
+        [Fact]
+        public void DiagnosticsSearchFindsTheFilterWithinAMessage()
+        {
+            // The service's log file, one JSON line an event, read from the working folder.
+            var order = new Random().Next(100000, 999999).ToString();
+            var created = !File.Exists("diagnostic.log.json");
+            File.AppendAllText("diagnostic.log.json", JsonConvert.SerializeObject(new { date = DateTime.Now, level = "INFO", message = "Order " + order + " shipped" }) + Environment.NewLine);
+            var host = Open(out var apiConnection);
+            try
+            {
+                var client = new WebClient();
+                client.Headers["X-ApiKey"] = apiConnection.XApiKey.ToString();
+                var found = JObject.Parse(client.DownloadString(apiConnection.Uri + "DiagnosticsSearch?page=1&numberOfItems=25&level=-1&fromDate=&toDate=&filter=" + order));
+
+                Assert.Equal("Order " + order + " shipped", (string)Assert.Single(found.SelectTokens("$..message")));
+            }
+            finally
+            {
+                host.Close();
+                if (created) File.Delete("diagnostic.log.json");
             }
         }
     }
