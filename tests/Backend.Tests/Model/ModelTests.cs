@@ -72,5 +72,14 @@ namespace Backend.Tests.Model
             Assert.False(Valid(new CustomValue { Value = "v", FileChanged = true }));
             Assert.True(Valid(new CustomValue { Value = "v", FileChanged = true, FileBase64 = "AA==" }));
         }
+
+        [Fact]
+        public void SearchData_OrdersByEachGroupingField()
+        {
+            SearchFieldConfiguration Field(int id) => new SearchFieldConfiguration { SearchField = new SearchField { SearchFieldId = id, SearchFieldDataType = new SearchFieldDataType { Name = "Text" } } };
+
+            var search = new SearchData { GroupingFields = new List<SearchFieldConfiguration> { Field(1), Field(2) } };
+            Assert.Equal(new[] { "MAX(UDFV1.[Value]) DESC", "MAX(UDFV2.[Value]) DESC" }, search.GroupingByPart.Split(',').Select(p => p.Trim()));
+        }
     }
 }
