@@ -110,13 +110,13 @@ namespace VALRITO.Libraries.Azure.Managers
             }
 
             var response = _azureApiConnection.Managment.HttpPut(uri, body, ApiVersion.V_2022_03_01);
-            if (response.StatusCode == HttpStatusCode.OK)
+            if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.Created)
             {
                 return JsonConvert.DeserializeObject<WebSiteFunctionKey>(response.Body);
             }
 
-            // Any status other than 200 throws, with the connection's exception attached as the
-            // inner exception when it has one.
+            // Any status other than 200 or 201 throws, with the connection's exception attached as
+            // the inner exception when it has one.
             throw new Exception($"Failed to create function key {keyName} for function {functionName} in web site {siteName}", response.Exception);
         }
 
