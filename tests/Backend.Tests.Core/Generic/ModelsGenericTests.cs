@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using VALRITO.Libraries.Models.Generic.Artifacts;
 using VALRITO.Libraries.Models.Generic.Artifacts.Extensions;
+using Newtonsoft.Json;
+using VALRITO.Models.Generic.Api.Collection_Json;
 using VALRITO.Models.Generic.Base.Time;
 using Xunit;
 
@@ -49,4 +52,16 @@ namespace Backend.Tests.Core.Generic
             Assert.False(day.Includes(new DateTimeRange(new DateTime(2023, 12, 31), new DateTime(2024, 1, 1, 18, 0, 0))));
         }
     }
+
+    public class ApiCollectionTests
+    {
+        [Fact]
+        public void ToObject_ListFromCollectionWithoutItems_IsEmpty()
+        {
+            var answer = JsonConvert.DeserializeObject<ApiCollection>("{\"Collection\":{\"Version\":\"1.0\",\"Href\":\"http://127.0.0.1:5081/api/actions\"}}");
+
+            Assert.Empty(answer.ToObject<List<string>>());
+        }
+    }
+
 }
