@@ -6,6 +6,7 @@ using VALRITO.Libraries.Models.Generic.Artifacts.Extensions;
 using Newtonsoft.Json;
 using VALRITO.Models.Generic.Api.Collection_Json;
 using VALRITO.Models.Generic.Base.Time;
+using VALRITO.Models.Generic.Metrics.Colors;
 using Xunit;
 
 namespace Backend.Tests.Core.Generic
@@ -64,4 +65,16 @@ namespace Backend.Tests.Core.Generic
         }
     }
 
+    public class ColorPalletTests
+    {
+        [Fact]
+        public void GetNext_OneColourList_RepeatsIt()
+        {
+            var pallet = new ColorPallet(GallerelColor.Gallerel_Primary);
+            pallet.SetColors(new List<GallerelColor> { GallerelColor.Gallerel_Danger });
+
+            Assert.Equal("rgba(225,80,70,1)", pallet.GetNext());
+            Assert.Equal("rgba(225,80,70,1)", pallet.GetNext());
+        }
+    }
 }
