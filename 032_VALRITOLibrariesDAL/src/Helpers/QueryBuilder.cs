@@ -800,7 +800,10 @@ namespace VALRITO.Libraries.DAL.Helpers
                     }
                     else if (innerGroup.Key.Equals(ConfigItemTypes.ArticleTag))
                     {
-                        join.Add("JOIN [ArticleTagsInArticles] AS [ATIA] ON ATIA.[ArticleId] = " + shortName + ".[ArticleId]");
+                        if (!join.Any(j => j.Contains("AS [ATIA]")))
+                        {
+                            join.Add("JOIN [ArticleTagsInArticles] AS [ATIA] ON ATIA.[ArticleId] = " + shortName + ".[ArticleId]");
+                        }
                         CreateItemIdWhere("ATIA", where, innerGroup, "ArticleTagId");
                     }
                     else
