@@ -909,14 +909,18 @@ namespace VALRITO.Libraries.DAL.Config
                                 current.Alarms.Add(a);
                             }
                         }
-                        // currentResource moves only when a new resource id is seen, so repeated
-                        // rows for the same resource keep filling the first instance.
+                        // currentResource moves to the resource of each row, so repeated rows for
+                        // the same resource keep filling the first instance.
                         if (re != null)
                         {
                             if (!current.Resources.Any(c => c.ResourceId == re.ResourceId))
                             {
                                 currentResource = re;
                                 current.Resources.Add(re);
+                            }
+                            else
+                            {
+                                currentResource = current.Resources.First(c => c.ResourceId == re.ResourceId);
                             }
                         }
                         // This assumes a resource column precedes any resource agent, application
