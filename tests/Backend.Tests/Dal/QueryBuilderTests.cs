@@ -42,6 +42,15 @@ namespace Backend.Tests.Dal
             Assert.EndsWith(" FROM [PagedResult] AS [MV] WHERE [RowNumber] BETWEEN 11 AND 20 ORDER BY [RowNumber]", sql);
         }
 
+        [Fact]
+        public void Select_SystemsFilteredByServiceName_JoinsServices()
+        {
+            var qb = new QueryBuilder("me");
+            qb.Select(ConfigItemTypes.System, new ItemSelect(ConfigItemTypes.System), Where(new ItemWhere { Type = ConfigItemTypes.Service, Name = "billing" }), null);
+
+            Assert.EndsWith(" FROM [Systems] AS SY JOIN [Services] AS S ON S.[SystemId] = SY.[SystemId] WHERE S.[Name] LIKE @value1 ESCAPE '\\' ORDER BY SY.[Name]", Sql(qb));
+        }
+
         [Theory]
         [InlineData("erp", "erp", "(SY.[Name] LIKE @value1 ESCAPE '\\' OR SY.[Description] LIKE @value1 ESCAPE '\\')", 1)]
         [InlineData("erp", "crm", "SY.[Name] LIKE @value1 ESCAPE '\\' AND SY.[Description] LIKE @value2 ESCAPE '\\'", 2)]
