@@ -51,6 +51,18 @@ namespace Backend.Tests.Dal
             Assert.EndsWith(" FROM [Systems] AS SY JOIN [Services] AS S ON S.[SystemId] = SY.[SystemId] WHERE S.[Name] LIKE @value1 ESCAPE '\\' ORDER BY SY.[Name]", Sql(qb));
         }
 
+        [Fact]
+        public void Select_ArticlesWithTagsFilteredByTagName_JoinsTagsOnce()
+        {
+            var qb = new QueryBuilder("me");
+            qb.Select(ConfigItemTypes.Article, new ItemSelect(ConfigItemTypes.Article) { Included = new List<ItemSelect> { new ItemSelect(ConfigItemTypes.ArticleTag) } },
+                Where(new ItemWhere { Type = ConfigItemTypes.ArticleTag, Name = "sap" }), null);
+
+            var sql = Sql(qb);
+            Assert.Single(Regex.Matches(sql, @"AS \[ATIA\]"));
+            Assert.Contains("WHERE AT.[Name] LIKE @value1", sql);
+        }
+
         [Theory]
         [InlineData("erp", "erp", "(SY.[Name] LIKE @value1 ESCAPE '\\' OR SY.[Description] LIKE @value1 ESCAPE '\\')", 1)]
         [InlineData("erp", "crm", "SY.[Name] LIKE @value1 ESCAPE '\\' AND SY.[Description] LIKE @value2 ESCAPE '\\'", 2)]
