@@ -72,5 +72,23 @@ namespace Backend.Tests.Dal
             Assert.Equal(new byte[] { 0, 0, 1, 2 }, rows[0]["Value"]);
             Assert.Equal(new byte[] { 0, 0, 1, 3 }, rows[1]["Value"]);
         }
+
+        [Fact]
+        public void MetricValues_CallersBytesKeepTheirOrder()
+        {
+            var value = new MetricValue { DateTime = new DateTime(2024, 1, 2), Value = BitConverter.GetBytes(258) };
+            var metric = new Metric
+            {
+                MetricId = 11,
+                MetricValues = new ConcurrentDictionary<KeyValuePair<MetricIntervalTypes, DateTime>, MetricValue>(),
+            };
+            metric.MetricValues[new KeyValuePair<MetricIntervalTypes, DateTime>(value.MetricIntervalType, value.DateTime)] = value;
+
+            MetricValuesTableType.Create(new List<Metric> { metric });
+            var second = MetricValuesTableType.Create(new List<Metric> { metric });
+
+            Assert.Equal(BitConverter.GetBytes(258), value.Value);
+            Assert.Equal(new byte[] { 0, 0, 1, 2 }, second.Rows[0]["Value"]);
+        }
     }
 }
