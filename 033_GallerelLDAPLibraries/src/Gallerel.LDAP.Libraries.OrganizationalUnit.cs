@@ -166,9 +166,7 @@ namespace Gallerel.LDAP.Libraries
             using (var entries = adHelper.FindOUs(With.searchFilter, With.searchScope, false, With.sizeLimit,
                 With.expectedMatchCount, string.Empty))
             {
-                // Only null is routed to EvaluateExpectedMatchCount; an empty result goes through
-                // the loop and leaves empty SearchResult and OperationResult lists in place.
-                if (entries is object)
+                if (entries is object && entries.Count > 0)
                 {
                     operationResponse.RecordsFoundCount = entries.Count;
 
