@@ -509,7 +509,7 @@ namespace Gallerel.LDAP.Libraries
         {
             using (var searchResult = FindUsers(adHelper, false))
             {
-                if (searchResult != null)
+                if ((searchResult != null) && (searchResult.Count > 0))
                 {
                     operationResponse.RecordsFoundCount = searchResult.Count;
                     operationResponse.SearchResult = new SearchResult();
@@ -623,7 +623,7 @@ namespace Gallerel.LDAP.Libraries
         {
             using (var searchResult = FindUsers(adHelper, false))
             {
-                if (searchResult != null)
+                if ((searchResult != null) && (searchResult.Count > 0))
                 {
                     operationResponse.RecordsFoundCount = searchResult.Count;
                     operationResponse.SearchResult = new SearchResult();
