@@ -199,6 +199,31 @@ namespace Backend.Tests.Core.Deposco
         }
 
         [Fact]
+        public async Task Configuration_without_password_is_not_monitored()
+        {
+            var settings = Data(await Get("api/configuration"))["settings"].ToString();
+            var incomplete = JsonNode.Parse(settings);
+            var entry = incomplete["DeposcosConfigurations"][0].DeepClone();
+            entry["Name"] = "NoPassword";
+            entry["Password"] = "";
+            incomplete["DeposcosConfigurations"].AsArray().Add(entry);
+            try
+            {
+                await _client.PutAsync("api/configuration", new StringContent(JsonSerializer.Serialize(incomplete.ToJsonString()), Encoding.UTF8, "application/json"));
+                var services = _fixture.Agent.Services;
+                var holder = services.GetRequiredService<App.DeposcoInternalHolder>();
+                App.Helpers.DeposcoBackgroundServiceHelper.UpdateDeposcoHolderFromServiceSettings(services.GetRequiredService<Gallerel.Agent.Core.Services.ISettingsService<App.Models.Settings.SettingsModel>>(), holder, services.GetRequiredService<IHttpClientFactory>());
+
+                Assert.True(holder.Deposcos.ContainsKey("Deposco"));
+                Assert.False(holder.Deposcos.ContainsKey("NoPassword"));
+            }
+            finally
+            {
+                await _client.PutAsync("api/configuration", new StringContent(JsonSerializer.Serialize(settings), Encoding.UTF8, "application/json"));
+            }
+        }
+
+        [Fact]
         public async Task Partner_threshold_saved_is_read_back_by_edit()
         {
             var edit = $"api/edit?resourceName=GAMMA&categoryName={New}&applicationName=Deposco";
