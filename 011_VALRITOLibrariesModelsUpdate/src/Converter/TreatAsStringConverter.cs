@@ -20,7 +20,8 @@ namespace VALRITO.Libraries.Models.Update.Converter
 
     public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
     {
-      // Passes the raw token to a constructor with one argument; the type needs such a
+      if ( objectType == typeof(string) ) { return ( reader.Value?.ToString() ); }
+      // Other types get the raw token passed to a constructor with one argument; the type needs such a
       // constructor, such as the string ones on Environment and Password.
       return ( Activator.CreateInstance(objectType, new object[] { reader.Value }) );
     }
