@@ -341,13 +341,18 @@ namespace Gallerel.LDAP.Libraries.Response
                 throw new FormatException("expected a type attribute!");
            
             string type = reader.GetAttribute("type");
+            name = reader.GetAttribute("name");
+            value = reader.GetAttribute("value");
+            encoded = reader.GetAttribute("encoded") is string encodedAttribute && XmlConvert.ToBoolean(encodedAttribute);
+            bool isEmpty = reader.IsEmptyElement;
 
             reader.Read();
 
-            if (type == "null")
+            if (type == "null" || isEmpty)
                 return;
 
-            new XmlSerializer(Type.GetType(type));
+            if (type != null)
+                new XmlSerializer(Type.GetType(type));
             reader.ReadEndElement();
         }
 
