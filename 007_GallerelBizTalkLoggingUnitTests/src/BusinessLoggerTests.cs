@@ -3,10 +3,10 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 namespace Gallerel.BizTalk.Logging.UnitTests
 {
     [TestClass]
-    public class UnitTest1
+    public class BusinessLoggerTests
     {
         [TestMethod]
-        public void TestMethod1()
+        public void Write_CreatesLogEventFile()
         {
             BusinessLogger businessLogger = new BusinessLogger();
             // This folder is hard-coded; the test creates the folder Write puts the file in (under
