@@ -122,9 +122,9 @@ namespace VALRITO.Libraries.Utils
         /// <returns></returns>
         public static string FindSqlPackage(string machine, int version = 200)
         {
-            // version2 steps down by 10 from this start, so the default of 200 probes the folders
+            // probedVersion steps down by 10 from this start, so the default of 200 probes the folders
             // named 200, 190, 180 and so on down to 10.
-            int version2 = version;
+            int probedVersion = version;
             bool bExists = false;
             var releasePath = string.Empty;
 
@@ -138,15 +138,15 @@ namespace VALRITO.Libraries.Utils
                     Strings.Compare(machine, ".") ||
                     Strings.Compare(machine, "127.0.0.1", true))
                 {
-                    RegistryKey rk =
+                    RegistryKey dacKey =
                         RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64)
                             .OpenSubKey(
                                 @"SOFTWARE\Microsoft\Microsoft SQL Server\Data-Tier Application Framework\InstallLocation");
-                    if (rk != null)
+                    if (dacKey != null)
                     {
                         // The default value of the key holds the install folder, and string.Format
                         // turns a missing value into an empty string instead of null.
-                        releasePath = string.Format("{0}", rk.GetValue(string.Empty));
+                        releasePath = string.Format("{0}", dacKey.GetValue(string.Empty));
                         // This path is returned without checking that the file exists, and the
                         // version fallbacks below are skipped.
                         return Path.Combine(releasePath, "SqlPackage.exe");
@@ -156,28 +156,28 @@ namespace VALRITO.Libraries.Utils
                 // This local registry key is read even for a remote machine, and if it is missing
                 // the null key throws in the loop and the catch below sends the search to the
                 // folder scan.
-                RegistryKey registryKey =
+                RegistryKey sqlServerKey =
                     RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64)
                         .OpenSubKey(@"Software\Wow6432Node\Microsoft\Microsoft SQL Server");
-                while (!bExists && version2 > 0)
+                while (!bExists && probedVersion > 0)
                 {
-                    RegistryKey registryKey3 = registryKey.OpenSubKey(version2.ToString());
-                    if (registryKey3 != null)
+                    RegistryKey versionKey = sqlServerKey.OpenSubKey(probedVersion.ToString());
+                    if (versionKey != null)
                     {
-                        string text = (string) registryKey3.GetValue("installDir");
-                        if (text != null)
+                        string installDir = (string) versionKey.GetValue("installDir");
+                        if (installDir != null)
                         {
-                            string text2 = Path.Combine(text, "DAC", "bin", "SqlPackage.exe");
-                            if (File.Exists(text2))
+                            string sqlPackagePath = Path.Combine(installDir, "DAC", "bin", "SqlPackage.exe");
+                            if (File.Exists(sqlPackagePath))
                             {
-                                releasePath = text2;
+                                releasePath = sqlPackagePath;
                                 bExists = true;
                                 break;
                             }
                         }
                     }
 
-                    version2 -= 10;
+                    probedVersion -= 10;
                 }
             }
             catch (Exception ex)
@@ -187,12 +187,12 @@ namespace VALRITO.Libraries.Utils
             }
             if (!bExists)
             {
-                string[] array;
+                string[] sqlServerFolders;
                 // This test is narrower than the registry test above: a name that starts with the
                 // local machine name still gets the admin-share paths.
                 if (string.Compare(machine, ".", true) == 0 || string.Compare(machine, "localhost", true) == 0 || string.Compare(machine, "127.0.0.1", true) == 0)
                 {
-                    array = new string[]
+                    sqlServerFolders = new string[]
                     {
                         @"C:\Program Files\Microsoft SQL Server",
                         @"D:\Program Files\Microsoft SQL Server",
@@ -202,7 +202,7 @@ namespace VALRITO.Libraries.Utils
                 }
                 else
                 {
-                    array = new string[]
+                    sqlServerFolders = new string[]
                     {
                         @"\\" + machine + @"\C$\Program Files\Microsoft SQL Server",
                         @"\\" + machine + @"\D$\Program Files\Microsoft SQL Server",
@@ -212,15 +212,15 @@ namespace VALRITO.Libraries.Utils
                 }
 
                 // The folder scan starts again from the requested version, because the registry
-                // loop has already counted version2 down.
-                version2 = version;
-                while (!bExists && version2 > 0)
+                // loop has already counted probedVersion down.
+                probedVersion = version;
+                while (!bExists && probedVersion > 0)
                 {
                     // Within one version every drive and folder is tried before the next lower
                     // version, so a newer release on any drive wins over an older one.
-                    foreach (string path in array)
+                    foreach (string path in sqlServerFolders)
                     {
-                        var check = Path.Combine(path, version2.ToString(), "DAC", "bin", "SqlPackage.exe");
+                        var check = Path.Combine(path, probedVersion.ToString(), "DAC", "bin", "SqlPackage.exe");
                         Trace.WriteLine(string.Format("Checking for SQL Package: {0}", check));
                         if (File.Exists(check))
                         {
@@ -229,7 +229,7 @@ namespace VALRITO.Libraries.Utils
                             break;
                         }
                     }
-                    version2 -= 10;
+                    probedVersion -= 10;
                     if (bExists)
                     {
                         break;
