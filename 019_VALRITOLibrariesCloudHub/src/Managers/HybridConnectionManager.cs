@@ -263,19 +263,7 @@ namespace VALRITO.Libraries.CloudHub.Managers
             {
                 return DateTime.Now.AddHours(23.0);
             }
-            long? expiresIn = accessTokenResponse.ExpiresIn;
-            long num = 300L;
-            long? nullable;
-            if (!expiresIn.HasValue)
-            {
-                nullable = new long?();
-            }
-            else
-            {
-                nullable = new long?(expiresIn.GetValueOrDefault() - num);
-            }
-            long? nullable2 = nullable;
-            toAddSeconds = nullable2 ?? 3000L;
+            toAddSeconds = (accessTokenResponse.ExpiresIn - 300L) ?? 3000L;
             return DateTime.Now.AddSeconds(toAddSeconds);
         }
         /// <summary>
