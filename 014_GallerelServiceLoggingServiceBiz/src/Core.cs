@@ -112,7 +112,7 @@ namespace Gallerel.Service.LoggingService.BizTalk
 
             //If daysToKeepMessageEventsDefault is not a valid int a ArgumentException exception will be raised
             if (daysToKeepMessageEventsDefault == null || !int.TryParse(daysToKeepMessageEventsDefault.Value, out int
-                    tempInt1))
+                    daysToKeepMessageEvents))
             {
                 throw new System.ArgumentException(
                     "Gallerel Logging Service: DaysToKeepMessageEventsDefault value is not of a valid integer data type.");
@@ -125,7 +125,7 @@ namespace Gallerel.Service.LoggingService.BizTalk
 
             //If daysToKeepMessageDataDefault is not a valid int a ArgumentException exception will be raised
             if (daysToKeepMessageDataDefault == null ||
-                !int.TryParse(daysToKeepMessageDataDefault.Value, out int tempInt2))
+                !int.TryParse(daysToKeepMessageDataDefault.Value, out int daysToKeepMessageData))
             {
                 throw new System.ArgumentException(
                     "Gallerel Logging Service: DaysToKeepMessageDataDefault value is not of a valid integer data type.");
@@ -138,16 +138,16 @@ namespace Gallerel.Service.LoggingService.BizTalk
 
             //If daysToKeepMessageContextDefault is not a valid int a ArgumentException exception will be raised
             if (daysToKeepMessageContextDefault == null ||
-                !int.TryParse(daysToKeepMessageContextDefault.Value, out int tempInt3))
+                !int.TryParse(daysToKeepMessageContextDefault.Value, out int daysToKeepMessageContext))
             {
                 throw new System.ArgumentException(
                     "Gallerel Logging Service: daysToKeepMessageContextDefault value is not of a valid integer data type.");
             }
 
             // CreateIfNotExists keeps repeated starts from creating duplicate message types.
-            messageTypesDal.CreateIfNotExists("Unparsed Interchange", tempInt1, tempInt2, tempInt3,
+            messageTypesDal.CreateIfNotExists("Unparsed Interchange", daysToKeepMessageEvents, daysToKeepMessageData, daysToKeepMessageContext,
                 correlationId);
-            messageTypesDal.CreateIfNotExists("Serialized Interchange", tempInt1, tempInt2, tempInt3,
+            messageTypesDal.CreateIfNotExists("Serialized Interchange", daysToKeepMessageEvents, daysToKeepMessageData, daysToKeepMessageContext,
                 correlationId);
         }
 
