@@ -19,17 +19,17 @@ namespace Gallerel.Service.LoggingService.Helpers
         /// </summary>
         internal static void GetSystemParameters(SystemParameterManager systemParameterManager, out Int32 missingEventsDays, out Int32 daysToKeepLogAudits)
         {
-            SystemParameter systemParameter = systemParameterManager.GetByKey(SystemParameterKeys.MissingEventsDays);
+            SystemParameter missingEventsDaysParameter = systemParameterManager.GetByKey(SystemParameterKeys.MissingEventsDays);
             // Both keys are read before either is validated, so both lookups always run.
-            SystemParameter systemParameter2 = systemParameterManager.GetByKey(SystemParameterKeys.DaysToKeepLogAudits);
+            SystemParameter daysToKeepLogAuditsParameter = systemParameterManager.GetByKey(SystemParameterKeys.DaysToKeepLogAudits);
             // A missing parameter and an unparsable value raise the same exception, so the message
             // says "not a valid integer" even when the key is absent. Int32.TryParse also rejects
             // values outside the Int32 range. Negative or zero day counts still pass.
-            if (systemParameter == null || !Int32.TryParse(systemParameter.Value, out missingEventsDays))
+            if (missingEventsDaysParameter == null || !Int32.TryParse(missingEventsDaysParameter.Value, out missingEventsDays))
             {
                 throw new ArgumentException("Gallerel Logging Service: MissingEventsDays is not of a valid integer data type");
             }
-            if (systemParameter2 == null || !Int32.TryParse(systemParameter2.Value, out daysToKeepLogAudits))
+            if (daysToKeepLogAuditsParameter == null || !Int32.TryParse(daysToKeepLogAuditsParameter.Value, out daysToKeepLogAudits))
             {
                 throw new ArgumentException("Gallerel Logging Service: DaysToKeepLogAudits is not of a valid integer data type");
             }
