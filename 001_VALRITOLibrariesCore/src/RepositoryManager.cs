@@ -10,8 +10,8 @@ namespace VALRITO.Libraries.Core
     public class RepositoryManager
     {
         #region Private variables
-        private readonly DAL.Config.Repositories _repositoryContext;
-        private readonly RepositoryContext _repositoryContext2;
+        private readonly DAL.Config.Repositories _repositories;
+        private readonly RepositoryContext _repositoryContext;
         #endregion
 
         #region Constructor
@@ -23,8 +23,8 @@ namespace VALRITO.Libraries.Core
         /// <param name="domainUser">A user associated for all transactions</param>
         public RepositoryManager(string connectionString, string domainUser)
         {
-            _repositoryContext = new DAL.Config.Repositories(connectionString, domainUser);
-            _repositoryContext2 = new DAL.Config.RepositoryContext(connectionString, domainUser);
+            _repositories = new DAL.Config.Repositories(connectionString, domainUser);
+            _repositoryContext = new DAL.Config.RepositoryContext(connectionString, domainUser);
         }
 
         #endregion
@@ -38,7 +38,7 @@ namespace VALRITO.Libraries.Core
         /// <returns></returns>
         public Repository GetById(int repositoryId)
         {
-            return _repositoryContext.SelectById(repositoryId);
+            return _repositories.SelectById(repositoryId);
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace VALRITO.Libraries.Core
         /// <returns></returns>
         public Repository GetByName(string name)
         {
-            return _repositoryContext.SelectByName(name);
+            return _repositories.SelectByName(name);
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace VALRITO.Libraries.Core
         public List<RepositoryContext.TreeItem> GetTreeDescending(List<int> itemIds, RepositoryTypes repositoryType, int recursions = 2, bool includeDeleted = false)
         {
             // By default it walks two levels down and skips deleted items.
-            return _repositoryContext2.SelectTreeDescending(itemIds, repositoryType, recursions, includeDeleted);
+            return _repositoryContext.SelectTreeDescending(itemIds, repositoryType, recursions, includeDeleted);
         }
         #endregion
     }
