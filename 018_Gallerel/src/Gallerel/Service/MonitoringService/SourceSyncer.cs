@@ -824,10 +824,10 @@ namespace Gallerel.Service.MonitoringService
             _sourceHelper.Log(log, SourceHelper.LogLevel.ERROR);
 
             var updateResources = new List<Resource>();
-            var httpStatus2 = String.Empty;
+            var httpStatusDescription = String.Empty;
             if (serverData.Exception.Response != null)
             {
-                httpStatus2 = ((HttpWebResponse)serverData.Exception.Response).StatusDescription;
+                httpStatusDescription = ((HttpWebResponse)serverData.Exception.Response).StatusDescription;
             }
 
             var sb = new global::System.Text.StringBuilder();
@@ -835,9 +835,9 @@ namespace Gallerel.Service.MonitoringService
             sb.AppendLine($"Connection Error, Monitoring Agent: '{monitorAgent.Name}' is not available.");
             sb.AppendLine($"Exception: '{serverData.Exception.Message}'");
 
-            if (!String.IsNullOrEmpty(httpStatus2))
+            if (!String.IsNullOrEmpty(httpStatusDescription))
             {
-                sb.AppendLine($"HTTP status: {httpStatus2}");
+                sb.AppendLine($"HTTP status: {httpStatusDescription}");
             }
 
             // Result holds the error body read by GetErrorFromResponse. It is null for a 401 and
