@@ -283,9 +283,9 @@ namespace VALRITO.Libraries.DAL.Config
 
                 // The time procedure is keyed by id, not by server and database name, so it needs
                 // its own parameter set.
-                DynamicParameters dynamicParameters2 = new DynamicParameters();
-                dynamicParameters2.Add("@logDatabaseId", logDatabase.LogDatabaseId);
-                time = conn.Query<LogDatabaseReportInformation>("cnfg_LogDatabases_Report_Time", dynamicParameters2, null, true, 300, CommandType.StoredProcedure).FirstOrDefault();
+                DynamicParameters timeParameters = new DynamicParameters();
+                timeParameters.Add("@logDatabaseId", logDatabase.LogDatabaseId);
+                time = conn.Query<LogDatabaseReportInformation>("cnfg_LogDatabases_Report_Time", timeParameters, null, true, 300, CommandType.StoredProcedure).FirstOrDefault();
 
                 conn.Query<LogDatabaseReportInformation, LogDatabaseReportFile, LogDatabaseReportInformation>(
                     "cnfg_LogDatabases_Report_Information",
