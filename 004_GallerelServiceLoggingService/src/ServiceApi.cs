@@ -420,7 +420,7 @@ namespace Gallerel.Service.LoggingService
                             HashSet<string> foundExpressionResults;
 
                             // Copy to find references to object
-                            using (var memoryStream2 = new MemoryStream())
+                            using (var bodyCopy = new MemoryStream())
                             {
                                 // Always reset position
                                 memoryStream.Position = 0;
@@ -428,15 +428,15 @@ namespace Gallerel.Service.LoggingService
                                 // The resolver gets a copy of the body, so anything it does to the
                                 // stream's position or contents cannot affect memoryStream. That
                                 // stream is read again for each candidate below.
-                                memoryStream.CopyTo(memoryStream2);
+                                memoryStream.CopyTo(bodyCopy);
 
-                                memoryStream2.Position = 0;
+                                bodyCopy.Position = 0;
 
                                 // Always reset position
                                 memoryStream.Position = 0;
 
                                 foundExpressionResults = expressionResolver.ResolveExpressions(context,
-                                    memoryStream2, bodyInputSelection,
+                                    bodyCopy, bodyInputSelection,
                                     resolveExpressions.ContextKeySelected, contextValueInputSelection);
                             }
 
