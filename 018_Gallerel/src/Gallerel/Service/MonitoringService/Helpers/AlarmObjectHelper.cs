@@ -136,7 +136,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
 
             // This view takes the requested status and later receives the queue agent and queue
             // resources.
-            var hellOView = new MonitorView
+            var secondView = new MonitorView
             {
                 MessageViewId = 2,
                 StatusCode = statusCode,
@@ -151,7 +151,7 @@ namespace Gallerel.Service.MonitoringService.Helpers
             var testRole = new Role { Name = "TestRole", RoleId = 100000, Users = new List<User> { new User() { UserId = 1, Name = "TestUser", MailAddress = "test@vendor.example" } } };
 
             view.Roles = new List<Role> { testRole };
-            hellOView.Roles = new List<Role> { testRole };
+            secondView.Roles = new List<Role> { testRole };
 
             // Created empty here so the agent can be added after its resources are built.
             view.MonitorAgents = new List<MonitorAgent>();
@@ -375,10 +375,10 @@ namespace Gallerel.Service.MonitoringService.Helpers
             resources.AddRange(MsmqResources);
 
             // The second view shares this list instance with the output, as with the first view.
-            hellOView.Resources = MsmqResources;
-            hellOView.MonitorAgents = new List<MonitorAgent>() { singleMsmqMonitor };
+            secondView.Resources = MsmqResources;
+            secondView.MonitorAgents = new List<MonitorAgent>() { singleMsmqMonitor };
 
-            monitorViews.Add(hellOView);
+            monitorViews.Add(secondView);
 
             #endregion
         }
