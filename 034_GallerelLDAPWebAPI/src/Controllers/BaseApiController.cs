@@ -35,13 +35,13 @@ namespace Gallerel.LDAP.WebAPI.Controllers
         internal LdapSettings GetLdapConnections()
         {
 
-            _ldapSettings = _cache.GetOrAdd("shows", PopulateShowsCache, DateTimeOffset.Now.AddHours(1));
+            _ldapSettings = _cache.GetOrAdd("LdapSettings", LoadLdapSettings, DateTimeOffset.Now.AddHours(1));
 
             return _ldapSettings;
         }
 
         [NonAction]
-        private LdapSettings PopulateShowsCache()
+        private LdapSettings LoadLdapSettings()
         {
             // Check if passwords needs protection
             var settingsModel = ReadFromSettingsFileJson<LdapSettings>();

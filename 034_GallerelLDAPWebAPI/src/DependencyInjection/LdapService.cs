@@ -65,12 +65,12 @@ public class LdapService : Abstraction.ILdapService
     {
         // Absolute expiry ten seconds from now, so the settings file is read at most once per
         // window while the entry lives.
-        var shows = _cache.GetOrAdd("shows", PopulateShowsCache, DateTimeOffset.Now.AddSeconds(10)); // Caching 10 seconds.
+        var ldapSettings = _cache.GetOrAdd("LdapSettings", LoadLdapSettings, DateTimeOffset.Now.AddSeconds(10)); // Caching 10 seconds.
 
-        return shows;
+        return ldapSettings;
     }
 
-    private LdapSettings PopulateShowsCache()
+    private LdapSettings LoadLdapSettings()
     {
         LdapSettings? ldapSettings = _ldapSettings;
 
