@@ -142,7 +142,7 @@ namespace Gallerel.Service.LoggingService
                         // Type 1 reads the value straight from the context, using the expression
                         // as the key, and no plugin is involved. A missing key or a blank value
                         // gives an empty result, not an error.
-                        if (expressionTest.SearchFieldExpressionTypeId == 1)
+                        if (expressionTest.SearchFieldExpressionTypeId == EventProcessingHelper.ContextPropertyExpressionTypeId)
                         {
                             if (context.ContainsKey(expressionTest.Expression) &&
                                 !string.IsNullOrWhiteSpace(context[expressionTest.Expression].ToString()))
@@ -336,7 +336,7 @@ namespace Gallerel.Service.LoggingService
                         foreach (var kv in resolveExpressions.Context)
                             context.Add(kv.Key, kv.Value);
 
-                    if (resolveExpressions.SearchFieldExpressionTypeId == 1)
+                    if (resolveExpressions.SearchFieldExpressionTypeId == EventProcessingHelper.ContextPropertyExpressionTypeId)
                     {
                         // evaluatedExpressions starts empty, so for type 1 this Add always
                         // succeeds. It keeps the same dedupe pattern as the plugin path.

@@ -32,7 +32,7 @@ namespace Gallerel.Service.LoggingService.Helpers
         /// <summary>
         /// Expression type 1 reads the value of the context property named by the expression.
         /// </summary>
-        private const int ContextPropertyExpressionTypeId = 1;
+        internal const int ContextPropertyExpressionTypeId = 1;
 
         private const int DefaultBatchSize = 1000;
 
