@@ -24,7 +24,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App.WorkerItems
         private Timer _doWorkTimer = null;
         private double deposcoBackgroundServiceRateInSeconds;
 
-        private readonly ISettingsService<SettingsModel> _settingsModel;
+        private readonly ISettingsService<SettingsModel> _settingsService;
         private readonly DeposcoInternalHolder _deposcoInternalHolder;
         private readonly IBackgroundTaskQueue _taskQueue;
         private readonly IHttpClientFactory _httpClientFactory;
@@ -34,11 +34,11 @@ namespace Gallerel.MonitoringAgent.Deposco.App.WorkerItems
         {
             this._taskQueue = taskQueue;
             this._httpClientFactory = httpClientFactory;
-            this._settingsModel = settingsService;
-            this._settingsModel.PropertyChanged += SettingsService_PropertyChanged;
+            this._settingsService = settingsService;
+            this._settingsService.PropertyChanged += SettingsService_PropertyChanged;
 
             this._deposcoInternalHolder = deposcoInternalHolder;
-            this.deposcoBackgroundServiceRateInSeconds = this._settingsModel.CurrentValue.DeposcoBackgroundServiceRateInSeconds;
+            this.deposcoBackgroundServiceRateInSeconds = this._settingsService.CurrentValue.DeposcoBackgroundServiceRateInSeconds;
             // Set in the constructor so the static factory has a client factory before the first
             // tick, which fires immediately.
             DeposcoFactory.SetHttpClientFactory(this._httpClientFactory);
@@ -47,7 +47,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App.WorkerItems
         private void SettingsService_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             _logger.Info("Property changed in settings service");
-            this.deposcoBackgroundServiceRateInSeconds = this._settingsModel.CurrentValue.DeposcoBackgroundServiceRateInSeconds; //Set the property in local background service so it is also in line with settings
+            this.deposcoBackgroundServiceRateInSeconds = this._settingsService.CurrentValue.DeposcoBackgroundServiceRateInSeconds; //Set the property in local background service so it is also in line with settings
             // Only a whole-settings replacement restarts the timer. Other changes refresh the
             // cached rate, which the running timer does not pick up.
             if (e.PropertyName == "CurrentValue")
@@ -68,9 +68,9 @@ namespace Gallerel.MonitoringAgent.Deposco.App.WorkerItems
         private Task SetDeposcoInternalHolder()
         {
 
-            if (this._settingsModel.CurrentValue.Debug)
+            if (this._settingsService.CurrentValue.Debug)
                 _logger.Debug("Start processing data for Deposco internal holder");
-            DeposcoBackgroundServiceHelper.UpdateDeposcoHolderFromServiceSettings(this._settingsModel, this._deposcoInternalHolder, this._httpClientFactory);
+            DeposcoBackgroundServiceHelper.UpdateDeposcoHolderFromServiceSettings(this._settingsService, this._deposcoInternalHolder, this._httpClientFactory);
 
             // Init runs on the queue worker, not the timer thread, so the tick returns before Init
             // finishes. Each tick queues another pass.
