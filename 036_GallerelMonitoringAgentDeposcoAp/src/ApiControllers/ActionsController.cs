@@ -374,18 +374,18 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 
 			if (VALRITO.Libraries.Common.Generic.Strings.Compare(categoryName, CategoryTypes.NEWSALESORDERS.Name))
 			{
-				return SaveNewSalesOrderThresholdConfiguration(postRequest, resourceName, applicationName, categoryName);
+				return SavePartnerThresholdConfiguration(postRequest, resourceName, applicationName, categoryName);
 			}
 
 			if (VALRITO.Libraries.Common.Generic.Strings.Compare(categoryName, CategoryTypes.SLASALESORDERS.Name))
 			{
-				return SaveNewSalesOrderThresholdConfiguration(postRequest, resourceName, applicationName, categoryName);
+				return SavePartnerThresholdConfiguration(postRequest, resourceName, applicationName, categoryName);
 			}
 
 			throw new NotImplementedException(categoryName + " is not implemented yet.");	
 		}
 
-		private VALRITO.Models.Generic.Api.Collection_Json.ApiCollection SaveNewSalesOrderThresholdConfiguration(ActionPostRequest postRequest, string resourceName, string applicationName, string categoryName)
+		private VALRITO.Models.Generic.Api.Collection_Json.ApiCollection SavePartnerThresholdConfiguration(ActionPostRequest postRequest, string resourceName, string applicationName, string categoryName)
 		{
 			VALRITO.Models.Generic.Api.Collection_Json.Error error = new()
 			{
