@@ -110,7 +110,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 					sortIcon = "fa-caret-down";
 				}
 
-				SalesOrdersView SalesOrdersView = new SalesOrdersView(resourceName);
+				SalesOrdersView salesOrdersView = new SalesOrdersView(resourceName);
 
 				// Find matching configuration
 				var config = ActionsHelper.GetMatchingDeposcoConfiguration(_settingsService, applicationName);
@@ -154,13 +154,13 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 
 				// isNew is not used here; the threshold is only read to evaluate orders and to
 				// show its values in the view.
-				TimeSpanThreshold TimeSpanThreshold = ActionsHelper.GetTimeSpanThreshold(_settingsService, applicationName, resourceName, categoryId, out bool isNew);
+				TimeSpanThreshold threshold = ActionsHelper.GetTimeSpanThreshold(_settingsService, applicationName, resourceName, categoryId, out bool isNew);
 				// Evaluation runs on every order before the StatusCode filter and paging, so each
 				// order is marked against the partner's warning and error thresholds regardless of
 				// which page it lands on.
 				response.Order.ForEach(order =>
 				{
-					EvaluationHelper.EvaluateIfOrderExceededThreshold(order, TimeSpanThreshold.ErrorTimeSpan, TimeSpanThreshold.WarningTimeSpan);
+					EvaluationHelper.EvaluateIfOrderExceededThreshold(order, threshold.ErrorTimeSpan, threshold.WarningTimeSpan);
 				});
 
 				int totalRecords = 0;
@@ -175,19 +175,19 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 					list = ActionsHelper.ToPaginatedList(list, page, out totalRecords);
 				}
 
-				SalesOrdersView.IncludeAllSalesOrders = includeAllSalesOrders;
-				SalesOrdersView.Order = list;
+				salesOrdersView.IncludeAllSalesOrders = includeAllSalesOrders;
+				salesOrdersView.Order = list;
 				// The page size of 25 is passed here; with 60 orders and page 3 the pager shows 3
 				// pages and the last one holds 10 rows.
-				SalesOrdersView.Pagination = new(totalRecords, page, 25);
-				SalesOrdersView.Pagination.GeneratePages();
-				SalesOrdersView.SortIcon = sortIcon;
-				SalesOrdersView.ErrorTimeSpan = TimeSpanThreshold.ErrorTimeSpan;
-				SalesOrdersView.WarningTimeSpan = TimeSpanThreshold.WarningTimeSpan;
+				salesOrdersView.Pagination = new(totalRecords, page, 25);
+				salesOrdersView.Pagination.GeneratePages();
+				salesOrdersView.SortIcon = sortIcon;
+				salesOrdersView.ErrorTimeSpan = threshold.ErrorTimeSpan;
+				salesOrdersView.WarningTimeSpan = threshold.WarningTimeSpan;
 
 
 				// Prepare Template
-				return await GenerateTemplateApiCollection("_templates/NewSalesOrders/NewSalesOrders", SalesOrdersView);
+				return await GenerateTemplateApiCollection("_templates/NewSalesOrders/NewSalesOrders", salesOrdersView);
 
 			}
 			catch (Exception ex)
@@ -214,7 +214,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 					page = 1;
 				}
 
-				SalesOrdersView SalesOrdersView = new(resourceName);
+				SalesOrdersView salesOrdersView = new(resourceName);
 
 				// Check SortIcon
 				if (sortIcon == null) { 
@@ -240,7 +240,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 					var responses = deposco.GetTradingPartnersNewSalesOrdersSlaTodayResponse();
 					// Partner names are matched case-insensitively; only the first matching
 					// response is used.
-					response = responses.FirstOrDefault(responses => VALRITO.Libraries.Common.Generic.Strings.Compare(responses.PartnerName, resourceName, true));
+					response = responses.FirstOrDefault(partnerResponse => VALRITO.Libraries.Common.Generic.Strings.Compare(partnerResponse.PartnerName, resourceName, true));
 				}
 
 				// A missing partner response becomes an empty one so the SLA view still renders
@@ -259,10 +259,10 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 
 				// TimeSpan Evalutions
 				var categoryId = ActionsHelper.GetCategoryIdFromCategoryname(categoryName);
-				TimeSpanThreshold TimeSpanThreshold = ActionsHelper.GetTimeSpanThreshold(_settingsService, applicationName, resourceName, categoryId, out bool isNew);
+				TimeSpanThreshold threshold = ActionsHelper.GetTimeSpanThreshold(_settingsService, applicationName, resourceName, categoryId, out bool isNew);
 				response.Order.ForEach(order =>
 				{
-					EvaluationHelper.EvaluateIfOrderExceededThreshold(order, TimeSpanThreshold.ErrorTimeSpan, TimeSpanThreshold.WarningTimeSpan);
+					EvaluationHelper.EvaluateIfOrderExceededThreshold(order, threshold.ErrorTimeSpan, threshold.WarningTimeSpan);
 				});
 
 				int totalRecords = 0;
@@ -278,17 +278,17 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 					list = ActionsHelper.ToPaginatedList(list, page, out totalRecords);
 				}
 
-				SalesOrdersView.IncludeAllSalesOrders = includeAllSalesOrders;
-				SalesOrdersView.Order = list;
-				SalesOrdersView.Pagination = new(totalRecords, page, 25);
-				SalesOrdersView.Pagination.GeneratePages();
-				SalesOrdersView.SortIcon = sortIcon;
-				SalesOrdersView.ErrorTimeSpan = TimeSpanThreshold.ErrorTimeSpan;
-				SalesOrdersView.WarningTimeSpan = TimeSpanThreshold.WarningTimeSpan;
+				salesOrdersView.IncludeAllSalesOrders = includeAllSalesOrders;
+				salesOrdersView.Order = list;
+				salesOrdersView.Pagination = new(totalRecords, page, 25);
+				salesOrdersView.Pagination.GeneratePages();
+				salesOrdersView.SortIcon = sortIcon;
+				salesOrdersView.ErrorTimeSpan = threshold.ErrorTimeSpan;
+				salesOrdersView.WarningTimeSpan = threshold.WarningTimeSpan;
 
 
 				// Prepare Template
-				return await GenerateTemplateApiCollection("_templates/SlaSalesOrders/SlaSalesOrders", SalesOrdersView);
+				return await GenerateTemplateApiCollection("_templates/SlaSalesOrders/SlaSalesOrders", salesOrdersView);
 
 			}
 			catch (Exception ex)
@@ -387,7 +387,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 
 		private VALRITO.Models.Generic.Api.Collection_Json.ApiCollection SavePartnerThresholdConfiguration(ActionPostRequest postRequest, string resourceName, string applicationName, string categoryName)
 		{
-			VALRITO.Models.Generic.Api.Collection_Json.Error error = new()
+			VALRITO.Models.Generic.Api.Collection_Json.Error savedMessage = new()
 			{
 				Title = "Success",
 				Message = "Partner specific threshold configuration saved Successfully"
@@ -440,7 +440,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 			}
 
 			// Saves the current configuration to the settings
-			return SaveConfigurationToSettings(error, false);
+			return SaveConfigurationToSettings(savedMessage, false);
 		}
 
 		#endregion
