@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 
 namespace Gallerel.MonitoringAgent.Deposco.App.Models.DeposcoApiResponses
 {
-    public class PartnerSalesOrdersResponse : DesposcApiServiceBaseResponse
+    public class PartnerSalesOrdersResponse : DeposcoApiServiceBaseResponse
     {
         public string PartnerName { get; set; }
 

@@ -2,7 +2,7 @@ using System;
 
 namespace Gallerel.MonitoringAgent.Deposco.App.Models.DeposcoApiResponses
 {
-    public class DesposcApiServiceBaseResponse
+    public class DeposcoApiServiceBaseResponse
     {
         public Exception Exception { get; set; }
         public string ExceptionMessage { get; set; }
