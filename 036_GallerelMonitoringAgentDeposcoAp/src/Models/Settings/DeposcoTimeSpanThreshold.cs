@@ -7,9 +7,9 @@ namespace Gallerel.MonitoringAgent.Deposco.App.Models.Settings
     /// The constructor creates an empty list, so AddSpecificSalesOrders normally appends straight
     /// away.
     /// </summary>
-    public class DeposcoTimeSpanThrehsold : TimeSpanThreshold
+    public class DeposcoTimeSpanThreshold : TimeSpanThreshold
     {
-        public DeposcoTimeSpanThrehsold()
+        public DeposcoTimeSpanThreshold()
         {
             this.SpecificSalesOrders = new List<SpecificSalesOrders>();
         }
