@@ -25,19 +25,19 @@ namespace Gallerel.Agent.Core.Controllers
         private readonly string _machine;
         private readonly string _environment;
         private readonly string _agentType;
-        private readonly Type _homeController;
+        private readonly Type _versionSourceType;
         #endregion
 
         #region Constructor(s)
         protected AgentBaseController(ISettingsService<T> settingsService, IViewRenderService viewRenderService,
-            string machine, string environment, string agentType, Type homeController)
-            : this(settingsService, viewRenderService, null, machine, environment, agentType, homeController)
+            string machine, string environment, string agentType, Type versionSourceType)
+            : this(settingsService, viewRenderService, null, machine, environment, agentType, versionSourceType)
         {
         }
 
-        /// <param name="homeController">A type of the agent's own assembly; its version is the agent's version.</param>
+        /// <param name="versionSourceType">A type of the agent's own assembly; its version is the agent's version.</param>
         protected AgentBaseController(ISettingsService<T> settingsService, IViewRenderService viewRenderService,
-            IHttpContextAccessor httpContextAccessor, string machine, string environment, string agentType, Type homeController)
+            IHttpContextAccessor httpContextAccessor, string machine, string environment, string agentType, Type versionSourceType)
         {
             _settingsService = settingsService;
             _viewRenderService = viewRenderService;
@@ -45,7 +45,7 @@ namespace Gallerel.Agent.Core.Controllers
             _machine = machine;
             _environment = environment;
             _agentType = agentType;
-            _homeController = homeController;
+            _versionSourceType = versionSourceType;
         }
         #endregion
 
@@ -112,7 +112,7 @@ namespace Gallerel.Agent.Core.Controllers
         /// </summary>
         protected Source Source_Ok(Source source)
         {
-            source.Version = _homeController.Assembly.GetName().Version?.ToString();
+            source.Version = _versionSourceType.Assembly.GetName().Version?.ToString();
             source.Server = _machine;
             source.Environment = _environment;
             source.AgentType = _agentType;
