@@ -69,7 +69,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App
 
             services.TryAddSingleton<Microsoft.AspNetCore.Http.IHttpContextAccessor, Microsoft.AspNetCore.Http.HttpContextAccessor>();
 
-            services.AddTransient<IGetApiKeyQuery, InMemoryGetApiKeyQuery>((imgaq) => new InMemoryGetApiKeyQuery(isEnabled: true, apiKeyGuid: "<API_KEY_GUID>"));
+            services.AddTransient<IGetApiKeyQuery, InMemoryGetApiKeyQuery>((_) => new InMemoryGetApiKeyQuery(isEnabled: true, apiKeyGuid: "<API_KEY_GUID>"));
 
             services.AddControllersWithViews().AddRazorRuntimeCompilation();
             services.AddScoped<IViewRenderService, ViewRenderService>();
