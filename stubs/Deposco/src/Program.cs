@@ -17,7 +17,7 @@ var app = WebApplication.CreateBuilder(args).Build();
 var dataFile = app.Configuration["DataFile"] ?? Path.Combine(AppContext.BaseDirectory, "orders.json");
 var user = app.Configuration["User"];
 var expectedAuthorization = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes($"{user}:{app.Configuration["Password"]}"));
-var json = new JsonSerializerOptions(JsonSerializerDefaults.Web);
+var jsonOptions = new JsonSerializerOptions(JsonSerializerDefaults.Web);
 
 app.MapGet("/integration/{tenantCode}/api/v1/orders", (HttpRequest request, string tenantCode, string? type, string? status,
     string? tradingPartner, DateTimeOffset? createdBefore, DateTimeOffset? plannedShipBefore, int? pageSize) =>
@@ -27,7 +27,7 @@ app.MapGet("/integration/{tenantCode}/api/v1/orders", (HttpRequest request, stri
         return Results.Unauthorized();
     }
 
-    var orders = JsonSerializer.Deserialize<OrderList>(File.ReadAllText(dataFile), json)!.Order
+    var orders = JsonSerializer.Deserialize<OrderList>(File.ReadAllText(dataFile), jsonOptions)!.Order
         .Where(o => o.BusinessUnit == tenantCode
             && (type == null || o.Type == type)
             && (status == null || o.Status == status)
@@ -37,7 +37,7 @@ app.MapGet("/integration/{tenantCode}/api/v1/orders", (HttpRequest request, stri
         .Take(pageSize ?? int.MaxValue)
         .ToList();
 
-    return Results.Json(new OrderList(orders), json);
+    return Results.Json(new OrderList(orders), jsonOptions);
 });
 
 app.Run();
