@@ -77,14 +77,14 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 			{
 				// The category endpoints are called with the default descending sort and only the
 				// filtered orders; includeAllSalesOrders is false.
-				var c = await NewSalesOrders(resourceName, categoryName, applicationName, page, "fa-caret-down", false);
+				var c = await NewSalesOrders(resourceName, categoryName, applicationName, page, Models.Constants.FontAwesome_CaretDown, false);
 				return c;
 			}
 
 			// Get SLA New SalesOrders
 			if (VALRITO.Libraries.Common.Generic.Strings.Compare(categoryName, CategoryTypes.SLASALESORDERS.Name))
 			{
-				var c = await SLANewSalesOrders(resourceName, categoryName, applicationName, page, "fa-caret-down", false);
+				var c = await SLANewSalesOrders(resourceName, categoryName, applicationName, page, Models.Constants.FontAwesome_CaretDown, false);
 				return c; 
 			}
 
@@ -107,7 +107,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 
 				if (sortIcon == null)
 				{
-					sortIcon = "fa-caret-down";
+					sortIcon = Models.Constants.FontAwesome_CaretDown;
 				}
 
 				SalesOrdersView salesOrdersView = new SalesOrdersView(resourceName);
@@ -218,7 +218,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 
 				// Check SortIcon
 				if (sortIcon == null) { 
-					sortIcon = "fa-caret-down";
+					sortIcon = Models.Constants.FontAwesome_CaretDown;
 				}
 
 				// Get matching configuration
