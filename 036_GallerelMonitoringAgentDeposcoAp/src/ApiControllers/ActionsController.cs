@@ -179,7 +179,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 				salesOrdersView.Order = list;
 				// The page size of 25 is passed here; with 60 orders and page 3 the pager shows 3
 				// pages and the last one holds 10 rows.
-				salesOrdersView.Pagination = new(totalRecords, page, 25);
+				salesOrdersView.Pagination = new(totalRecords, page, Models.Constants.NumberOfItemsPerPage);
 				salesOrdersView.Pagination.GeneratePages();
 				salesOrdersView.SortIcon = sortIcon;
 				salesOrdersView.ErrorTimeSpan = threshold.ErrorTimeSpan;
@@ -280,7 +280,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 
 				salesOrdersView.IncludeAllSalesOrders = includeAllSalesOrders;
 				salesOrdersView.Order = list;
-				salesOrdersView.Pagination = new(totalRecords, page, 25);
+				salesOrdersView.Pagination = new(totalRecords, page, Models.Constants.NumberOfItemsPerPage);
 				salesOrdersView.Pagination.GeneratePages();
 				salesOrdersView.SortIcon = sortIcon;
 				salesOrdersView.ErrorTimeSpan = threshold.ErrorTimeSpan;
