@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Gallerel.Agent.Core.Models;
 using Gallerel.Agent.Core.Services;
+using Gallerel.Libraries.Contracts.MonitoringAgent.Pull;
 using Gallerel.MonitoringAgent.Deposco.App.Helpers.Actions;
 using Gallerel.MonitoringAgent.Deposco.App.Helpers.Evaluation;
 using Gallerel.MonitoringAgent.Deposco.App.Models.Deposco;
@@ -171,7 +172,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 				else
 				{
 					// Get all orders besides those with StatusCode 0
-					list = response.Order.Where(order => order.StatusCode != 0).ToList();
+					list = response.Order.Where(order => order.StatusCode != ResourceStatusCode.Success).ToList();
 					list = ActionsHelper.ToPaginatedList(list, page, out totalRecords);
 				}
 
@@ -274,7 +275,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 				else
 				{
 					// Get all orders besides those with StatusCode 0
-					list = response.Order.Where(order => order.StatusCode != 0).ToList();
+					list = response.Order.Where(order => order.StatusCode != ResourceStatusCode.Success).ToList();
 					list = ActionsHelper.ToPaginatedList(list, page, out totalRecords);
 				}
 
