@@ -42,7 +42,7 @@ public class SourceController : BaseController
             var sourceResult = await SourceHelper.GetSource(_deposcoInternalHolder, _settingsService);
 
             return sourceResult;
-        }, DateTimeOffset.Now.AddSeconds(10));
+        }, DateTimeOffset.Now.AddSeconds(Models.Constants.DefaultCacheTime));
 
         // Task.FromResult adds no asynchrony; the value is already available.
         var result = await Task.FromResult(Source_Ok(source));
