@@ -39,15 +39,10 @@ public class SourceController : BaseController
         // window share one result and do not call the remote service again.
         var source = await _cache.GetOrAddAsync("api/Source", async () =>
         {
-            var sourceResult = await SourceHelper.GetSource(_deposcoInternalHolder, _settingsService);
-
-            return sourceResult;
+            return await SourceHelper.GetSource(_deposcoInternalHolder, _settingsService);
         }, DateTimeOffset.Now.AddSeconds(Models.Constants.DefaultCacheTime));
 
-        // Task.FromResult adds no asynchrony; the value is already available.
-        var result = await Task.FromResult(Source_Ok(source));
-
-        return result;
+        return Source_Ok(source);
     }
 
     /// <summary>
