@@ -78,15 +78,13 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 			{
 				// The category endpoints are called with the default descending sort and only the
 				// filtered orders; includeAllSalesOrders is false.
-				var c = await NewSalesOrders(resourceName, categoryName, applicationName, page, Models.Constants.FontAwesome_CaretDown, false);
-				return c;
+				return await NewSalesOrders(resourceName, categoryName, applicationName, page, Models.Constants.FontAwesome_CaretDown, false);
 			}
 
 			// Get SLA New SalesOrders
 			if (VALRITO.Libraries.Common.Generic.Strings.Compare(categoryName, CategoryTypes.SLASALESORDERS.Name))
 			{
-				var c = await SLANewSalesOrders(resourceName, categoryName, applicationName, page, Models.Constants.FontAwesome_CaretDown, false);
-				return c; 
+				return await SLANewSalesOrders(resourceName, categoryName, applicationName, page, Models.Constants.FontAwesome_CaretDown, false);
 			}
 
 			// Any category other than new or SLA sales orders throws instead of returning an error
