@@ -73,14 +73,10 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
                 ]
             };
 
-            // The method has no real asynchronous work; Task.FromResult only fits the async
-            // signature.
-            var apiCollection = await Task.FromResult(new ApiCollection
+            return new ApiCollection
             {
                 Collection = result
-            });
-
-            return apiCollection;
+            };
         }
 
         /// <summary>
