@@ -113,9 +113,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
             }
             catch (Exception exception)
             {
-                // The interpolated string has no placeholders, so string.Format returns it
-                // unchanged.
-                var errorText = string.Format($"Failed to save Remote configuration.");
+                var errorText = "Failed to save Remote configuration.";
 
                 _logger.Error($"{errorText} Exception: {exception}");
 
