@@ -16,8 +16,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App.Models.Deposco
         public static List<Category> GetCategories()
         {
             // The list is not in id order: new orders, Deposco, then SLA.
-            var types = new List<Category> { NEWSALESORDERS, DEPOSCO, SLASALESORDERS};
-            return types;
+            return new List<Category> { NEWSALESORDERS, DEPOSCO, SLASALESORDERS};
         }
     }
 
