@@ -110,11 +110,10 @@ namespace Gallerel.MonitoringAgent.Deposco.App.ApiControllers
 
 
 			string output = await _viewRenderService.RenderToStringAsync(template, model);
-			var t = output;
 
 			// Prepare template object
 			System.Collections.Generic.List<object> d = new() { 
-				t
+				output
 			};
 
 			collection.Template = new VALRITO.Models.Generic.Api.Collection_Json.Template { data = d };
