@@ -44,8 +44,8 @@ namespace Gallerel.MonitoringAgent.Deposco.App
             services.AddAuthentication(options =>
             {
                 // This is default Api Key authentication policy name (policy-based):
-                options.DefaultAuthenticateScheme = "API Key";
-                options.DefaultChallengeScheme = "API Key";
+                options.DefaultAuthenticateScheme = ApiKeyAuthenticationOptions.DefaultScheme;
+                options.DefaultChallengeScheme = ApiKeyAuthenticationOptions.DefaultScheme;
             })
                      .AddApiKeySupport(options => { });
 
@@ -98,7 +98,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App
                 {
                     Description = "Api key needed to access the endpoints. X-ApiKey: My_API_Key",
                     In = Microsoft.OpenApi.Models.ParameterLocation.Header,
-                    Name = "X-ApiKey",
+                    Name = ApiKeyAuthenticationOptions.HeaderName,
                     Type = Microsoft.OpenApi.Models.SecuritySchemeType.ApiKey,
                 });
                 // Applies the key globally, so Swagger UI sends the header on every call. API keys
@@ -108,7 +108,7 @@ namespace Gallerel.MonitoringAgent.Deposco.App
                     {
                         new Microsoft.OpenApi.Models.OpenApiSecurityScheme
                         {
-                            Name = "X-ApiKey",
+                            Name = ApiKeyAuthenticationOptions.HeaderName,
                             Type = Microsoft.OpenApi.Models.SecuritySchemeType.ApiKey,
                             In = Microsoft.OpenApi.Models.ParameterLocation.Header,
                             Reference = new Microsoft.OpenApi.Models.OpenApiReference
