@@ -330,8 +330,7 @@ namespace Gallerel.Service.LoggingService.BizTalk.Helpers
                                     .Replace("MessageReleaseNumber", "3")
                                     .Replace("ControllingAgencyCoded", "4")
                                     .Replace("AssociationAssignedCode", "5")
-                                    .Replace("CodeListDirectoryVersionNumber", "6")
-                                    .Replace("MessageTypeSubFunctionIdentification", "7");
+                                    .Replace("CodeListDirectoryVersionNumber", "6");
                                 // A parse string that is not a valid format string, or a header
                                 // without one of these keys, throws here, and the inner catch
                                 // falls through to the address resolver.
