@@ -120,9 +120,9 @@ namespace Gallerel.LogApiHost.ApiControllers
             // Uri.
             log.Error(string.Format("Uri: '{0}', {1}", request.RequestUri, strMessage), exception);
 
-            // The returned Message holds the exception text and every inner exception, so callers
-            // get those details.
-            return Response_InternalServerError("500", "Internal Server Error", GetInnerException(strMessage, exception), request);
+            // The returned Message holds only the caller's message; the exception, its inner
+            // exceptions and stack traces stay in the log.
+            return Response_InternalServerError("500", "Internal Server Error", message, request);
         }
 
         /// <summary>
