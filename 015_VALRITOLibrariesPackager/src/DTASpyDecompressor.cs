@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Data.SqlTypes;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.Json;
 using DtaSpy;
@@ -80,8 +82,22 @@ namespace VALRITO.Libraries.Packager
                 {
                     gzipStream.CopyTo(memoryStream);
                     memoryStream.Position = 0;
-                    return (Dictionary<string, object>)new BinaryFormatter().Deserialize(memoryStream);
+                    return (Dictionary<string, object>)new BinaryFormatter { Binder = new ContextBinder() }.Deserialize(memoryStream);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Binds only the types a context dictionary is written with; its property values are
+        /// simple types, which need no binding. Any other type in the blob is refused.
+        /// </summary>
+        private sealed class ContextBinder : SerializationBinder
+        {
+            private static readonly Type[] ContextTypes = { typeof(Dictionary<string, object>), typeof(KeyValuePair<string, object>), EqualityComparer<string>.Default.GetType() };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                return ContextTypes.FirstOrDefault(t => t.FullName == typeName) ?? throw new SerializationException("A message context cannot hold the type " + typeName);
             }
         }
     }

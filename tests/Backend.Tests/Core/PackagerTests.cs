@@ -5,6 +5,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using VALRITO.Libraries.Core;
 using VALRITO.Libraries.Model.Config;
@@ -26,7 +27,7 @@ namespace Backend.Tests.Core
         [Fact]
         public void Context_RoundTripsThroughGzip()
         {
-            var context = new Dictionary<string, object> { { "http://schemas#ReceivedFileName", "in.xml" }, { "ns#Size", 42 } };
+            var context = new Dictionary<string, object> { { "http://schemas#ReceivedFileName", "in.xml" }, { "ns#Size", 42 }, { "ns#Received", new DateTime(2026, 12, 17) } };
             var packed = new DTASpyCompressor().CompressContext(context);
 
             var read = new DTASpyDecompressor().DecompressContext(new SqlBinary(packed), true);
@@ -46,6 +47,14 @@ namespace Backend.Tests.Core
             Assert.Equal("value", decompressor.DecompressContext(new SqlBinary(json.ToArray()), true)["ns#Name"]);
             Assert.Empty(decompressor.DecompressContext(SqlBinary.Null, true));
             Assert.Empty(decompressor.DecompressContext(SqlBinary.Null, false));
+        }
+
+        [Fact]
+        public void Context_HoldingAnotherTypeIsRefused()
+        {
+            var packed = new DTASpyCompressor().CompressContext(new Dictionary<string, object> { { "ns#Version", new Version(1, 2) } });
+
+            Assert.Throws<SerializationException>(() => new DTASpyDecompressor().DecompressContext(new SqlBinary(packed), true));
         }
 
         /// <summary>The two stored parts of a fragmented body, as the log database gives them.</summary>
