@@ -1,8 +1,8 @@
 namespace VALRITO.Libraries.Models.Update
 {
   /// <summary>
-  /// Source defaults to false and Target to true, so a new Database still adds
-  /// TrustServerCertificate=true.
+  /// Both default to false, so a new Database validates the server certificate unless one is
+  /// switched on.
   /// </summary>
   public class TrustServerCertificate
   {
@@ -14,6 +14,6 @@ namespace VALRITO.Libraries.Models.Update
     /// <summary>
     /// true if the trust server certificate should be on, otherwise false.
     /// </summary>
-    public bool TargetTrustServerCertificate { get; set; } = true;
+    public bool TargetTrustServerCertificate { get; set; }
   }
 }

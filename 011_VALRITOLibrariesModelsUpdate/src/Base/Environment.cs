@@ -1,12 +1,14 @@
 namespace VALRITO.Libraries.Models.Update.Base
 {
   using System;
+  using System.Runtime.Serialization;
 
   [Serializable]
   public sealed class Environment : AbstractStringBase
   {
     public Environment() : base() { _value = null; }
     public Environment(string environment) { _value = environment; }
+    private Environment(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
     /// <summary>
     /// Null stays null rather than becoming a wrapper holding null.

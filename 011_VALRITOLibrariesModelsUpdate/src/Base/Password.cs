@@ -1,12 +1,14 @@
 namespace VALRITO.Libraries.Models.Update.Base
 {
   using System;
+  using System.Runtime.Serialization;
 
   [Serializable]
   public sealed class Password : AbstractStringBase
   {
     public Password() : base() { _value = null; }
     public Password(string password) { _value = password; }
+    private Password(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
     public static implicit operator Password(string password)
     {

@@ -1,6 +1,7 @@
 namespace VALRITO.Libraries.Models.Update.Base
 {
   using System;
+  using System.Runtime.Serialization;
 
   [Serializable]
   public sealed class ServerInstance : AbstractStringBase
@@ -9,6 +10,7 @@ namespace VALRITO.Libraries.Models.Update.Base
 
     public ServerInstance() : base() { _value = null; }
     public ServerInstance(string serverInstance) { _value = serverInstance; }
+    private ServerInstance(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
     public static implicit operator ServerInstance(string serverInstance)
     {

@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using VALRITO.Libraries.Model.Config;
 using VALRITO.Libraries.Model.Config.Comparers;
+using VALRITO.Libraries.Models.Update.Types;
 using Xunit;
+using Update = VALRITO.Libraries.Models.Update.Base;
 
 namespace Backend.Tests.Model
 {
@@ -80,6 +84,27 @@ namespace Backend.Tests.Model
 
             var search = new SearchData { GroupingFields = new List<SearchFieldConfiguration> { Field(1), Field(2) } };
             Assert.Equal(new[] { "MAX(UDFV1.[Value]) DESC", "MAX(UDFV2.[Value]) DESC" }, search.GroupingByPart.Split(',').Select(p => p.Trim()));
+        }
+    }
+
+    public class UpdateModelTests
+    {
+        [Fact]
+        public void StringValues_SurviveBinarySerialization()
+        {
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, new object[] { (Update.Environment)"Test", (Update.Password)"secret", (Update.ServerInstance)@"sql01\prod" });
+            stream.Position = 0;
+
+            var values = (object[])new BinaryFormatter().Deserialize(stream);
+
+            Assert.Equal(new[] { "Test", "secret", @"sql01\prod" }, values.Select(v => v.ToString()));
+        }
+
+        [Fact]
+        public void Database_ValidatesTheServerCertificateByDefault()
+        {
+            Assert.DoesNotContain("TrustServerCertificate", new Database { Server = "sql01", Name = "Gallerel" }.GetConnectionString(false));
         }
     }
 }
