@@ -123,12 +123,9 @@ namespace Gallerel.LDAP.Libraries
                 directoryEntry.Properties.Add(new Property() { name = "IsSingleValued", value = property.IsSingleValued.ToString() });
                 directoryEntry.Properties.Add(new Property() { name = "IsTupleIndexed", value = property.IsTupleIndexed.ToString() });
 
-                // With no Oid the Properties list is set to null, so the Add calls that follow
-                // would throw.
+                // With no Oid the Oid property is left out, as Description is.
                 if (!string.IsNullOrEmpty(property.Oid))
                     directoryEntry.Properties.Add(new Property() { name = "Oid", value = property.Oid.ToString() });
-                else
-                    directoryEntry.Properties = null;
 
                 directoryEntry.Properties.Add(new Property() { name = "SchemaGuid", value = property.SchemaGuid.ToString() });
                 // Syntax is stored as its enum member name, e.g. "DirectoryString", not its

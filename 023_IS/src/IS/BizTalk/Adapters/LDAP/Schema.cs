@@ -114,12 +114,9 @@ namespace IS.BizTalk.Adapters.LDAP
                 directoryEntity.Properties.Add(new Property { name = "IsOnTombstonedObject", value = adSchemaProperty.IsOnTombstonedObject.ToString() });
                 directoryEntity.Properties.Add(new Property { name = "IsSingleValued", value = adSchemaProperty.IsSingleValued.ToString() });
                 directoryEntity.Properties.Add(new Property { name = "IsTupleIndexed", value = adSchemaProperty.IsTupleIndexed.ToString() });
-                // When Oid is empty, Properties is set to null, and the next Add then throws a
-                // NullReferenceException.
+                // When Oid is empty, the Oid property is left out, as Description is.
                 if (String.IsNullOrEmpty(adSchemaProperty.Oid) == false)
                     directoryEntity.Properties.Add(new Property { name = "Oid", value = adSchemaProperty.Oid.ToString() });
-                else
-                    directoryEntity.Properties = null;
                 directoryEntity.Properties.Add(new Property { name = "SchemaGuid", value = adSchemaProperty.SchemaGuid.ToString() });
                 // The syntax is written as its enum member name, for example "DirectoryString",
                 // not as a number.
