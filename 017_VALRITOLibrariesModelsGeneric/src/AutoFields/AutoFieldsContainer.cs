@@ -8,11 +8,8 @@ namespace VALRITO.Libraries.Models.Generic.AutoFields
     {
         public IValues values { get; set; }
 
-        public List<ISchema> schema { get; set; }
+        public List<ISchema> schema { get; set; } = new List<ISchema>();
 
-        /// <summary>
-        /// schema is not created here, so it must be assigned before AddSchema is called.
-        /// </summary>
         public void AddSchema(ISchema schema)
         {
             this.schema.Add(schema);

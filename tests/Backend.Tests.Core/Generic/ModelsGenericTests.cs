@@ -77,4 +77,17 @@ namespace Backend.Tests.Core.Generic
             Assert.Equal("rgba(225,80,70,1)", pallet.GetNext());
         }
     }
+
+    public class AutoFieldsTests
+    {
+        [Fact]
+        public void AddSchema_OnANewContainer_AddsIt()
+        {
+            var container = new VALRITO.Models.Generic.AutoFields.AutoFieldsContainer();
+
+            container.AddSchema(new VALRITO.Models.Generic.AutoFields.Schemas.SchemaInput("Host", VALRITO.Models.Generic.AutoFields.Types.FieldType.text, "Host", "Server name"));
+
+            Assert.Single(container.schema);
+        }
+    }
 }
