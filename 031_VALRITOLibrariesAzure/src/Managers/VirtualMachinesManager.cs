@@ -32,25 +32,25 @@ namespace VALRITO.Libraries.Azure.Managers
         }
 
         /// <summary>
-        /// Only a 200 response returns true. Any other status code, including other 2xx codes,
-        /// returns false.
+        /// A 200 response, or 202 when the service accepts the action to run on, returns true. Any
+        /// other status code returns false.
         /// </summary>
         public bool Restart(string vmName)
         {
-            return _azureApiConnection.Managment.HttpPost("subscriptions/" + _subscriptionId + "/resourceGroups/" + _resourceGroup + "/providers/Microsoft.Compute/virtualMachines/" + vmName + "/restart", ApiVersion.V_2022_08_01).StatusCode == HttpStatusCode.OK;
+            return _azureApiConnection.Managment.HttpPost("subscriptions/" + _subscriptionId + "/resourceGroups/" + _resourceGroup + "/providers/Microsoft.Compute/virtualMachines/" + vmName + "/restart", ApiVersion.V_2022_08_01).StatusCode is HttpStatusCode.OK or HttpStatusCode.Accepted;
         }
 
         public bool Start(string vmName)
         {
-            return _azureApiConnection.Managment.HttpPost("subscriptions/" + _subscriptionId + "/resourceGroups/" + _resourceGroup + "/providers/Microsoft.Compute/virtualMachines/" + vmName + "/start", ApiVersion.V_2022_08_01).StatusCode == HttpStatusCode.OK;
+            return _azureApiConnection.Managment.HttpPost("subscriptions/" + _subscriptionId + "/resourceGroups/" + _resourceGroup + "/providers/Microsoft.Compute/virtualMachines/" + vmName + "/start", ApiVersion.V_2022_08_01).StatusCode is HttpStatusCode.OK or HttpStatusCode.Accepted;
         }
 
         /// <summary>
-        /// Same status rule as Restart: only 200 counts as success.
+        /// Same status rule as Restart: 200 and 202 count as success.
         /// </summary>
         public bool PowerOff(string vmName)
         {
-            return _azureApiConnection.Managment.HttpPost("subscriptions/" + _subscriptionId + "/resourceGroups/" + _resourceGroup + "/providers/Microsoft.Compute/virtualMachines/" + vmName + "/powerOff", ApiVersion.V_2022_08_01).StatusCode == HttpStatusCode.OK;
+            return _azureApiConnection.Managment.HttpPost("subscriptions/" + _subscriptionId + "/resourceGroups/" + _resourceGroup + "/providers/Microsoft.Compute/virtualMachines/" + vmName + "/powerOff", ApiVersion.V_2022_08_01).StatusCode is HttpStatusCode.OK or HttpStatusCode.Accepted;
         }
     }
 }

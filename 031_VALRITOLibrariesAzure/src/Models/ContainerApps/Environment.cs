@@ -63,9 +63,9 @@ public class PropertiesDto
     public string DaprAIConnectionString { get; set; }
 
     /// <summary>
-    /// Typed as a string, so JSON deserialization fails if the service sends an object here.
+    /// The service sends an object here, which is kept as it is read.
     /// </summary>
-    public string VnetConfiguration { get; set; }
+    public object VnetConfiguration { get; set; }
 
     public string DefaultDomain { get; set; }
 
