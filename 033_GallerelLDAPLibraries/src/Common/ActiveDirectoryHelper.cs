@@ -439,13 +439,12 @@ namespace Gallerel.LDAP.Libraries.Common
         /// <param name="de"></param>
         public void RecoverDeleted(System.DirectoryServices.DirectoryEntry de)
         {
-            // The search runs with tombstone enabled, and only the first match is restored,
-            // whatever the de parameter refers to. The filter passed in is ignored in tombstone
-            // mode, so any deleted object under the current DN can match. If nothing matches,
-            // indexing [0] throws.
+            // The search runs with tombstone enabled, and the match at the path of de is restored.
+            // The filter passed in is ignored in tombstone mode, so every deleted object under the
+            // current DN is listed. If none is at that path, First throws.
             using (SearchResultCollection results = Find("&(objectCategory=person)", SearchScope.Subtree, true, 0, null, null))
             {
-                DirectoryEntry deTmp = results[0].GetDirectoryEntry();
+                DirectoryEntry deTmp = results.Cast<SearchResult>().First(r => r.Path == de.Path).GetDirectoryEntry();
 
                 // Restoring needs a raw LDAP modify, so the connection goes to the dnsHostName
                 // read from the default rootDSE, using the current process credentials rather than
