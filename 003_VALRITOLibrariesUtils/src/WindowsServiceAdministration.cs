@@ -46,21 +46,31 @@ namespace VALRITO.Libraries.Utils
         {
             var start = GetStartTypeString(startType);
 
-            // sc needs a space after each "option=" and none before it. {3} yields the "\\server"
-            // prefix. This is the only string holding the real password.
-            var arguments = string.Format("\\\\{3} create \"{0}\" displayname= \"{0}\" binpath= \"{1}\" start= \"{2}\" obj= \"{4}\" password= \"{5}\"",
-                serviceName, binPath, start, serverName, username, password);
+            // sc needs a space after each "option=" and none before it. {3} yields the "\\server "
+            // prefix, empty for the local machine. This is the only string holding the real
+            // password.
+            var arguments = string.Format("{3}create \"{0}\" displayname= \"{0}\" binpath= \"{1}\" start= \"{2}\" obj= \"{4}\" password= \"{5}\"",
+                serviceName, binPath, start, ServerPrefix(serverName), username, password);
 
             // The same command with the password masked. Only this copy is traced and echoed into
             // output, so the password stays out of logs.
-            var argumentsSafe = string.Format("\\\\{3} create \"{0}\" displayname= \"{0}\" binpath= \"{1}\" start= \"{2}\" obj= \"{4}\" password= \"*****\"",
-                serviceName, binPath, start, serverName, username);
+            var argumentsSafe = string.Format("{3}create \"{0}\" displayname= \"{0}\" binpath= \"{1}\" start= \"{2}\" obj= \"{4}\" password= \"*****\"",
+                serviceName, binPath, start, ServerPrefix(serverName), username);
 
             Trace.WriteLine("Gallerel Install Service: " + argumentsSafe);
 
             // The real arguments are passed to sc, and the masked ones are used only for the
             // output text.
             return ExecuteServiceControlCommand(out output, arguments, argumentsSafe);
+        }
+
+        /// <summary>
+        /// sc's "\\server " prefix, or nothing for a null or empty name, which sc takes as the
+        /// local machine.
+        /// </summary>
+        private static string ServerPrefix(string serverName)
+        {
+            return string.IsNullOrEmpty(serverName) ? string.Empty : "\\\\" + serverName + " ";
         }
 
         /// <summary>
@@ -95,8 +105,8 @@ namespace VALRITO.Libraries.Utils
                 throw new InvalidOperationException(string.Format("Can't update a service that does not exist. Name: {0} on Server: {1}", serviceName, serverName));
             }
 
-            var arguments = string.Format("\\\\{2} description \"{0}\" \"{1}\"",
-                serviceName, description, serverName);
+            var arguments = string.Format("{2}description \"{0}\" \"{1}\"",
+                serviceName, description, ServerPrefix(serverName));
 
             // sc is launched without waiting and its output is not read, so this returns before
             // the change is applied and never reports a failure.
@@ -118,8 +128,8 @@ namespace VALRITO.Libraries.Utils
                 throw new InvalidOperationException(string.Format("Cannot uninstall a service that does not exist. Name: {0} on Server: {1}", serviceName, serverName));
             }
 
-            var arguments = string.Format("\\\\{1} delete \"{0}\"",
-                serviceName, serverName);
+            var arguments = string.Format("{1}delete \"{0}\"",
+                serviceName, ServerPrefix(serverName));
 
             // As with ChangeDescription, the call returns without waiting for sc to finish the
             // delete.
@@ -143,8 +153,8 @@ namespace VALRITO.Libraries.Utils
             }
 
             // displayname is set back to the service name together with the new binpath.
-            var arguments = string.Format("\\\\{2} config \"{0}\" displayname= \"{0}\" binpath= \"{1}\"",
-                serviceName, binPath, serverName);
+            var arguments = string.Format("{2}config \"{0}\" displayname= \"{0}\" binpath= \"{1}\"",
+                serviceName, binPath, ServerPrefix(serverName));
 
             return ExecuteServiceControlCommand(out output, arguments, arguments);
         }
@@ -168,8 +178,8 @@ namespace VALRITO.Libraries.Utils
             var start = GetStartTypeString(startType);
 
             // displayname is set back to the service name together with the new start type.
-            var arguments = string.Format("\\\\{2} config \"{0}\" displayname= \"{0}\" start= \"{1}\"",
-                serviceName, start, serverName);
+            var arguments = string.Format("{2}config \"{0}\" displayname= \"{0}\" start= \"{1}\"",
+                serviceName, start, ServerPrefix(serverName));
 
             return ExecuteServiceControlCommand(out output, arguments, arguments);
         }
