@@ -284,11 +284,11 @@ namespace VALRITO.Libraries.CloudHub
                                  : @"https://anypoint.mulesoft.com/accounts/login";
             }
         }
-        public ApiResponse PostMonitoringRequest(string requestUri)
+        public ApiResponse PostMonitoringRequest(string requestUri, string data)
         {
-            // The body is fixed; only the URI comes from the caller, and it is used as a full URI
-            // without the base prefix.
-            return SendRequest(requestUri, "{\"ids\":[\"4671101\"]}", "POST");
+            // The body comes from the caller, and the URI is used as a full URI without the base
+            // prefix.
+            return SendRequest(requestUri, data, "POST");
         }
     }
 }

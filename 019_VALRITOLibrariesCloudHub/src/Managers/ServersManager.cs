@@ -32,12 +32,12 @@ namespace VALRITO.Libraries.CloudHub.Managers
         }
 
         /// <summary>
-        /// Only the application name is used to build the request; the other arguments are not
-        /// applied; on an HTTP error or an empty body null is returned.
+        /// Only the application name and limit are used to build the request; the other arguments
+        /// are not applied; on an HTTP error or an empty body null is returned.
         /// </summary>
         public List<LogEvent> GetLogs(string applicationName, string deploymentId, string instanceId, long startTime, long endTime, string filter, int limit, int maxMessageLength, bool descending)
         {
-            string requestUri = "applications/" + applicationName + "/logs";
+            string requestUri = "applications/" + applicationName + "/logs?limit=" + limit;
 
             var logResponse = cloudHubConnectionManager.GetRequest(requestUri);
             if (logResponse.Exception != null || logResponse.Body == null)
