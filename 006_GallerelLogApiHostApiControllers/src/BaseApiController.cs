@@ -125,23 +125,6 @@ namespace Gallerel.LogApiHost.ApiControllers
             return Response_InternalServerError("500", "Internal Server Error", message, request);
         }
 
-        /// <summary>
-        /// Recurses down the InnerException chain and appends each level to the text, ending at the
-        /// innermost one.
-        /// </summary>
-        internal string GetInnerException(string exceptionMessage, Exception exception)
-        {
-            var innerException = exception.InnerException;
-            if (innerException != null)
-            {
-                // Formatting the exception itself uses its ToString, so each level adds its type,
-                // message and stack trace, not just Message.
-                exceptionMessage = string.Format("{0}, InnerException: '{1}'", exceptionMessage, innerException);
-                exceptionMessage = GetInnerException(exceptionMessage, innerException);
-            }
-            return exceptionMessage;
-        }
-
         internal HttpResponseMessage Response_InternalServerError(string Code, string Title, string Message, HttpRequestMessage httpRequestMessage = null)
         {
             var internalError = new Error()
