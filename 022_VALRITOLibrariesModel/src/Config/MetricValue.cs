@@ -25,7 +25,7 @@ namespace VALRITO.Libraries.Model.Config
         public byte[] Timestamp { get; set; }
 
         /// <summary>
-        /// Throws when the metric's type is neither None nor Decimal, and when Value is shorter
+        /// Throws when the metric's type is neither Undefined nor Decimal, and when Value is shorter
         /// than 16 bytes.
         /// </summary>
         public decimal GetDecimalValue(Metric metric)
